@@ -1,0 +1,1249 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class LevelDataReader
+{
+	public LevelDataReader()
+	{
+	}
+
+	/// <summary>
+	/// Builds the resource path from the level number. For example, 1234 becomes "001234", then
+	/// "001_234", then "Levels/level_001_234". Numbers above 999999 give more than six digits, and
+	/// the underscore still goes after the third.
+	/// </summary>
+	public void LoadLevelData(int level, ref LevelData levelData)
+	{
+		string text = level.ToString("D6");
+		text = text.Insert(3, "_");
+		string str = "level_" + text;
+		string path = "Levels/" + str;
+		TextAsset textAsset = Resources.Load(path) as TextAsset;
+		// A missing asset sets the caller's reference to null. Callers must check for null before
+		// using levelData.
+		if (textAsset == null)
+		{
+			levelData = null;
+			return;
+		}
+		levelData = new LevelData();
+		// All spaces and carriage returns are removed before parsing. Every tag search below
+		// therefore assumes "\n" line breaks and values with no blanks.
+		string text2 = textAsset.text.Replace(" ", string.Empty).Replace("\r", string.Empty);
+		string field = "[config]";
+		string text3 = this.CheckTextContentField(level, text2, field);
+		if (text3 != null)
+		{
+			this.DealConfigContent(level, text3, ref levelData);
+		}
+		field = "[weight]";
+		text3 = this.CheckTextContentField(level, text2, field);
+		if (text3 != null)
+		{
+			this.DealWeightContent(level, text3, ref levelData);
+		}
+		field = "[radio]";
+		text3 = this.CheckTextContentField(level, text2, field);
+		if (text3 != null)
+		{
+			this.DealProbContent(level, text3, ref levelData);
+		}
+		field = "[target]";
+		text3 = this.CheckTextContentField(level, text2, field);
+		if (text3 != null)
+		{
+			this.DealTargetContent(level, text3, ref levelData);
+		}
+		field = "[screen]";
+		text3 = this.CheckTextContentField(level, text2, field);
+		if (text3 != null)
+		{
+			this.DealScreenContent(level, text3, ref levelData);
+		}
+		field = "[guide]";
+		text3 = this.CheckTextContentField(level, text2, field);
+		if (text3 != null)
+		{
+			this.DealGuideContent(level, text3, ref levelData);
+		}
+		// Goals are built only after every section is parsed. The board layers from [screen] are
+		// needed to count obstacles, and [target] values are needed as fallbacks.
+		this.InitLevelTargets(ref levelData);
+		// Track directions are worked out last, from the points that SetRoadValue filled in.
+		this.InitLevelRoads(ref levelData);
+	}
+
+	/// <summary>
+	/// A section is the text between the first and last occurrence of its tag, as in "[x]...[x]".
+	/// If the tag is absent, appears only once, or wraps nothing, this returns null, and every
+	/// caller then treats the field as unset. If a tag name also appears inside another section's
+	/// content, the span widens to cover both.
+	/// </summary>
+	private string CheckTextContentField(int level, string text, string field)
+	{
+		int num = text.IndexOf(field);
+		int num2 = text.LastIndexOf(field);
+		if (num == -1 || num2 == -1)
+		{
+			return null;
+		}
+		// A single occurrence makes first and last the same index, so this test fails and only a
+		// warning is logged.
+		if (num2 > field.Length + num)
+		{
+			string text2 = text.Substring(num + field.Length, num2 - field.Length - num);
+			if (!text2.Equals(string.Empty))
+			{
+				return text2;
+			}
+			Debug.LogWarning("等级" + level + " 关卡文本" + text + "中字段" + field + " 没有赋值");
+			return null;
+		}
+		else
+		{
+			Debug.LogWarning("等级" + level + " 关卡文本" + text + "中字段" + field + " 没有赋值");
+		}
+		return null;
+	}
+
+	private void DealConfigContent(int level, string configCon, ref LevelData levelData)
+	{
+		string text = this.CheckTextContentField(level, configCon, "[row_count]");
+		if (text != null)
+		{
+			// int.Parse throws on any non-numeric value, so one malformed field aborts loading the
+			// whole level.
+			levelData.row = int.Parse(text);
+		}
+		string text2 = this.CheckTextContentField(level, configCon, "[column_count]");
+		if (text2 != null)
+		{
+			levelData.col = int.Parse(text2);
+		}
+		string text3 = this.CheckTextContentField(level, configCon, "[color_count]");
+		if (text3 != null)
+		{
+			levelData.color = int.Parse(text3);
+		}
+		string text4 = this.CheckTextContentField(level, configCon, "[moves_total]");
+		if (text4 != null)
+		{
+			levelData.moves = int.Parse(text4);
+		}
+		else
+		{
+			// Moves and time are only logged as errors when missing. They keep whatever default
+			// LevelData gives them.
+			Debug.LogError("[moves_total]字段须配置值");
+		}
+		string text5 = this.CheckTextContentField(level, configCon, "[time_total]");
+		if (text5 != null)
+		{
+			levelData.timer = int.Parse(text5);
+		}
+		else
+		{
+			Debug.LogError("[time_total]字段须配置值");
+		}
+		string text6 = this.CheckTextContentField(level, configCon, "[hard]");
+		if (text6 != null)
+		{
+			levelData.hard = int.Parse(text6);
+		}
+		string text7 = CheckTextContentField(level, configCon, "[tool_use_3]");
+		if (text7 != null)
+		{
+			levelData.hamerUseLimit = int.Parse(text7);
+		}
+		string text8 = CheckTextContentField(level, configCon, "[tool_use_4]");
+		if (text8 != null)
+		{
+			levelData.bombUseLimit = int.Parse(text8);
+		}
+		string text9 = CheckTextContentField(level, configCon, "[tool_use_5]");
+		if (text9 != null)
+		{
+			levelData.ballUseLimit = int.Parse(text9);
+		}
+		string text10 = this.CheckTextContentField(level, configCon, "[turntable_prize]");
+		if (text10 != null)
+		{
+			levelData.turntablePrizeID = int.Parse(text10);
+		}
+		string text11 = this.CheckTextContentField(level, configCon, "[evaluate_start]");
+		if (text11 != null)
+		{
+			levelData.evaluateStart = int.Parse(text11);
+		}
+	}
+
+	private void DealWeightContent(int level, string weightCon, ref LevelData levelData)
+	{
+		string text = this.CheckTextContentField(level, weightCon, "[butterfly_1]");
+		string text2 = this.CheckTextContentField(level, weightCon, "[butterfly_2]");
+		string text3 = this.CheckTextContentField(level, weightCon, "[butterfly_3]");
+		// Only the butterfly levels present in the file get a weight. The dictionary may hold
+		// fewer than three entries.
+		levelData.butterflyWeightDic.Clear();
+		if (text != null)
+		{
+			levelData.butterflyWeightDic.Add(1, int.Parse(text));
+		}
+		if (text2 != null)
+		{
+			levelData.butterflyWeightDic.Add(2, int.Parse(text2));
+		}
+		if (text3 != null)
+		{
+			levelData.butterflyWeightDic.Add(3, int.Parse(text3));
+		}
+	}
+
+	private void DealProbContent(int level, string probCon, ref LevelData levelData)
+	{
+		levelData.colorProbDic.Clear();
+		// Colors 0 to 5 always get an entry. A color that is not configured gets weight 6, so an
+		// empty [radio] section gives all six colors equal weight.
+		for (int i = 0; i < 6; i++)
+		{
+			string text = this.CheckTextContentField(level, probCon, "[radio_color_" + i + "]");
+			if (text != null)
+			{
+				levelData.colorProbDic.Add(i, int.Parse(text));
+			}
+			else
+			{
+				levelData.colorProbDic.Add(i, 6);
+			}
+		}
+		levelData.randColorProbDic.Clear();
+		// Unlike the plain colors, the random-color, butterfly, bomb, stone and fruit tables only
+		// hold the keys the file sets. Lookups must allow for missing keys.
+		for (int j = 0; j < 6; j++)
+		{
+			string text2 = this.CheckTextContentField(level, probCon, "[radio_randomColor_" + j + "]");
+			if (text2 != null)
+			{
+				levelData.randColorProbDic.Add(j, int.Parse(text2));
+			}
+		}
+		levelData.butterflyProbDic.Clear();
+		for (int k = 0; k < 6; k++)
+		{
+			string text3 = CheckTextContentField(level, probCon, "[radio_butterfly_" + k + "]");
+			if (text3 != null)
+			{
+				levelData.butterflyProbDic.Add(k, int.Parse(text3));
+			}
+		}
+		levelData.movesTimerProbDic.Clear();
+		// Timer-bomb keys run from 1 to 35 inclusive, and stone keys from 1 to 2.
+		for (int l = 1; l <= 35; l++)
+		{
+			string text4 = CheckTextContentField(level, probCon, "[radio_movesTimerBomb_" + l + "]");
+			if (text4 != null)
+			{
+				levelData.movesTimerProbDic.Add(l, int.Parse(text4));
+			}
+		}
+		levelData.moveStoneProbDic.Clear();
+		for (int m = 1; m <= 2; m++)
+		{
+			string text5 = CheckTextContentField(level, probCon, "[radio_moveStone_" + m + "]");
+			if (text5 != null)
+			{
+				levelData.moveStoneProbDic.Add(m, int.Parse(text5));
+			}
+		}
+		levelData.fruitsProbDic.Clear();
+		// Fruit keys are 18 and 19. InitLevelTargets reuses these keys directly as item IDs.
+		for (int n = 18; n <= 19; n++)
+		{
+			string text6 = CheckTextContentField(level, probCon, "[radio_fruit_" + n + "]");
+			if (text6 != null)
+			{
+				levelData.fruitsProbDic.Add(n, int.Parse(text6));
+			}
+		}
+		string text7 = this.CheckTextContentField(level, probCon, "[radio_addMovesColor]");
+		if (text7 != null)
+		{
+			levelData.addMovesProb = int.Parse(text7);
+		}
+		string text8 = this.CheckTextContentField(level, probCon, "[radio_addTimeColor]");
+		if (text8 != null)
+		{
+			levelData.addTimeProb = int.Parse(text8);
+		}
+		string text9 = this.CheckTextContentField(level, probCon, "[radio_rowTool]");
+		if (text9 != null)
+		{
+			levelData.rowToolProb = int.Parse(text9);
+		}
+		string text10 = this.CheckTextContentField(level, probCon, "[radio_colTool]");
+		if (text10 != null)
+		{
+			levelData.colToolProb = int.Parse(text10);
+		}
+		string text11 = this.CheckTextContentField(level, probCon, "[radio_bombTool]");
+		if (text11 != null)
+		{
+			levelData.bombToolProb = int.Parse(text11);
+		}
+		string text12 = this.CheckTextContentField(level, probCon, "[radio_ballTool]");
+		if (text12 != null)
+		{
+			levelData.ballToolProb = int.Parse(text12);
+		}
+	}
+
+	private void DealTargetContent(int level, string targetCon, ref LevelData levelData)
+	{
+		string text = this.CheckTextContentField(level, targetCon, "[target_score]");
+		if (text != null)
+		{
+			levelData.scoreTarget = int.Parse(text);
+		}
+		string text2 = this.CheckTextContentField(level, targetCon, "[target_stone]");
+		if (text2 != null)
+		{
+			levelData.stoneTarget = int.Parse(text2);
+		}
+		string text3 = this.CheckTextContentField(level, targetCon, "[target_movestone]");
+		if (text3 != null)
+		{
+			levelData.moveStoneTarget = int.Parse(text3);
+		}
+		string text4 = this.CheckTextContentField(level, targetCon, "[target_commonstone]");
+		if (text4 != null)
+		{
+			levelData.commonStoneTarget = int.Parse(text4);
+		}
+		string text5 = this.CheckTextContentField(level, targetCon, "[target_strongstone]");
+		if (text5 != null)
+		{
+			levelData.strongStoneTarget = int.Parse(text5);
+		}
+		string text6 = this.CheckTextContentField(level, targetCon, "[target_lock]");
+		if (text6 != null)
+		{
+			levelData.lockTarget = int.Parse(text6);
+		}
+		string text7 = this.CheckTextContentField(level, targetCon, "[target_oil]");
+		if (text7 != null)
+		{
+			levelData.oilTarget = int.Parse(text7);
+		}
+		string text8 = this.CheckTextContentField(level, targetCon, "[target_virus]");
+		if (text8 != null)
+		{
+			levelData.virusTarget = int.Parse(text8);
+		}
+		string text9 = this.CheckTextContentField(level, targetCon, "[target_ice]");
+		if (text9 != null)
+		{
+			levelData.iceTarget = int.Parse(text9);
+		}
+		string text10 = this.CheckTextContentField(level, targetCon, "[target_ice_bear]");
+		if (text10 != null)
+		{
+			levelData.iceBearTarget = int.Parse(text10);
+		}
+		levelData.colorTargetDic.Clear();
+		// Every color, butterfly, fruit and star key gets an entry, with 0 when the file leaves it
+		// out. InitLevelTargets skips the 0 entries.
+		for (int i = 0; i < 6; i++)
+		{
+			string text11 = this.CheckTextContentField(level, targetCon, "[target_color_" + i + "]");
+			if (text11 != null)
+			{
+				levelData.colorTargetDic.Add(i, int.Parse(text11));
+			}
+			else
+			{
+				levelData.colorTargetDic.Add(i, 0);
+			}
+		}
+		levelData.butterflyTargetDic.Clear();
+		for (int j = 0; j < 6; j++)
+		{
+			string text12 = this.CheckTextContentField(level, targetCon, "[target_butterfly_" + j + "]");
+			if (text12 != null)
+			{
+				levelData.butterflyTargetDic.Add(j, int.Parse(text12));
+			}
+			else
+			{
+				levelData.butterflyTargetDic.Add(j, 0);
+			}
+		}
+		levelData.fruitTargetDic.Clear();
+		for (int k = 18; k <= 19; k++)
+		{
+			string text13 = this.CheckTextContentField(level, targetCon, "[target_fruit_" + k + "]");
+			if (text13 != null)
+			{
+				levelData.fruitTargetDic.Add(k, int.Parse(text13));
+			}
+			else
+			{
+				levelData.fruitTargetDic.Add(k, 0);
+			}
+		}
+		levelData.starsTargetDic.Clear();
+		for (int l = 1; l <= 3; l++)
+		{
+			string text14 = this.CheckTextContentField(level, targetCon, "[target_score_star" + l + "]");
+			if (text14 != null)
+			{
+				levelData.starsTargetDic.Add(l, int.Parse(text14));
+			}
+			else
+			{
+				levelData.starsTargetDic.Add(l, 0);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Sets roadDir on each track point. Straight directions are 0 when row decreases, 1 when row
+	/// increases, 2 when column decreases and 3 when column increases. Values 4 to 11 mark corners.
+	/// </summary>
+	private void InitLevelRoads(ref LevelData curLevelData)
+	{
+		if (curLevelData.RoadDic == null || curLevelData.RoadDic.Count == 0)
+		{
+			return;
+		}
+		foreach (Road road in curLevelData.RoadDic.Values)
+		{
+			// A track with fewer than two points is logged and left without directions.
+			if (road.roadPointList == null || road.roadPointList.Count < 2)
+			{
+				Debug.Log("当前一条轨道配置数据不对");
+			}
+			else
+			{
+				RoadPoint roadPoint = null;
+				RoadPoint roadPoint2 = null;
+				RoadPoint roadPoint3 = null;
+				// With exactly two points, both cells share the direction from the first to the
+				// second. Two points that are not in one row or column keep their default
+				// direction.
+				if (road.roadPointList.Count == 2)
+				{
+					roadPoint = road.roadPointList[0];
+					roadPoint2 = road.roadPointList[1];
+					if (roadPoint.col == roadPoint2.col)
+					{
+						if (roadPoint.row < roadPoint2.row)
+						{
+							roadPoint.roadDir = 1;
+							roadPoint2.roadDir = 1;
+						}
+						else if (roadPoint.row > roadPoint2.row)
+						{
+							roadPoint.roadDir = 0;
+							roadPoint2.roadDir = 0;
+						}
+					}
+					else if (roadPoint.row == roadPoint2.row)
+					{
+						if (roadPoint.col < roadPoint2.col)
+						{
+							roadPoint.roadDir = 3;
+							roadPoint2.roadDir = 3;
+						}
+						else if (roadPoint.col > roadPoint2.col)
+						{
+							roadPoint.roadDir = 2;
+							roadPoint2.roadDir = 2;
+						}
+					}
+				}
+				else if (road.roadPointList.Count > 2)
+				{
+					// Each inner point takes its direction from the points before and after it.
+					for (int i = 1; i < road.roadPointList.Count - 1; i++)
+					{
+						roadPoint = road.roadPointList[i - 1];
+						roadPoint2 = road.roadPointList[i];
+						roadPoint3 = road.roadPointList[i + 1];
+						this.SetRoad2Dir(roadPoint, roadPoint2, roadPoint3);
+					}
+					RoadPoint road2 = road.roadPointList[0];
+					RoadPoint road3 = road.roadPointList[1];
+					RoadPoint road4 = road.roadPointList[road.roadPointList.Count - 2];
+					RoadPoint road5 = road.roadPointList[road.roadPointList.Count - 1];
+					// When the last point sits next to the first, the track is treated as a loop.
+					// The ends then get corner or straight directions computed with wraparound, as
+					// last→first and first→second.
+					if (this.IsNeighbor(road2, road5))
+					{
+						this.SetRoad2Dir(road4, road5, road2);
+						this.SetRoad2Dir(road5, road2, road3);
+					}
+					else
+					{
+						// On an open track, the first point faces its successor.
+						if (road2.row == road3.row)
+						{
+							if (road2.col < road3.col)
+							{
+								road2.roadDir = 3;
+							}
+							else if (road2.col > road3.col)
+							{
+								road2.roadDir = 2;
+							}
+						}
+						else if (road2.col == road3.col)
+						{
+							if (road2.row < road3.row)
+							{
+								road2.roadDir = 1;
+							}
+							else if (road2.row > road3.row)
+							{
+								road2.roadDir = 0;
+							}
+						}
+						// The last point continues the direction it was entered from. For example,
+						// a previous point at (2,3) and a last point at (2,4) give 3.
+						if (road5.row == road4.row)
+						{
+							if (road5.col < road4.col)
+							{
+								road5.roadDir = 2;
+							}
+							else if (road5.col > road4.col)
+							{
+								road5.roadDir = 3;
+							}
+						}
+						else if (road5.col == road4.col)
+						{
+							if (road5.row < road4.row)
+							{
+								road5.roadDir = 0;
+							}
+							else if (road5.row > road4.row)
+							{
+								road5.roadDir = 1;
+							}
+						}
+					}
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// Sets only road2, the middle point. Points that form neither a straight line nor a recognised
+	/// corner keep their previous direction.
+	/// </summary>
+	private void SetRoad2Dir(RoadPoint road1, RoadPoint road2, RoadPoint road3)
+	{
+		if (road1.col == road2.col && road2.col == road3.col)
+		{
+			if (road1.row < road3.row)
+			{
+				road2.roadDir = 1;
+			}
+			else if (road1.row > road3.row)
+			{
+				road2.roadDir = 0;
+			}
+		}
+		else if (road1.row == road2.row && road2.row == road3.row)
+		{
+			if (road1.col < road3.col)
+			{
+				road2.roadDir = 3;
+			}
+			else if (road1.col > road3.col)
+			{
+				road2.roadDir = 2;
+			}
+		}
+		else if (road1.col == road2.col)
+		{
+			// Corner codes depend on the incoming axis and sign, then the outgoing sign. Vertical
+			// entry gives 4 to 7, and horizontal entry gives 8 to 11.
+			if (road1.row < road2.row)
+			{
+				if (road2.row == road3.row)
+				{
+					if (road2.col < road3.col)
+					{
+						road2.roadDir = 7;
+					}
+					else if (road2.col > road3.col)
+					{
+						road2.roadDir = 6;
+					}
+				}
+			}
+			else if (road1.row > road2.row && road2.row == road3.row)
+			{
+				if (road2.col < road3.col)
+				{
+					road2.roadDir = 5;
+				}
+				else if (road2.col > road3.col)
+				{
+					road2.roadDir = 4;
+				}
+			}
+		}
+		else if (road1.row == road2.row)
+		{
+			if (road1.col < road2.col)
+			{
+				if (road2.col == road3.col)
+				{
+					if (road2.row < road3.row)
+					{
+						road2.roadDir = 11;
+					}
+					else if (road2.row > road3.row)
+					{
+						road2.roadDir = 10;
+					}
+				}
+			}
+			else if (road1.col > road2.col && road2.col == road3.col)
+			{
+				if (road2.row < road3.row)
+				{
+					road2.roadDir = 9;
+				}
+				else if (road2.row > road3.row)
+				{
+					road2.roadDir = 8;
+				}
+			}
+		}
+	}
+
+	private bool IsNeighbor(RoadPoint road1, RoadPoint road2)
+	{
+		bool result = false;
+		// This is true when either the row or the column differs by exactly one. The other axis is
+		// not compared.
+		if (Mathf.Abs(road1.row - road2.row) == 1 || Mathf.Abs(road1.col - road2.col) == 1)
+		{
+			result = true;
+		}
+		return result;
+	}
+
+	private void InitLevelTargets(ref LevelData curLevelData)
+	{
+		// The goal list is rebuilt on every load, so goals never accumulate across loads.
+		curLevelData.targetList.Clear();
+		if (curLevelData.colorTargetDic != null)
+		{
+			foreach (KeyValuePair<int, int> colorTarget in curLevelData.colorTargetDic)
+			{
+				if (colorTarget.Value != 0)
+				{
+					Target target = new Target();
+					// Color goals use item ID 1 and butterfly goals use 22. The dictionary key is
+					// stored as the color.
+					target.itemID = 1;
+					target.color = colorTarget.Key;
+					target.itemCount = colorTarget.Value;
+					curLevelData.targetList.Add(target);
+				}
+			}
+		}
+		if (curLevelData.butterflyTargetDic != null)
+		{
+			foreach (KeyValuePair<int, int> butterflyTarget in curLevelData.butterflyTargetDic)
+			{
+				if (butterflyTarget.Value != 0)
+				{
+					Target target2 = new Target();
+					target2.itemID = 22;
+					target2.color = butterflyTarget.Key;
+					target2.itemCount = butterflyTarget.Value;
+					curLevelData.targetList.Add(target2);
+				}
+			}
+		}
+		if (curLevelData.stoneTarget != 0)
+		{
+			Target target3 = new Target();
+			target3.itemID = 5;
+			int num = this.ComputeObstacleNumber(ref curLevelData, target3.itemID);
+			// When obstacles can be counted on the board, that count replaces the configured
+			// number. The configured value is only a fallback when the count is 0.
+			target3.itemCount = (num == 0) ? curLevelData.stoneTarget : num;
+			curLevelData.targetList.Add(target3);
+		}
+		if (curLevelData.moveStoneTarget != 0)
+		{
+			Target target4 = new Target();
+			target4.itemID = 6;
+			target4.itemCount = curLevelData.moveStoneTarget;
+			curLevelData.targetList.Add(target4);
+		}
+		if (curLevelData.commonStoneTarget != 0)
+		{
+			Target target5 = new Target();
+			target5.itemID = 7;
+			int num2 = this.ComputeObstacleNumber(ref curLevelData, target5.itemID);
+			target5.itemCount = (num2 == 0) ? curLevelData.commonStoneTarget : num2;
+			curLevelData.targetList.Add(target5);
+		}
+		if (curLevelData.strongStoneTarget != 0)
+		{
+			Target target6 = new Target();
+			target6.itemID = 9;
+			int num3 = this.ComputeObstacleNumber(ref curLevelData, target6.itemID);
+			target6.itemCount = (num3 == 0) ? curLevelData.strongStoneTarget : num3;
+			curLevelData.targetList.Add(target6);
+		}
+		if (curLevelData.lockTarget != 0)
+		{
+			Target target7 = new Target();
+			target7.itemID = 8;
+			int num4 = this.ComputeSpecialItemNumber(ref curLevelData, target7.itemID);
+			target7.itemCount = (num4 == 0) ? curLevelData.lockTarget : num4;
+			curLevelData.targetList.Add(target7);
+		}
+		if (curLevelData.oilTarget != 0)
+		{
+			Target target8 = new Target();
+			target8.itemID = 20;
+			int num5 = this.ComputeSpecialItemNumber(ref curLevelData, target8.itemID);
+			target8.itemCount = (num5 == 0) ? curLevelData.oilTarget : num5;
+			curLevelData.targetList.Add(target8);
+		}
+		if (curLevelData.virusTarget != 0)
+		{
+			Target target9 = new Target();
+			target9.itemID = 11;
+			target9.itemCount = curLevelData.virusTarget;
+			curLevelData.targetList.Add(target9);
+		}
+		if (curLevelData.fruitTargetDic != null)
+		{
+			foreach (KeyValuePair<int, int> fruitTarget in curLevelData.fruitTargetDic)
+			{
+				if (fruitTarget.Value != 0)
+				{
+					Target target10 = new Target();
+					target10.itemID = fruitTarget.Key;
+					target10.itemCount = fruitTarget.Value;
+					curLevelData.targetList.Add(target10);
+				}
+			}
+		}
+		// Ice and ice-bear goals exclude each other. If both are set, neither goal is added.
+		if (curLevelData.iceTarget > 0 && curLevelData.iceBearTarget == 0)
+		{
+			Target target11 = new Target();
+			target11.itemID = 10;
+			int num6 = this.ComputeSpecialItemNumber(ref curLevelData, target11.itemID);
+			target11.itemCount = (num6 == 0) ? curLevelData.iceTarget : num6;
+			curLevelData.targetList.Add(target11);
+		}
+		else if (curLevelData.iceTarget == 0 && curLevelData.iceBearTarget > 0)
+		{
+			Target target12 = new Target();
+			target12.itemID = 100;
+			target12.itemCount = curLevelData.GetIceBearTargetCount();
+			curLevelData.targetList.Add(target12);
+		}
+		// A level with any collection goal drops its score goal. The score target survives only on
+		// score-only levels.
+		if (curLevelData.targetList.Count != 0)
+		{
+			curLevelData.scoreTarget = 0;
+		}
+	}
+
+	/// <summary>
+	/// Counts cells that are playable (map "1") and whose layer value is not "0". Item IDs other
+	/// than 8, 10 and 20 always give 0.
+	/// </summary>
+	private int ComputeSpecialItemNumber(ref LevelData curLevelData, int itemID)
+	{
+		int result = 0;
+		string[,] array = null;
+		if (itemID == 8)
+		{
+			array = curLevelData.lockLayerArr;
+		}
+		else if (itemID == 10)
+		{
+			array = curLevelData.iceLayerArr;
+		}
+		else if (itemID == 20)
+		{
+			array = curLevelData.oilLayerArr;
+		}
+		if (array != null)
+		{
+			// Iterates over the layer's dimensions but indexes map as well. map must be at least
+			// as large as the layer.
+			for (int i = 0; i < array.GetLength(0); i++)
+			{
+				for (int j = 0; j < array.GetLength(1); j++)
+				{
+					if (curLevelData.map[i, j] == "1" && array[i, j] != "0")
+					{
+						result++;
+					}
+				}
+			}
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// Counts playable cells whose symbol matches itemID and that have nothing on top of them in
+	/// the tool layer.
+	/// </summary>
+	private int ComputeObstacleNumber(ref LevelData curLevelData, int itemID)
+	{
+		int result = 0;
+		if (curLevelData.symbolLayerArr != null)
+		{
+			for (int i = 0; i < curLevelData.symbolLayerArr.GetLength(0); i++)
+			{
+				for (int j = 0; j < curLevelData.symbolLayerArr.GetLength(1); j++)
+				{
+					if (curLevelData.map[i, j] == "1")
+					{
+						if (!this.CheckMideaLayerOccupied(ref curLevelData, i, j))
+						{
+							if (this.isTarget(itemID, curLevelData.symbolLayerArr[i, j]))
+							{
+								result++;
+							}
+						}
+					}
+				}
+			}
+		}
+		return result;
+	}
+
+	private bool CheckMideaLayerOccupied(ref LevelData curLevelData, int row, int col)
+	{
+		bool result = false;
+		if (curLevelData == null)
+		{
+			return false;
+		}
+		if (curLevelData.toolLayerArr != null && curLevelData.toolLayerArr[row, col] != "0")
+		{
+			result = true;
+		}
+		if (curLevelData.pieLayerArr != null && (curLevelData.toolLayerArr[row, col] == "p" || (col >= 1 && curLevelData.toolLayerArr[row, col - 1] == "p") || (row >= 1 && curLevelData.toolLayerArr[row - 1, col] == "p") || (row >= 1 && col >= 1 && curLevelData.toolLayerArr[row - 1, col - 1] == "p")))
+		{
+			result = true;
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// Symbol codes per goal: stone 5 is C to G, common stone 7 is B, and strong stone 9 is M or N.
+	/// Any other ID matches nothing.
+	/// </summary>
+	private bool isTarget(int itemID, string str)
+	{
+		bool result = false;
+		if (itemID == 5)
+		{
+			if (str.Equals("C") || str.Equals("D") || str.Equals("E") || str.Equals("F") || str.Equals("G"))
+			{
+				result = true;
+			}
+		}
+		else if (itemID == 7)
+		{
+			if (str.Equals("B"))
+			{
+				result = true;
+			}
+		}
+		else if (itemID == 9 && (str.Equals("M") || str.Equals("N")))
+		{
+			result = true;
+		}
+		return result;
+	}
+
+	private void DealScreenContent(int level, string screenCon, ref LevelData levelData)
+	{
+		// Each board layer is a block wrapped by its tag, as in "[map]\n...\n[map]".
+		string text = CheckTextContentField(level, screenCon, "[map]");
+		if (text != null)
+		{
+			SetTwoArrayValue(screenCon, "[map]", out levelData.map);
+		}
+		else
+		{
+			Debug.LogError("Error:[map]数据没配置");
+		}
+		string text2 = CheckTextContentField(level, screenCon, "[new]");
+		if (text2 != null)
+		{
+			SetEnterOrEixtValue(screenCon, "[new]", out levelData.enterList);
+		}
+		string text3 = CheckTextContentField(level, screenCon, "[from]");
+		if (text3 != null)
+		{
+			SetFromOrBarValue(screenCon, "[from]", out levelData.gateWayList);
+		}
+		string text4 = CheckTextContentField(level, screenCon, "[exit]");
+		if (text4 != null)
+		{
+			SetEnterOrEixtValue(screenCon, "[exit]", out levelData.exitList);
+		}
+		string text5 = CheckTextContentField(level, screenCon, "[bar]");
+		if (text5 != null)
+		{
+			SetFromOrBarValue(screenCon, "[bar]", out levelData.barList);
+		}
+		string text6 = CheckTextContentField(level, screenCon, "[road]");
+		if (text6 != null)
+		{
+			SetRoadValue(screenCon, "[road]", out levelData.RoadDic);
+		}
+		string text7 = CheckTextContentField(level, screenCon, "[ice]");
+		if (text7 != null)
+		{
+			SetTwoArrayValue(screenCon, "[ice]", out levelData.iceLayerArr);
+		}
+		string text8 = CheckTextContentField(level, screenCon, "[ice_bear]");
+		if (text8 != null)
+		{
+			SetTwoArrayValue(screenCon, "[ice_bear]", out levelData.iceBearLayerArr);
+		}
+		string text9 = CheckTextContentField(level, screenCon, "[symbol]");
+		if (text9 != null)
+		{
+			// The symbol and tool layers are comma-separated per cell. The other layers use one
+			// character per cell.
+			SetTwoArrayValue(screenCon, "[symbol]", out levelData.symbolLayerArr, true);
+		}
+		else
+		{
+			Debug.LogError("Error:[symbol]数据没配置");
+		}
+		string text10 = CheckTextContentField(level, screenCon, "[tool]");
+		if (text10 != null)
+		{
+			SetTwoArrayValue(screenCon, "[tool]", out levelData.toolLayerArr, true);
+		}
+		string text11 = CheckTextContentField(level, screenCon, "[pie]");
+		if (text11 != null)
+		{
+			SetTwoArrayValue(screenCon, "[pie]", out levelData.pieLayerArr);
+		}
+		string text12 = CheckTextContentField(level, screenCon, "[lock]");
+		if (text12 != null)
+		{
+			SetTwoArrayValue(screenCon, "[lock]", out levelData.lockLayerArr);
+		}
+		string text13 = CheckTextContentField(level, screenCon, "[oil]");
+		if (text13 != null)
+		{
+			SetTwoArrayValue(screenCon, "[oil]", out levelData.oilLayerArr);
+		}
+	}
+
+	private void DealGuideContent(int level, string guideCon, ref LevelData levelData)
+	{
+		string text = CheckTextContentField(level, guideCon, "[enable]");
+		if (text != null)
+		{
+			levelData.guideEnable = int.Parse(text);
+		}
+		string text2 = CheckTextContentField(level, guideCon, "[descr_text]");
+		if (text2 != null)
+		{
+			levelData.guideText = int.Parse(text2);
+		}
+		string text3 = CheckTextContentField(level, guideCon, "[mark_tool]");
+		if (text3 != null)
+		{
+			levelData.guideSknapTool = int.Parse(text3);
+		}
+		string text4 = CheckTextContentField(level, guideCon, "[descr_img]");
+		if (text4 != null)
+		{
+			levelData.guideImg = text4;
+		}
+		string text5 = CheckTextContentField(level, guideCon, "[ref_pos]");
+		if (text5 != null)
+		{
+			SetRefPosSquare(guideCon, "[ref_pos]", out levelData.guideRefPosSquare);
+		}
+		string text6 = CheckTextContentField(level, guideCon, "[mark_square]");
+		if (text6 != null)
+		{
+			SetTwoArrayValue(guideCon, "[mark_square]", out levelData.guideSquareMap);
+		}
+	}
+
+	/// <summary>
+	/// Reads exactly one "r,c" line. Row and column are single digits at character positions 0 and
+	/// 2.
+	/// </summary>
+	private void SetRefPosSquare<T>(string content, string atr, out T variable) where T : BaseData2, new()
+	{
+		variable = null;
+		int num = 0;
+		int num2 = 0;
+		num = content.IndexOf(atr + "\n");
+		num2 = content.LastIndexOf("\n" + atr);
+		// The tag must be followed and preceded by "\n". Without that, the indexes are -1 and
+		// Substring throws.
+		string text = content.Substring(num + atr.Length + 1, num2 - atr.Length - 1 - num);
+		string[] array = text.Split(new char[]
+		{
+			'\n'
+		});
+		if (array.Length == 1)
+		{
+			variable = Activator.CreateInstance<T>();
+			variable.row = int.Parse(array[0][0].ToString());
+			variable.col = int.Parse(array[0][2].ToString());
+		}
+		else
+		{
+			Debug.LogError("弹框位置初始化的参照格子只能有1个");
+		}
+	}
+
+	private void SetRoadValue(string content, string atr, out Dictionary<int, Road> variable)
+	{
+		variable = null;
+		int num = 0;
+		int num2 = 0;
+		num = content.IndexOf(atr + "\n");
+		num2 = content.LastIndexOf("\n" + atr);
+		if (num2 - atr.Length - 1 - num < 0)
+		{
+			return;
+		}
+		string text = content.Substring(num + atr.Length + 1, num2 - atr.Length - 1 - num);
+		string[] array = text.Split(new char[]
+		{
+			'\n'
+		});
+		if (variable == null)
+		{
+			variable = new Dictionary<int, Road>();
+		}
+		else
+		{
+			variable.Clear();
+		}
+		// A blank line starts a new track. Tracks are keyed 1, 2, 3 in file order. A blank line
+		// before the first point, or a double blank line, creates an empty track.
+		int num3 = 0;
+		for (int i = 0; i < array.Length; i++)
+		{
+			if (array[i].Equals(string.Empty))
+			{
+				num3++;
+				Road value = new Road();
+				variable.Add(num3, value);
+			}
+			else if (array[i].Length == 3)
+			{
+				RoadPoint roadPoint = new RoadPoint();
+				roadPoint.row = int.Parse(array[i][0].ToString());
+				roadPoint.col = int.Parse(array[i][2].ToString());
+				if (!variable.ContainsKey(num3))
+				{
+					num3++;
+					Road value2 = new Road();
+					variable.Add(num3, value2);
+				}
+				variable[num3].roadPointList.Add(roadPoint);
+			}
+		}
+	}
+
+	private void SetEnterOrEixtValue<T>(string content, string atr, out List<T> variable) where T : BaseData2, new()
+	{
+		variable = null;
+		int num = 0;
+		int num2 = 0;
+		num = content.IndexOf(atr + "\n");
+		num2 = content.LastIndexOf("\n" + atr);
+		if (num2 - atr.Length - 1 - num < 0)
+		{
+			return;
+		}
+		string text = content.Substring(num + atr.Length + 1, num2 - atr.Length - 1 - num);
+		string[] array = text.Split(new char[]
+		{
+			'\n'
+		});
+		if (variable == null)
+		{
+			variable = new List<T>();
+		}
+		for (int i = 0; i < array.Length; i++)
+		{
+			// Each "r,c" line becomes one entry. Any other length is logged and skipped.
+			if (array[i].Length == 3)
+			{
+				T item = Activator.CreateInstance<T>();
+				item.row = int.Parse(array[i][0].ToString());
+				item.col = int.Parse(array[i][2].ToString());
+				variable.Add(item);
+			}
+			else
+			{
+				Debug.Log("出口数据格式不对");
+			}
+		}
+	}
+
+	private void SetFromOrBarValue<T>(string content, string atr, out List<T> variable) where T : BaseData, new()
+	{
+		variable = null;
+		int num = 0;
+		int num2 = 0;
+		num = content.IndexOf(atr + "\n");
+		num2 = content.LastIndexOf("\n" + atr);
+		if (num2 - atr.Length - 1 - num <= 0)
+		{
+			return;
+		}
+		string text = content.Substring(num + atr.Length + 1, num2 - atr.Length - 1 - num);
+		if (text.Equals(string.Empty))
+		{
+			return;
+		}
+		string[] array = text.Split(new char[]
+		{
+			'\n'
+		});
+		if (variable == null)
+		{
+			variable = new List<T>();
+		}
+		else
+		{
+			variable.Clear();
+		}
+		for (int i = 0; i < array.Length; i++)
+		{
+			// Pairs use the form "r1,c1,r2,c2" in exactly seven characters, with single-digit
+			// values.
+			if (array[i].Length == 7)
+			{
+				T item = Activator.CreateInstance<T>();
+				item.row1 = int.Parse(array[i][0].ToString());
+				item.col1 = int.Parse(array[i][2].ToString());
+				item.row2 = int.Parse(array[i][4].ToString());
+				item.col2 = int.Parse(array[i][6].ToString());
+				variable.Add(item);
+			}
+			else
+			{
+				Debug.Log("配置传送门/栅栏的数据格式不对");
+			}
+		}
+	}
+
+	/// <summary>
+	/// Rows are split on "\n". Columns come from single characters, or from commas when isCommaed
+	/// is set. The array width is taken from the first row, so a longer later row throws
+	/// IndexOutOfRange.
+	/// </summary>
+	private void SetTwoArrayValue(string content, string atr, out string[,] variable, bool isCommaed = false)
+	{
+		variable = null;
+		int num = 0;
+		int num2 = 0;
+		num = content.IndexOf(atr + "\n");
+		num2 = content.LastIndexOf("\n" + atr);
+		int startIndex = num + atr.Length + 1;
+		int length = num2 - atr.Length - 1 - num;
+		if (length < 0 || startIndex < 0)
+		{
+			return;
+		}
+		string text = content.Substring(startIndex, length);
+		string[] array = text.Split(new char[]
+		{
+			'\n'
+		});
+		if (!isCommaed)
+		{
+			if (variable == null)
+			{
+				variable = new string[array.Length, array[0].Length];
+			}
+			for (int i = 0; i < array.Length; i++)
+			{
+				for (int j = 0; j < array[i].Length; j++)
+				{
+					variable[i, j] = array[i][j].ToString();
+				}
+			}
+		}
+		else
+		{
+			for (int k = 0; k < array.Length; k++)
+			{
+				string[] array2 = array[k].Split(new char[]
+				{
+					','
+				});
+				if (variable == null)
+				{
+					variable = new string[array.Length, array2.Length];
+				}
+				for (int l = 0; l < array2.Length; l++)
+				{
+					variable[k, l] = array2[l];
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// Returns the text between the first and last occurrences of atr, or null with a warning.
+	/// </summary>
+	private string GetValue(string content, string atr)
+	{
+		if (content.IndexOf(atr) == -1 || content.LastIndexOf(atr) == -1)
+		{
+			Debug.LogWarning(content + "中没有该属性字段" + atr);
+			return null;
+		}
+		int num = content.IndexOf(atr);
+		int num2 = content.LastIndexOf(atr);
+		if (content.IndexOf(atr) + atr.Length < content.LastIndexOf(atr))
+		{
+			string result = content.Substring(content.IndexOf(atr) + atr.Length, content.LastIndexOf(atr) - atr.Length - content.IndexOf(atr));
+			return result;
+		}
+		else
+		{
+			Debug.LogWarning(string.Concat(new object[]
+			{
+				content,
+				"中该字段没有赋值:",
+				content.IndexOf(atr) + atr.Length,
+				" ",
+				content.LastIndexOf(atr) - atr.Length
+			}));
+		}
+		return null;
+	}
+}
