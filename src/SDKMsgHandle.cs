@@ -23,7 +23,7 @@ public class SDKMsgHandle : MonoBehaviour {
 
     public void OnSDKMessage(string jsonStr)
     {
-        Message msg = Newtonsoft.Json.JavaScriptConvert.DeserializeObject<Message>(jsonStr);
+        Message msg = Newtonsoft.Json.JsonConvert.DeserializeObject<Message>(jsonStr);
         switch (msg.ID)
         {
             //视频回调
@@ -272,7 +272,7 @@ public class SDKMsgHandle : MonoBehaviour {
 
     public static void CallAndroidAPI(int id, object paramObj)
     {
-        string paramJsonStr = Newtonsoft.Json.JavaScriptConvert.SerializeObject(paramObj);
+        string paramJsonStr = Newtonsoft.Json.JsonConvert.SerializeObject(paramObj);
         AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.android.CallMethod");
         jc.CallStatic("UnityCall", id, paramJsonStr);
     }
