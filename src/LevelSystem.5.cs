@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using DG.Tweening;
 using Newtonsoft.Json;
-using Tool.Utils.Manager;
 using Spine;
 using UnityEngine.UI;
 

@@ -676,7 +676,7 @@ public partial class LevelSystem : IGameSystem
             selectingSquare = null;
             //开启游戏中系统，判断可游戏中合成 if not isGuiding, start the game itemsCombine mechanism.
             if (!isGuiding)
-                m_MGame.AISystem.StartPossibleItemCombines();
+                m_MGame.AISystem.ProcessCheckPossibleCombines();
         }
     }
     //真实的交换两种交换物件位置

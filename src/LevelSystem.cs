@@ -1,6 +1,4 @@
 using DG.Tweening;
-using Common;
-using cm;
 using System;
 using Spine;
 using System.Collections.Generic;
@@ -685,7 +683,7 @@ public partial class LevelSystem : IGameSystem
 
                         if (!isGuiding)
                         {
-                            m_MGame.AISystem.StartPossibleItemCombines();
+                            m_MGame.AISystem.ProcessCheckPossibleCombines();
                         }
                     }
                 }
@@ -763,7 +761,7 @@ public partial class LevelSystem : IGameSystem
             this.GameState == GameState.Continue || this.GameState == GameState.Destroying || this.GameState == GameState.Tweening
                 || this.GameState == GameState.Falling)
         {
-            m_MGame.AISystem.StopCombineCheckCoroutine();
+            m_MGame.AISystem.StopCheckPossibleCombinesCoroutine();
         }
     }
 

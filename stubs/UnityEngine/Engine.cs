@@ -52,8 +52,8 @@ namespace UnityEngine
                 if (mb.started && mb.isActiveAndEnabled && !mb.destroyed) mb.Call("Update");
             foreach (MonoBehaviour mb in behaviours.ToArray())
                 if (mb.coroutines.Count > 0 && !mb.destroyed) mb.StepCoroutines();
-            DG.Tweening.DOTween.Step(deltaTime);
-            foreach (ITick t in ticking.ToArray()) t.Tick(deltaTime);
+            DG.Tweening.DOTween.Step(Time.deltaTime);
+            foreach (ITick t in ticking.ToArray()) t.Tick(Time.deltaTime);
             foreach (MonoBehaviour mb in behaviours.ToArray())
                 if (mb.started && mb.isActiveAndEnabled && !mb.destroyed) mb.Call("LateUpdate");
             ProcessDestroys();
@@ -161,18 +161,22 @@ namespace UnityEngine
         public static void PressKey(KeyCode key) { Input.keysDown.Add(key); }
     }
 
+    /// <summary>Game time: it runs at timeScale (0 pauses it); the unscaled frame time goes on.</summary>
     public static class Time
     {
+        public static float timeScale = 1f;
         public static float deltaTime { get; private set; }
+        public static float unscaledDeltaTime { get; private set; }
         public static float time { get; private set; }
         public static int frameCount { get; private set; }
 
-        internal static void Reset() { deltaTime = 0; time = 0; frameCount = 0; }
+        internal static void Reset() { deltaTime = unscaledDeltaTime = time = 0; frameCount = 0; timeScale = 1f; }
 
         internal static void Advance(float dt)
         {
-            deltaTime = dt;
-            time += dt;
+            unscaledDeltaTime = dt;
+            deltaTime = dt * timeScale;
+            time += deltaTime;
             frameCount++;
         }
     }

@@ -1,0 +1,6 @@
+/// <summary>
+/// The prize of an achievement task.
+/// </summary>
+public class AchPrize : CGood
+{
+}

@@ -1,0 +1,4 @@
+/// <summary>
+/// A listener of GameEventSystem.
+/// </summary>
+public delegate void CallBackFunction(GameEvent e);

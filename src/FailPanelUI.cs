@@ -1,0 +1,12 @@
+/// <summary>
+/// The level is lost: the platform hears of it and the level costs a life.
+/// </summary>
+public class FailPanelUI : PanelUI
+{
+    public override void Show()
+    {
+        base.Show();
+        SDKAgent.FailLevel(m_MGame.curPlayingLevel);
+        m_MGame.DM.playerData.Life -= 1;
+    }
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// The data of a GameEvent.
+/// </summary>
+public class GameEventData
+{
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// A good of the shop: its ID, its price in dollars, and what it gives.
+/// </summary>
+public class Good : CGood
+{
+    public int goodID;
+    public float price;
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// ItemGoodsData.Type of a plain coloured piece.
+/// </summary>
+public enum GoodsType
+{
+    COMMON = 1,
+}
