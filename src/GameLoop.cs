@@ -19,6 +19,7 @@ public class GameLoop : MonoBehaviour
     private const float WAVE_INTERVAL = 0.05f;
 
     private MatchGameSubSystemMgr m_MGame;
+    private int playingToolAnis;
 
     void Awake()
     {
@@ -97,33 +98,25 @@ public class GameLoop : MonoBehaviour
     /// </summary>
     public void ToolUsing(ToolEliminateInfo info, Queue<List<Square>> waves, EliminateScoreWieghtType weightType, List<Square> effectSquares)
     {
-        m_MGame.LevelSystem.ToolAniIsPlaying = true;
         StartCoroutine(CrashWaves(info, new List<List<Square>>(waves), weightType, effectSquares));
     }
 
     /// <summary>
-    /// Clears the squares given (the whole board for two colour balls) in rings around the swap,
-    /// nearest first.
+    /// Two colour balls: the squares given (the whole board) are cleared in one wave, once their
+    /// effect has played.
     /// </summary>
     public void TwoBallUsing(ToolEliminateInfo info, List<Square> all, EliminateScoreWieghtType weightType)
     {
-        Square center = info.beSwitchSquare != null ? info.beSwitchSquare : info.beSelectSquare;
-        SortedDictionary<int, List<Square>> rings = new SortedDictionary<int, List<Square>>();
-        for (int i = 0; i < all.Count; i++)
-        {
-            int ring = Mathf.Max(Mathf.Abs(all[i].Row - center.Row), Mathf.Abs(all[i].Col - center.Col));
-            if (!rings.ContainsKey(ring))
-            {
-                rings.Add(ring, new List<Square>());
-            }
-            rings[ring].Add(all[i]);
-        }
-        m_MGame.LevelSystem.ToolAniIsPlaying = true;
-        StartCoroutine(CrashWaves(info, new List<List<Square>>(rings.Values), weightType, all));
+        StartCoroutine(CrashWaves(info, new List<List<Square>> { all }, weightType, all));
     }
 
+    /// <summary>
+    /// The turn waits while any tool's waves are still clearing (tools set off by tools overlap).
+    /// </summary>
     private IEnumerator CrashWaves(ToolEliminateInfo info, List<List<Square>> waves, EliminateScoreWieghtType weightType, List<Square> effectSquares)
     {
+        playingToolAnis++;
+        m_MGame.LevelSystem.ToolAniIsPlaying = true;
         for (int i = 0; i < waves.Count; i++)
         {
             yield return new WaitForSeconds(WAVE_INTERVAL);
@@ -140,6 +133,7 @@ public class GameLoop : MonoBehaviour
                 m_MGame.LevelSystem.CheckNeighbors(square, effectSquares);
             }
         }
-        m_MGame.LevelSystem.ToolAniIsPlaying = false;
+        playingToolAnis--;
+        m_MGame.LevelSystem.ToolAniIsPlaying = playingToolAnis > 0;
     }
 }

@@ -22,12 +22,21 @@ static class TestGame
     }
 
     /// <summary>
-    /// A new player (or the one the file keeps) starts the game on its level, until play begins.
+    /// What the game logged (Debug), since the last start.
     /// </summary>
-    public static MatchGameSubSystemMgr Start(string prefsFile = null, int seed = 1)
+    public static StringWriter Log = new StringWriter();
+
+    /// <summary>
+    /// A new player (or the one the file keeps) starts the game on its level (or the level given),
+    /// until play begins.
+    /// </summary>
+    public static MatchGameSubSystemMgr Start(string prefsFile = null, int seed = 1, int level = 0)
     {
         Engine.Reset(prefsFile);
+        Log = new StringWriter();
+        UnityEngine.Debug.Output = Log;
         UnityEngine.Random.InitState(seed);
+        if (level > 0) PlayerPrefs.SetInt("Level", level);
         new GameObject("GameLoop").AddComponent<GameLoop>();
         Wait(0.1f);
         Wait(10f, () => Level.GameState == GameState.Playing && Level.isAllowCheckInput);
@@ -45,6 +54,20 @@ static class TestGame
             Engine.Step(FrameTime);
         }
         return until != null && until();
+    }
+
+    public static Item Piece(int row, int col) { return Level.GetSquare(row, col).ItemsDic[2]; }
+
+    /// <summary>
+    /// Paints every piece a colour of its own, then the cells given one colour: a shape that
+    /// matches only with itself.
+    /// </summary>
+    public static void Paint(int color, params (int row, int col)[] cells)
+    {
+        for (int r = 0; r < 9; r++)
+            for (int c = 0; c < 9; c++)
+                if (Level.GetSquare(r, c) != null && Level.GetSquare(r, c).IsHaveItem(2)) Piece(r, c).Color = 100 + r * 9 + c;
+        foreach (var cell in cells) Piece(cell.row, cell.col).Color = color;
     }
 
     public static void Pointer(int row, int col, bool pressed)

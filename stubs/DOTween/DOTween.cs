@@ -3,7 +3,7 @@
 // a tween starts on the next update after its delay, takes its start value then, and calls
 // OnStart, OnUpdate and OnComplete as it runs; a tween whose target is destroyed is dropped. A
 // sequence takes Append/Join/Insert/AppendCallback until it starts, then plays its parts on one
-// timeline.
+// timeline. An exception in a callback is logged and drops that tween.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -194,7 +194,11 @@ namespace DG.Tweening
         internal static void Step(float dt)
         {
             foreach (Tween t in active.ToArray())
-                if (t.Update(dt)) active.Remove(t);
+            {
+                bool over = true;
+                Engine.Guarded(() => over = t.Update(dt));
+                if (over) active.Remove(t);
+            }
         }
 
         internal static void KillAll() { active.Clear(); }

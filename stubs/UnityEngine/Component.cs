@@ -141,6 +141,7 @@ namespace UnityEngine
             return found;
         }
 
+        /// <summary>Sends a message; an exception is logged and the frame goes on, as in Unity.</summary>
         internal void Call(string message)
         {
             MethodInfo m = Message(message);
@@ -152,7 +153,7 @@ namespace UnityEngine
             }
             catch (TargetInvocationException e)
             {
-                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                Debug.LogException(e.InnerException);
             }
         }
 
@@ -184,7 +185,7 @@ namespace UnityEngine
         {
             var c = new Coroutine(this, routine);
             coroutines.Add(c);
-            c.Advance();
+            Advance(c);
             if (c.done) coroutines.Remove(c);
             return c;
         }
@@ -209,13 +210,24 @@ namespace UnityEngine
             coroutines.Clear();
         }
 
+        /// <summary>A coroutine that throws is logged and ends, as in Unity.</summary>
+        static void Advance(Coroutine c)
+        {
+            try { c.Advance(); }
+            catch (Exception e)
+            {
+                c.done = true;
+                Debug.LogException(e);
+            }
+        }
+
         /// <summary>Resumes the coroutines whose wait is over (once a frame, after Update).</summary>
         internal void StepCoroutines()
         {
             foreach (Coroutine c in coroutines.ToArray())
             {
                 if (!c.Ready || destroyed || !gameObject.activeInHierarchy) continue;
-                c.Advance();
+                Advance(c);
             }
             coroutines.RemoveAll(c => c.done);
         }

@@ -40,7 +40,7 @@ namespace UnityEngine
         {
             Time.Advance(deltaTime);
             Input.BeginFrame();
-            while (pendingCalls.Count > 0) pendingCalls.Dequeue()();
+            while (pendingCalls.Count > 0) Guarded(pendingCalls.Dequeue());
             MonoBehaviour[] current = behaviours.ToArray();
             foreach (MonoBehaviour mb in current)
             {
@@ -53,12 +53,21 @@ namespace UnityEngine
             foreach (MonoBehaviour mb in behaviours.ToArray())
                 if (mb.coroutines.Count > 0 && !mb.destroyed) mb.StepCoroutines();
             DG.Tweening.DOTween.Step(Time.deltaTime);
-            foreach (ITick t in ticking.ToArray()) t.Tick(Time.deltaTime);
+            foreach (ITick t in ticking.ToArray()) Guarded(() => t.Tick(Time.deltaTime));
             foreach (MonoBehaviour mb in behaviours.ToArray())
                 if (mb.started && mb.isActiveAndEnabled && !mb.destroyed) mb.Call("LateUpdate");
             ProcessDestroys();
             Input.EndFrame();
             PlayerPrefs.Flush();
+        }
+
+        /// <summary>Runs the engine's own call; an exception in the game's code is logged and the
+        /// frame goes on, as in Unity.</summary>
+        internal static void Guarded(Action call)
+        {
+            try { call(); }
+            catch (System.Reflection.TargetInvocationException e) { Debug.LogException(e.InnerException); }
+            catch (Exception e) { Debug.LogException(e); }
         }
 
         /// <summary>Runs the call at the start of the next frame, on the game's own thread, as
@@ -237,5 +246,7 @@ namespace UnityEngine
         public static void LogWarning(object message) { Output.WriteLine("Warning: " + message); }
 
         public static void LogError(object message) { Output.WriteLine("Error: " + message); }
+
+        public static void LogException(Exception exception) { Output.WriteLine("Exception: " + exception); }
     }
 }
