@@ -152,7 +152,8 @@ public partial class LevelSystem : IGameSystem
     {
         get
         {
-            return curRemainTime;
+            // Once the countdown runs, its timer holds the time left.
+            return timer != null ? timer.remainTime : curRemainTime;
         }
         set
         {

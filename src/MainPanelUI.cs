@@ -35,7 +35,13 @@ public class MainPanelUI : PanelUI
 
     private void OnLimitConditionChange(GameEvent e)
     {
-        MoveText.text = ((IntEventData)e.eventData).numVal.ToString();
+        int value = ((IntEventData)e.eventData).numVal;
+        // On a timed level the moves counter runs below zero; the display keeps the time.
+        if (m_MGame.DM.curLevelData.moves == 0 && value < 0)
+        {
+            return;
+        }
+        MoveText.text = value.ToString();
     }
 
     public Vector3 GetMoveTextPos()

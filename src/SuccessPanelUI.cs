@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using UnityEngine.UI;
 
 /// <summary>
-/// The level is won: the player's level moves past it, the stars its score earned against the
-/// level's three star scores are added, and the platform hears of it.
+/// The level is won (bonus time is over): the player's level moves past it, the stars its score
+/// earned against the level's three star scores are added, and the platform hears of it.
 /// </summary>
 public class SuccessPanelUI : PanelUI
 {
@@ -14,6 +14,7 @@ public class SuccessPanelUI : PanelUI
         int level = m_MGame.curPlayingLevel;
         int stars = GetStars(m_MGame.LevelSystem.CurTotalScore, m_MGame.DM.curLevelData.starsTargetDic);
         StarText.text = stars.ToString();
+        m_MGame.TapToSkipPanelUI.Hide();
         base.Show();
         PlayerData playerData = m_MGame.DM.playerData;
         // Only the first win of the player's newest level moves it on and adds its stars.
