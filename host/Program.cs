@@ -103,7 +103,7 @@ static class Program
         PlayerData player = mgr.DM.playerData;
         Console.WriteLine("player: level {0} stars {1} lives {2} coins {3} tools 3:{4} 4:{5} 5:{6}", player.Level, player.Stars, player.Life,
             player.Coins, player.GetKnapTool(3), player.GetKnapTool(4), player.GetKnapTool(5));
-        Console.WriteLine("board (bottom/middle/top as id:colour^hp, ! a hint playing):");
+        Console.WriteLine("board (bottom/middle/top as id:colour^hp, #count of a timed bomb, ! a hint playing):");
         Console.WriteLine("     " + string.Concat(Enumerable.Range(0, data.col).Select(c => c.ToString().PadRight(9))));
         for (int r = 0; r < data.row; r++)
         {
@@ -129,7 +129,7 @@ static class Program
             if (!square.IsHaveItem(layer)) continue;
             Item item = square.ItemsDic[layer];
             bool prompting = item.animator != null && item.animator.CurrentState.StartsWith("prompt");
-            parts.Add(item.ID + (item.Color >= 0 ? ":" + item.Color : "") + (item.HP > 1 ? "^" + item.HP : "") + (prompting ? "!" : ""));
+            parts.Add(item.ID + (item.Color >= 0 ? ":" + item.Color : "") + (item.HP > 1 ? "^" + item.HP : "") + (item.ID == 3 ? "#" + item.OtherValue : "") + (prompting ? "!" : ""));
         }
         return parts.Count == 0 ? "." : string.Join("/", parts);
     }
