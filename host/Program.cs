@@ -97,7 +97,8 @@ static class Program
         {
             if (!panel.gameObject.activeSelf) continue;
             string texts = string.Join(" ", Texts(panel.transform).Where(t => t.Length > 0));
-            panels.Add(panel.name + (texts.Length > 0 ? " \"" + texts + "\"" : ""));
+            string buttons = string.Join(" ", panel.GetComponentsInChildren<Button>().Where(b => b.gameObject.activeInHierarchy).Select(b => b.name));
+            panels.Add(panel.name + (texts.Length > 0 ? " \"" + texts + "\"" : "") + (buttons.Length > 0 ? " [" + buttons + "]" : ""));
         }
         Console.WriteLine("panels: " + (panels.Count == 0 ? "none" : string.Join(", ", panels)));
         PlayerData player = mgr.DM.playerData;

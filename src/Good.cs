@@ -4,5 +4,5 @@
 public class Good : CGood
 {
     public int goodID;
-    public float price;
+    public double price;
 }

@@ -1,7 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// The pause screen: while it is up, game time stands still and the board takes no input.
+/// The pause screen: while it is up, game time stands still and the board takes no input; the
+/// platform may show its interstitial.
 /// </summary>
 public class PausePanelUI : PanelUI
 {
@@ -15,6 +16,7 @@ public class PausePanelUI : PanelUI
     public override void Show()
     {
         base.Show();
+        SDKAgent.CheckShowInterAd(SDKAgent.PAGE_PAUSE);
         Time.timeScale = 0f;
         inputAllowed = m_MGame.LevelSystem.isAllowCheckInput;
         m_MGame.LevelSystem.isAllowCheckInput = false;

@@ -2,7 +2,8 @@ using UnityEngine.UI;
 
 /// <summary>
 /// Offered when the moves or the time run out: the close button gives up the level, the video
-/// button asks for a rewarded video that brings more moves (or seconds) to play on with.
+/// button asks for a rewarded video that brings more moves (or seconds) to play on with, and the
+/// discount button opens the discount package.
 /// </summary>
 public class RevivePanelUI : PanelUI
 {
@@ -11,11 +12,13 @@ public class RevivePanelUI : PanelUI
 
     public Button CloseBtn;
     public Button VideoBtn;
+    public Button DiscountBtn;
 
     void Awake()
     {
         CloseBtn.onClick.AddListener(OnCloseBtnClick);
         VideoBtn.onClick.AddListener(OnVideoBtnClick);
+        DiscountBtn.onClick.AddListener(OnDiscountBtnClick);
     }
 
     public override void Show()
@@ -34,6 +37,12 @@ public class RevivePanelUI : PanelUI
     {
         m_MGame.CurWatchVideoChaneel = VideoChannel.REVIVE;
         SDKAgent.showVideo(SDKAgent.PAGE_MAIN);
+    }
+
+    private void OnDiscountBtnClick()
+    {
+        SDKAgent.trackEvent(SDKAgent.discount_revivepanel_clicked_times);
+        m_MGame.DiscountPackagePanelUI.Show();
     }
 
     public void ShowAddMovesVideoBtn(bool isShow)

@@ -21,6 +21,6 @@ public class ShoppingSystem : IGameSystem
     public float GetGoodPrice(int goodID)
     {
         Good good = GetGood(goodID);
-        return good == null ? 0f : good.price;
+        return good == null ? 0f : (float)good.price;
     }
 }

@@ -3,7 +3,8 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The level is won (bonus time is over): the player's level moves past it, the stars its score
-/// earned against the level's three star scores are added, and the platform hears of it.
+/// earned against the level's three star scores are added, and the platform hears of it and may
+/// show its interstitial.
 /// </summary>
 public class SuccessPanelUI : PanelUI
 {
@@ -16,6 +17,7 @@ public class SuccessPanelUI : PanelUI
         StarText.text = stars.ToString();
         m_MGame.TapToSkipPanelUI.Hide();
         base.Show();
+        SDKAgent.CheckShowInterAd(SDKAgent.PAGE_SUCCESS);
         PlayerData playerData = m_MGame.DM.playerData;
         // Only the first win of the player's newest level moves it on and adds its stars.
         if (playerData.Level == level)

@@ -38,6 +38,7 @@ namespace UnityEngine
         {
             Engine.Post(() =>
             {
+                Output.WriteLine("[android] -> " + objectName + "." + methodName + "(" + message + ")");
                 GameObject target = GameObject.Find(objectName);
                 if (target == null) Debug.LogWarning("UnitySendMessage: no object " + objectName);
                 else target.SendMessage(methodName, message);

@@ -126,6 +126,18 @@ namespace UnityEngine
             return default(T);
         }
 
+        /// <summary>The components of this type on the object and its active descendants.</summary>
+        public T[] GetComponentsInChildren<T>()
+        {
+            var list = new List<T>(GetComponents<T>());
+            for (int i = 0; i < m_Transform.childCount; i++)
+            {
+                GameObject child = m_Transform.GetChild(i).gameObject;
+                if (child.activeSelf) list.AddRange(child.GetComponentsInChildren<T>());
+            }
+            return list.ToArray();
+        }
+
         public void SendMessage(string methodName, object value)
         {
             foreach (Component c in components.ToArray())
