@@ -18,10 +18,7 @@ public class DiscountPackagePanelUI : PanelUI
 
     public void BuyGood()
     {
-        Good good = m_MGame.ShoppingSystem.GetGood(GoodID);
-        SDKAgent.buyChannel = BUY_CHANNEL;
-        SDKAgent.setUMPayMoney(good);
-        SDKAgent.Pay(good);
+        BuyGood(GoodID, BUY_CHANNEL);
     }
 
     public void OnDiscountPayGoodCallBack()

@@ -9,10 +9,7 @@ public class HalloweenPanelUI : PanelUI
 
     public void BuyGood()
     {
-        Good good = m_MGame.ShoppingSystem.GetGood(GoodID);
-        SDKAgent.buyChannel = BUY_CHANNEL;
-        SDKAgent.setUMPayMoney(good);
-        SDKAgent.Pay(good);
+        BuyGood(GoodID, BUY_CHANNEL);
     }
 
     public void OnPayHallGoodCallBack()

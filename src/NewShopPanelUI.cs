@@ -7,10 +7,7 @@ public class NewShopPanelUI : PanelUI
 
     public void BuyGood(int goodID)
     {
-        Good good = m_MGame.ShoppingSystem.GetGood(goodID);
-        SDKAgent.buyChannel = BUY_CHANNEL;
-        SDKAgent.setUMPayMoney(good);
-        SDKAgent.Pay(good);
+        BuyGood(goodID, BUY_CHANNEL);
     }
 
     public void OnShopPayGoodCallBack(int goodID)

@@ -20,4 +20,15 @@ public class PanelUI : MonoBehaviour
     {
         gameObject.SetActive(false);
     }
+
+    /// <summary>
+    /// Asks the platform to pay for a good; the screen of this buy channel gives it once paid.
+    /// </summary>
+    protected void BuyGood(int goodID, int buyChannel)
+    {
+        Good good = m_MGame.ShoppingSystem.GetGood(goodID);
+        SDKAgent.buyChannel = buyChannel;
+        SDKAgent.setUMPayMoney(good);
+        SDKAgent.Pay(good);
+    }
 }

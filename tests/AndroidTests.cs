@@ -7,15 +7,6 @@ using Xunit;
 /// </summary>
 public class AndroidTests
 {
-    static string Calls(System.Action run)
-    {
-        var calls = new StringWriter();
-        AndroidJavaClass.Output = calls;
-        try { run(); }
-        finally { AndroidJavaClass.Output = System.Console.Out; }
-        return calls.ToString();
-    }
-
     static void Send(int id, int intValue, string stringValue)
     {
         AndroidJavaClass.UnitySendMessage("SDKMsgHandle", "OnSDKMessage",
@@ -27,7 +18,7 @@ public class AndroidTests
     public void CallsOutReachUnityCallWithTheirIdsAndJson()
     {
         MatchGameSubSystemMgr mgr = TestGame.Start();
-        string calls = Calls(() =>
+        string calls = TestGame.Calls(() =>
         {
             mgr.DM.playerData.Level = 2;
             SDKAgent.trackVideoEvent();
@@ -55,7 +46,7 @@ public class AndroidTests
     {
         MatchGameSubSystemMgr mgr = TestGame.Start();
         mgr.DiscountPackagePanelUI.Show();
-        string calls = Calls(() =>
+        string calls = TestGame.Calls(() =>
         {
             mgr.DiscountPackagePanelUI.BuyBtn.onClick.Invoke();
             TestGame.Wait(0.1f);
@@ -112,7 +103,7 @@ public class AndroidTests
         Assert.False(mgr.RevivePanelUI.VideoBtn.gameObject.activeSelf);
         Assert.True(mgr.LifeShopPanelUI.VideoBtn.gameObject.activeSelf);
 
-        string calls = Calls(() => Send(44, 1, SDKAgent.PAGE_SUCCESS));
+        string calls = TestGame.Calls(() => Send(44, 1, SDKAgent.PAGE_SUCCESS));
         Assert.Contains("UnityCall(15)", calls);
     }
 
@@ -129,15 +120,15 @@ public class AndroidTests
         Assert.True(TestGame.Level.isAllowCheckInput);
 
         mgr.curSceneName = "Game_MainMenu";
-        Assert.Contains("UnityCall(45, {\"ID\":0,\"intValue\":0,\"stringValue\":\"Game_MainMenu\"})", Calls(() => Send(45, 0, "")));
+        Assert.Contains("UnityCall(45, {\"ID\":0,\"intValue\":0,\"stringValue\":\"Game_MainMenu\"})", TestGame.Calls(() => Send(45, 0, "")));
     }
 
     [Fact]
     public void CrossPromotionIsAnsweredOnlyForAVipPlayer()
     {
         MatchGameSubSystemMgr mgr = TestGame.Start();
-        Assert.DoesNotContain("UnityCall(46", Calls(() => Send(46, 0, "")));
+        Assert.DoesNotContain("UnityCall(46", TestGame.Calls(() => Send(46, 0, "")));
         mgr.DM.playerData.VIP = 1;
-        Assert.Contains("UnityCall(46, {\"ID\":0,\"intValue\":1,\"stringValue\":\"\"})", Calls(() => Send(46, 0, "")));
+        Assert.Contains("UnityCall(46, {\"ID\":0,\"intValue\":1,\"stringValue\":\"\"})", TestGame.Calls(() => Send(46, 0, "")));
     }
 }

@@ -8,15 +8,6 @@ using Xunit;
 /// </summary>
 public class EndTests
 {
-    static string Calls(System.Action run)
-    {
-        var calls = new StringWriter();
-        AndroidJavaClass.Output = calls;
-        run();
-        AndroidJavaClass.Output = System.Console.Out;
-        return calls.ToString();
-    }
-
     static void WinLevelFive()
     {
         TestGame.Drag(3, 2, 4, 2);
@@ -40,7 +31,7 @@ public class EndTests
     public void WinTurnsMovesLeftIntoToolsThenRecordsTheWin()
     {
         MatchGameSubSystemMgr mgr = TestGame.Start(level: 5);
-        string calls = Calls(() =>
+        string calls = TestGame.Calls(() =>
         {
             WinLevelFive();
             Assert.True(TestGame.Wait(3f, () => Showing(mgr.TapToSkipPanelUI)));
@@ -105,7 +96,7 @@ public class EndTests
     public void GivingUpShowsTheFailScreenAndCostsALife()
     {
         MatchGameSubSystemMgr mgr = TestGame.Start(level: 7);
-        string calls = Calls(() =>
+        string calls = TestGame.Calls(() =>
         {
             LoseLevelSeven(mgr);
             mgr.RevivePanelUI.CloseBtn.onClick.Invoke();
@@ -121,7 +112,7 @@ public class EndTests
     {
         MatchGameSubSystemMgr mgr = TestGame.Start(level: 7);
         LoseLevelSeven(mgr);
-        string calls = Calls(() =>
+        string calls = TestGame.Calls(() =>
         {
             mgr.RevivePanelUI.VideoBtn.onClick.Invoke();
             AndroidJavaClass.UnitySendMessage("SDKMsgHandle", "OnSDKMessage", "{\"ID\":20,\"intValue\":20,\"stringValue\":\"video\"}");

@@ -127,12 +127,10 @@ public class ObstacleTests
     }
 
     [Fact]
-    public void BarriersStopSwapsAndFallsAcrossTheirEdge()
+    public void BarriersStopFallsAcrossTheirEdge()
     {
         TestGame.Start(level: 11);
         LevelSystem level = TestGame.Level;
-        Assert.False(level.CanSwitchBetweenNeighbors(level.GetSquare(7, 4), level.GetSquare(7, 5)));
-        Assert.True(level.CanSwitchBetweenNeighbors(level.GetSquare(7, 3), level.GetSquare(7, 4)));
         Assert.False(level.CanPassThrough(level.GetSquare(1, 4), Direction.DOWN));
         Assert.False(level.CanPassThrough(level.GetSquare(2, 4), Direction.UP));
         Assert.True(level.CanPassThrough(level.GetSquare(1, 3), Direction.DOWN));

@@ -11,10 +11,8 @@ public class StartTests
     [Fact]
     public void StartPlaysThePlayersLevelWithEverySystemUp()
     {
-        var calls = new StringWriter();
-        AndroidJavaClass.Output = calls;
-        MatchGameSubSystemMgr mgr = TestGame.Start();
-        AndroidJavaClass.Output = System.Console.Out;
+        MatchGameSubSystemMgr mgr = null;
+        string calls = TestGame.Calls(() => mgr = TestGame.Start());
 
         Assert.NotNull(GameLoop.Instance);
         Assert.All(new object[] { mgr.TimeSystem, mgr.GameEventSystem, mgr.DM, mgr.DM.playerData, mgr.AchievementSystem, mgr.ActivitySystem,
@@ -25,7 +23,7 @@ public class StartTests
         Assert.True(mgr.FirstStartCompletted);
         Assert.Equal(GameState.Playing, TestGame.Level.GameState);
         Assert.True(TestGame.Level.isAllowCheckInput);
-        Assert.Contains("UnityCall(28, {\"ID\":0,\"intValue\":1,\"stringValue\":\"\"})", calls.ToString());
+        Assert.Contains("UnityCall(28, {\"ID\":0,\"intValue\":1,\"stringValue\":\"\"})", calls);
     }
 
     [Fact]

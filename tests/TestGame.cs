@@ -56,6 +56,18 @@ static class TestGame
         return until != null && until();
     }
 
+    /// <summary>
+    /// What the run printed as calls to the Android side.
+    /// </summary>
+    public static string Calls(Action run)
+    {
+        var calls = new StringWriter();
+        AndroidJavaClass.Output = calls;
+        try { run(); }
+        finally { AndroidJavaClass.Output = Console.Out; }
+        return calls.ToString();
+    }
+
     public static Item Piece(int row, int col) { return Level.GetSquare(row, col).ItemsDic[2]; }
 
     /// <summary>

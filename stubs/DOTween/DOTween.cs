@@ -14,7 +14,7 @@ namespace DG.Tweening
     public delegate T DOGetter<out T>();
     public delegate void DOSetter<in T>(T value);
 
-    public enum Ease { Unset, Linear, InQuad, OutQuad, InOutQuad, InCubic, OutCubic, InOutCubic, OutBack }
+    public enum Ease { Unset, Linear, InQuad, OutQuad, InOutQuad, InCubic, OutBack }
 
     public abstract class Tween
     {
@@ -25,8 +25,6 @@ namespace DG.Tweening
         internal TweenCallback onStart, onUpdate, onComplete;
         internal UnityEngine.Object target;
         internal bool started, completed, killed, nested;
-
-        public bool IsActive() { return !killed && !completed; }
 
         public void Kill(bool complete = false)
         {
@@ -93,8 +91,6 @@ namespace DG.Tweening
                 case Ease.InQuad: return t * t;
                 case Ease.InOutQuad: return t < 0.5f ? 2f * t * t : 1f - (float)Math.Pow(-2f * t + 2f, 2) / 2f;
                 case Ease.InCubic: return t * t * t;
-                case Ease.OutCubic: return 1f - (float)Math.Pow(1f - t, 3);
-                case Ease.InOutCubic: return t < 0.5f ? 4f * t * t * t : 1f - (float)Math.Pow(-2f * t + 2f, 3) / 2f;
                 case Ease.OutBack:
                     const float c1 = 1.70158f, c3 = c1 + 1f;
                     return 1f + c3 * (float)Math.Pow(t - 1f, 3) + c1 * (float)Math.Pow(t - 1f, 2);
@@ -255,8 +251,6 @@ namespace DG.Tweening
         {
             return Move(tr, duration, () => tr.localScale, v => tr.localScale = v, (from, p) => Vector3.LerpUnclamped(from, endValue, p));
         }
-
-        public static Tweener DOScale(this Transform tr, float endValue, float duration) { return tr.DOScale(Vector3.one * endValue, duration); }
 
         public static Tweener DOFade(this SpriteRenderer r, float endValue, float duration)
         {

@@ -8,7 +8,7 @@ namespace Facebook.Unity
     public delegate void InitDelegate();
     public delegate void FacebookDelegate<T>(T result) where T : IResult;
 
-    public enum HttpMethod { GET, POST, DELETE }
+    public enum HttpMethod { GET }
 
     public interface IResult
     {
@@ -57,7 +57,7 @@ namespace Facebook.Unity
             callback?.Invoke(new Result("{\"request\":\"" + requests + "\",\"message\":\"" + message + "\"}"));
         }
 
-        public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)
+        public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null)
         {
             callback?.Invoke(new Result("{\"data\":[]}"));
         }

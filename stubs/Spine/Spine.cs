@@ -38,12 +38,6 @@ namespace Spine
             return entry;
         }
 
-        public TrackEntry GetCurrent(int trackIndex)
-        {
-            tracks.TryGetValue(trackIndex, out TrackEntry e);
-            return e;
-        }
-
         internal void Update(float dt)
         {
             foreach (TrackEntry e in new System.Collections.Generic.List<TrackEntry>(tracks.Values))

@@ -28,8 +28,6 @@ namespace UnityEngine
 
         public T[] GetComponents<T>() { return m_GameObject.GetComponents<T>(); }
 
-        public T GetComponentInChildren<T>() { return m_GameObject.GetComponentInChildren<T>(); }
-
         public T[] GetComponentsInChildren<T>() { return m_GameObject.GetComponentsInChildren<T>(); }
 
         public void SendMessage(string methodName, object value) { m_GameObject.SendMessage(methodName, value); }

@@ -8,11 +8,9 @@ namespace UnityEngine
 {
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
-            return new Sprite { texture = texture, name = texture == null ? "sprite" : texture.name };
+            return new Sprite { name = texture == null ? "sprite" : texture.name };
         }
     }
 
@@ -135,7 +133,7 @@ namespace UnityEngine
 
     public class BoxCollider2D : Collider2D
     {
-        public Vector2 size = Vector2.one;
+        public Vector2 size = new Vector2(1, 1);
         public Vector2 offset = Vector2.zero;
 
         internal override bool OverlapPoint(Vector2 p)
@@ -192,8 +190,6 @@ namespace UnityEngine
 
         public void SetBool(string name, bool value) { bools[name] = value; }
 
-        public bool GetBool(string name) { return bools.TryGetValue(name, out bool v) && v; }
-
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo { time = stateTime }; }
 
         internal override void OnEnabledChanged()
@@ -213,7 +209,6 @@ namespace UnityEngine
         float playedTime;
 
         public float duration = 1f;
-        public bool loop;
 
         public bool isPlaying { get; private set; }
 
@@ -224,13 +219,11 @@ namespace UnityEngine
             Engine.StartTicking(this);
         }
 
-        public void Stop() { isPlaying = false; }
-
         void ITick.Tick(float dt)
         {
             if (!isPlaying || !gameObject.activeInHierarchy) return;
             playedTime += dt;
-            if (!loop && playedTime >= duration) isPlaying = false;
+            if (playedTime >= duration) isPlaying = false;
         }
     }
 

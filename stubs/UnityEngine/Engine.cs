@@ -1,6 +1,6 @@
 // Stand-in for the Unity player loop (Unity is not rebuilt here). Engine is this stand-in's own
 // entry point, not a Unity type: a host calls Engine.Step once a frame with a fixed frame time and
-// sets the pointer and keys; Time, Input, Screen and Debug read what it keeps.
+// sets the pointer; Time, Input, Screen and Debug read what it keeps.
 using System;
 using System.Collections.Generic;
 
@@ -16,7 +16,7 @@ namespace UnityEngine
         static readonly List<GameObject> roots = new List<GameObject>();
         static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         static readonly List<ITick> ticking = new List<ITick>();
-        static readonly List<KeyValuePair<Object, float>> pendingDestroy = new List<KeyValuePair<Object, float>>();
+        static readonly List<Object> pendingDestroy = new List<Object>();
         static readonly Queue<Action> pendingCalls = new Queue<Action>();
 
         /// <summary>Empties the scene and starts the clock, input and PlayerPrefs anew (a fresh player).</summary>
@@ -100,18 +100,15 @@ namespace UnityEngine
 
         internal static void StopTicking(ITick t) { ticking.Remove(t); }
 
-        internal static void ScheduleDestroy(Object obj, float delay)
-        {
-            pendingDestroy.Add(new KeyValuePair<Object, float>(obj, Time.time + delay));
-        }
+        /// <summary>Destroyed objects go at the end of the frame, as in Unity.</summary>
+        internal static void ScheduleDestroy(Object obj) { pendingDestroy.Add(obj); }
 
         static void ProcessDestroys()
         {
-            for (int i = 0; i < pendingDestroy.Count; i++)
+            while (pendingDestroy.Count > 0)
             {
-                if (pendingDestroy[i].Value > Time.time) continue;
-                Object o = pendingDestroy[i].Key;
-                pendingDestroy.RemoveAt(i--);
+                Object o = pendingDestroy[0];
+                pendingDestroy.RemoveAt(0);
                 DestroyNow(o);
             }
         }
@@ -166,8 +163,6 @@ namespace UnityEngine
             Input.pressed = pressed;
         }
 
-        /// <summary>The key counts as pressed down during the next frame.</summary>
-        public static void PressKey(KeyCode key) { Input.keysDown.Add(key); }
     }
 
     /// <summary>Game time: it runs at timeScale (0 pauses it); the unscaled frame time goes on.</summary>
@@ -190,33 +185,25 @@ namespace UnityEngine
         }
     }
 
-    public enum KeyCode { None = 0, Escape = 27, A = 97 }
+    public enum KeyCode { None = 0, A = 97 }
 
     public static class Input
     {
         internal static bool pressed;
         static bool pressedBefore;
-        static bool down, up;
-        internal static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
-        static readonly HashSet<KeyCode> frameKeys = new HashSet<KeyCode>();
+        static bool down;
 
         public static Vector3 mousePosition { get; internal set; }
 
         internal static void Reset()
         {
-            pressed = pressedBefore = down = up = false;
-            keysDown.Clear();
-            frameKeys.Clear();
+            pressed = pressedBefore = down = false;
             mousePosition = Vector3.zero;
         }
 
         internal static void BeginFrame()
         {
             down = pressed && !pressedBefore;
-            up = !pressed && pressedBefore;
-            frameKeys.Clear();
-            frameKeys.UnionWith(keysDown);
-            keysDown.Clear();
         }
 
         internal static void EndFrame() { pressedBefore = pressed; }
@@ -225,9 +212,8 @@ namespace UnityEngine
 
         public static bool GetMouseButton(int button) { return button == 0 && pressed; }
 
-        public static bool GetMouseButtonUp(int button) { return button == 0 && up; }
-
-        public static bool GetKeyDown(KeyCode key) { return frameKeys.Contains(key); }
+        /// <summary>The device has no keyboard (its back key comes as a platform message).</summary>
+        public static bool GetKeyDown(KeyCode key) { return false; }
     }
 
     public static class Screen

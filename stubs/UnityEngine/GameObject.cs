@@ -112,20 +112,6 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public T GetComponentInChildren<T>()
-        {
-            T own = GetComponent<T>();
-            if (own != null) return own;
-            for (int i = 0; i < m_Transform.childCount; i++)
-            {
-                GameObject child = m_Transform.GetChild(i).gameObject;
-                if (!child.activeSelf) continue;
-                T found = child.GetComponentInChildren<T>();
-                if (found != null) return found;
-            }
-            return default(T);
-        }
-
         /// <summary>The components of this type on the object and its active descendants.</summary>
         public T[] GetComponentsInChildren<T>()
         {

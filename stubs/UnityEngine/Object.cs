@@ -41,14 +41,6 @@ namespace UnityEngine
             return (T)Instantiate((Object)original);
         }
 
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            T clone = Instantiate(original);
-            GameObject go = clone is GameObject g ? g : (clone as Component).gameObject;
-            go.transform.SetParent(parent, false);
-            return clone;
-        }
-
         public static Object Instantiate(Object original)
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
@@ -60,25 +52,9 @@ namespace UnityEngine
             return copy;
         }
 
-        public static void Destroy(Object obj) { if (!ReferenceEquals(obj, null)) Engine.ScheduleDestroy(obj, 0f); }
-
-        public static void Destroy(Object obj, float t) { if (!ReferenceEquals(obj, null)) Engine.ScheduleDestroy(obj, t); }
-
-        public static void DestroyImmediate(Object obj) { Engine.DestroyNow(obj); }
+        public static void Destroy(Object obj) { if (!ReferenceEquals(obj, null)) Engine.ScheduleDestroy(obj); }
 
         public static void DontDestroyOnLoad(Object target) { }
-
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            foreach (GameObject go in Engine.AllSceneObjects())
-            {
-                if (!go.activeInHierarchy) continue;
-                if (typeof(GameObject) == typeof(T)) return go as T;
-                T c = go.GetComponent<T>();
-                if (c != null) return c;
-            }
-            return null;
-        }
     }
 
     /// <summary>Copies GameObjects the way Instantiate does: a fresh object per component, its

@@ -26,8 +26,6 @@ namespace UnityEngine
 
         public IEnumerator GetEnumerator() { return m_Children.ToArray().GetEnumerator(); }
 
-        public Transform root { get { return m_Parent == null ? this : m_Parent.root; } }
-
         public void SetParent(Transform p) { SetParent(p, true); }
 
         public void SetParent(Transform p, bool worldPositionStays)
