@@ -116,7 +116,7 @@ static class Program
 
     static IEnumerable<string> Texts(Transform t)
     {
-        foreach (Text text in t.GetComponents<Text>()) if (t.gameObject.activeInHierarchy) yield return text.text;
+        foreach (Text text in t.gameObject.GetComponents<Text>()) if (t.gameObject.activeInHierarchy) yield return text.text;
         for (int i = 0; i < t.childCount; i++)
             foreach (string s in Texts(t.GetChild(i))) yield return s;
     }

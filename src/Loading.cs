@@ -17,11 +17,6 @@ public class Loading : MonoBehaviour
 
     public float Progress { get; private set; }
 
-    public bool IsDone
-    {
-        get { return Progress >= 1f; }
-    }
-
     public void LoadAsset(MatchGameSubSystemMgr mGame)
     {
         Progress = 0f;

@@ -10,11 +10,6 @@ public class WaterWaveEffect : MonoBehaviour
     public Vector3 WaveCenter { get; private set; }
     public float WaveTime { get; private set; }
 
-    public bool IsWaving
-    {
-        get { return WaveTime > 0f; }
-    }
-
     public void SetWaterWaveEffect(Vector3 pos)
     {
         WaveCenter = pos;

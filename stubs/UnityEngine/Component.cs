@@ -20,17 +20,9 @@ namespace UnityEngine
 
         public override string name { get { return m_GameObject.name; } set { m_GameObject.name = value; } }
 
-        public string tag { get { return m_GameObject.tag; } set { m_GameObject.tag = value; } }
-
         public T GetComponent<T>() { return m_GameObject.GetComponent<T>(); }
 
-        public Component GetComponent(Type type) { return m_GameObject.GetComponent(type); }
-
-        public T[] GetComponents<T>() { return m_GameObject.GetComponents<T>(); }
-
         public T[] GetComponentsInChildren<T>() { return m_GameObject.GetComponentsInChildren<T>(); }
-
-        public void SendMessage(string methodName, object value) { m_GameObject.SendMessage(methodName, value); }
     }
 
     public class Behaviour : Component

@@ -44,12 +44,7 @@ namespace UnityEngine
         public static Object Instantiate(Object original)
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
-            if (original is GameObject go) return Cloner.CloneGameObject(go);
-            if (original is Component c) return Cloner.CloneGameObject(c.gameObject).GetComponent(c.GetType());
-            Object copy = (Object)Activator.CreateInstance(original.GetType());
-            Cloner.CopyFields(original, copy, null);
-            copy.name = original.name + "(Clone)";
-            return copy;
+            return Cloner.CloneGameObject((GameObject)original);
         }
 
         public static void Destroy(Object obj) { if (!ReferenceEquals(obj, null)) Engine.ScheduleDestroy(obj); }
