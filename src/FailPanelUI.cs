@@ -9,6 +9,9 @@ public class FailPanelUI : PanelUI
         base.Show();
         SDKAgent.CheckShowInterAd(SDKAgent.PAGE_FAIL);
         SDKAgent.FailLevel(m_MGame.curPlayingLevel);
-        m_MGame.DM.playerData.Life -= 1;
+        if (m_MGame.DM.playerData.Life > 0)
+        {
+            m_MGame.DM.playerData.Life -= 1;
+        }
     }
 }

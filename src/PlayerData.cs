@@ -1030,7 +1030,7 @@ public class PlayerData
 		}
 		// Worked example, taking LifeAddTime as 1800 purely for illustration. If now is 4000 s
 		// past NextLifeAddingTimeStamp, then num2 = 2 and num3 = 400. With life 1, Life++ gives 2,
-		// then Life += 2 gives 4, and a 400 s timer is created.
+		// then Life += 2 gives 4, and the next life is due in 1400 s.
 		double num = timeStamp - NextLifeAddingTimeStamp;
 		// The casts truncate the elapsed double to whole seconds before the integer division and
 		// remainder.
@@ -1043,6 +1043,8 @@ public class PlayerData
 			return;
 		}
 		Life++;
+		num = MatchGameSubSystemMgr.Instance.TimeSystem.LifeAddTime - num3;
+		NextLifeAddingTimeStamp = timeStamp + num;
 		if (num2 <= 0)
 		{
 			if (IsInfiniteLifeState())
@@ -1062,7 +1064,7 @@ public class PlayerData
 			Life += num2;
 			if (IsInfiniteLifeState())
 			{
-				lifeTimer = MatchGameSubSystemMgr.Instance.TimeSystem.CreateTimer(num3, AddLife, true, null, (GameEvent)null);
+				lifeTimer = MatchGameSubSystemMgr.Instance.TimeSystem.CreateTimer(num, AddLife, true, null, (GameEvent)null);
 				return;
 			}
 			GameEvent gameEvent4 = new GameEvent();
@@ -1070,7 +1072,7 @@ public class PlayerData
 			IntEventData intEventData4 = new IntEventData();
 			intEventData4.numVal = 0;
 			gameEvent4.eventData = intEventData4;
-			lifeTimer = MatchGameSubSystemMgr.Instance.TimeSystem.CreateTimer(num3, AddLife, true, MatchGameSubSystemMgr.Instance.NotifyGameEvent, gameEvent4);
+			lifeTimer = MatchGameSubSystemMgr.Instance.TimeSystem.CreateTimer(num, AddLife, true, MatchGameSubSystemMgr.Instance.NotifyGameEvent, gameEvent4);
 		}
 		else
 		{
@@ -1094,6 +1096,7 @@ public class PlayerData
 		{
 			lifeTimer.Remove();
 		}
+		NextLifeAddingTimeStamp = MatchGameSubSystemMgr.Instance.TimeSystem.GetTimeStamp(DateTime.Now) + (double)MatchGameSubSystemMgr.Instance.TimeSystem.LifeAddTime;
 		if (IsInfiniteLifeState())
 		{
 			lifeTimer = MatchGameSubSystemMgr.Instance.TimeSystem.CreateTimer(MatchGameSubSystemMgr.Instance.TimeSystem.LifeAddTime, AddLife, true, null, (GameEvent)null);

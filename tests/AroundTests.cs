@@ -36,6 +36,33 @@ public class AroundTests
 
         mgr = TestGame.Start(prefs);
         Assert.Equal(4, mgr.DM.playerData.Life);
+        // Half a refill is left over: the next life is due in the other half.
+        Assert.InRange(mgr.DM.playerData.NextLifeAddingTimeStamp - Now, 0.5 * mgr.TimeSystem.LifeAddTime - 2, 0.5 * mgr.TimeSystem.LifeAddTime);
+        PlayerPrefs.Save();
+
+        mgr = TestGame.Start(prefs);
+        Assert.Equal(4, mgr.DM.playerData.Life);
+        System.IO.File.Delete(prefs);
+    }
+
+    [Fact]
+    public void LosingWithNoLifeLeftLeavesNone()
+    {
+        string prefs = TestGame.NewPrefsFile();
+        MatchGameSubSystemMgr mgr = TestGame.Start(prefs);
+        PlayerPrefs.SetInt("Life", 0);
+        PlayerPrefs.SetString("NextLifeAddingTimeStamp", (Now + 100).ToString());
+        PlayerPrefs.Save();
+
+        mgr = TestGame.Start(prefs, level: 7);
+        TestGame.Drag(4, 1, 5, 1);
+        Assert.True(TestGame.Wait(8f, () => mgr.RevivePanelUI.gameObject.activeSelf));
+        mgr.RevivePanelUI.CloseBtn.onClick.Invoke();
+        Assert.Equal(0, mgr.DM.playerData.Life);
+        PlayerPrefs.Save();
+
+        mgr = TestGame.Start(prefs);
+        Assert.Equal(0, mgr.DM.playerData.Life);
         System.IO.File.Delete(prefs);
     }
 
