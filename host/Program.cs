@@ -85,6 +85,7 @@ static class Program
         LevelSystem level = mgr.LevelSystem;
         LevelData data = mgr.DM.curLevelData;
         MainPanelUI hud = mgr.MainPanelUI;
+        if (data == null) { Console.WriteLine("level {0} has no level file", mgr.curPlayingLevel); return; }
         Console.WriteLine("level {0}  state {1}  input {2}  score {3}  {4} {5}", mgr.curPlayingLevel, level.GameState,
             level.isAllowCheckInput ? "allowed" : "off", hud.ScoreText.text, data.moves != 0 ? "moves" : "time", hud.MoveText.text);
         Console.WriteLine("targets: " + string.Join(", ", level.targetNumDic.Select(t =>

@@ -74,12 +74,17 @@ public class GameLoop : MonoBehaviour
     }
 
     /// <summary>
-    /// Plays the player's current level.
+    /// Plays the player's current level; a level without a file is logged and not played.
     /// </summary>
     void Start()
     {
         m_MGame.curPlayingLevel = m_MGame.DM.playerData.Level;
         new LevelDataReader().LoadLevelData(m_MGame.curPlayingLevel, ref m_MGame.DM.curLevelData);
+        if (m_MGame.DM.curLevelData == null)
+        {
+            Debug.LogError("Level " + m_MGame.curPlayingLevel + " has no level file");
+            return;
+        }
         m_MGame.curSceneName = "Game_Battle";
         SDKAgent.StartLevel(m_MGame.curPlayingLevel);
         m_MGame.LevelSystem = new LevelSystem(m_MGame);

@@ -844,7 +844,7 @@ public class LevelDataReader
 		{
 			result = true;
 		}
-		if (curLevelData.pieLayerArr != null && (curLevelData.toolLayerArr[row, col] == "p" || (col >= 1 && curLevelData.toolLayerArr[row, col - 1] == "p") || (row >= 1 && curLevelData.toolLayerArr[row - 1, col] == "p") || (row >= 1 && col >= 1 && curLevelData.toolLayerArr[row - 1, col - 1] == "p")))
+		if (curLevelData.pieLayerArr != null && (curLevelData.pieLayerArr[row, col] == "p" || (col >= 1 && curLevelData.pieLayerArr[row, col - 1] == "p") || (row >= 1 && curLevelData.pieLayerArr[row - 1, col] == "p") || (row >= 1 && col >= 1 && curLevelData.pieLayerArr[row - 1, col - 1] == "p")))
 		{
 			result = true;
 		}

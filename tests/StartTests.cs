@@ -27,6 +27,24 @@ public class StartTests
     }
 
     [Fact]
+    public void LevelWithoutAFileIsLoggedAndNotPlayed()
+    {
+        Engine.Reset();
+        var log = new StringWriter();
+        UnityEngine.Debug.Output = log;
+        PlayerPrefs.SetInt("Level", 999);
+        string calls = TestGame.Calls(() =>
+        {
+            new GameObject("GameLoop").AddComponent<GameLoop>();
+            TestGame.Wait(0.1f);
+        });
+
+        Assert.Null(TestGame.Mgr.LevelSystem);
+        Assert.Contains("Level 999 has no level file", log.ToString());
+        Assert.DoesNotContain("UnityCall(28,", calls);
+    }
+
+    [Fact]
     public void LevelFileGivesSizesLimitsAndTargets()
     {
         Engine.Reset();
@@ -66,6 +84,17 @@ public class StartTests
         Assert.Equal(3, data.targetList.Find(t => t.itemID == 5).itemCount);
         Assert.Equal(3, data.targetList.Find(t => t.itemID == 8).itemCount);
         Assert.Equal(0, data.scoreTarget);
+    }
+
+    [Fact]
+    public void StonesUnderAPieAreNotCounted()
+    {
+        Engine.Reset();
+        LevelData data = null;
+        new LevelDataReader().LoadLevelData(902, ref data);
+
+        // Five stones, four of them on the pie's cells; the file has no [tool] layer.
+        Assert.Equal(1, data.targetList.Find(t => t.itemID == 5).itemCount);
     }
 
     [Fact]
