@@ -197,6 +197,9 @@ namespace UnityEngine
             if (enabled) { stateTime = 0f; Engine.StartTicking(this); }
         }
 
+        /// <summary>As Unity does when the object is deactivated (keepAnimatorStateOnDisable off).</summary>
+        internal void ReturnToDefaultState() { CurrentState = "Idle"; stateTime = 0f; }
+
         void ITick.Tick(float dt)
         {
             if (enabled && gameObject.activeInHierarchy) stateTime += dt;

@@ -55,8 +55,8 @@ namespace UnityEngine
 
         internal void SetActiveSilently(bool value) { m_Active = value; }
 
-        /// <summary>Sends Awake/OnEnable (or OnDisable and stops coroutines) through the subtree
-        /// whose own flags are on.</summary>
+        /// <summary>Sends Awake/OnEnable (or OnDisable and stops coroutines, and Animators go back
+        /// to their default state) through the subtree whose own flags are on.</summary>
         internal void ActivationChanged(bool active, bool root = false)
         {
             if (!m_Active && !root) return;
@@ -67,6 +67,7 @@ namespace UnityEngine
                     if (active) mb.OnBecameActive();
                     else mb.OnBecameInactive();
                 }
+                else if (c is Animator animator && !active) animator.ReturnToDefaultState();
             }
             for (int i = 0; i < m_Transform.childCount; i++) m_Transform.GetChild(i).gameObject.ActivationChanged(active);
         }
