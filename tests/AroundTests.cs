@@ -49,12 +49,12 @@ public class AroundTests
     public void LosingWithNoLifeLeftLeavesNone()
     {
         string prefs = TestGame.NewPrefsFile();
-        MatchGameSubSystemMgr mgr = TestGame.Start(prefs);
+        TestGame.Start(prefs);
         PlayerPrefs.SetInt("Life", 0);
         PlayerPrefs.SetString("NextLifeAddingTimeStamp", (Now + 100).ToString());
         PlayerPrefs.Save();
 
-        mgr = TestGame.Start(prefs, level: 7);
+        MatchGameSubSystemMgr mgr = TestGame.Start(prefs, level: 7);
         TestGame.Drag(4, 1, 5, 1);
         Assert.True(TestGame.Wait(8f, () => mgr.RevivePanelUI.gameObject.activeSelf));
         mgr.RevivePanelUI.CloseBtn.onClick.Invoke();
