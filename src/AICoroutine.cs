@@ -16,6 +16,8 @@ public class AICoroutine : MonoBehaviour
     /// </summary>
     List<Square> nextMoveSquares;
     Timer LoopTimer;
+    // The scan that runs now, kept so that a stop ends it wherever it waits.
+    Coroutine checkCoroutine;
 
     #region 查找可消除的方块
     /// <summary>
@@ -1165,13 +1167,15 @@ public class AICoroutine : MonoBehaviour
                 MatchGameSubSystemMgr.Instance.LevelSystem.SwitchWithSquare(match1, Match1);
                 MatchGameSubSystemMgr.Instance.LevelSystem.SwitchWithSquare(match2, Match2);
                 MatchGameSubSystemMgr.Instance.LevelSystem.SwitchWithSquare(n, moveThis);
+                EmptySquares.RemoveAll(s => s == moveHere || s == Match1 || s == Match2 || s == moveThis);
 
                 // Only the remaining plain pieces are shuffled, so the four pinned squares keep
                 // the guaranteed move.
                 RandomSwitch(EmptySquares);
                 // The shuffle repeats until no ready-made line of three exists in any direction,
-                // so the new layout does not clear itself before the player acts.
-                while (MatchGameSubSystemMgr.Instance.LevelSystem.GetAllMatch(FindDir.All, 3).Count > 0)
+                // so the new layout does not clear itself before the player acts. Pieces that are
+                // not shuffled may hold a line whatever the shuffle does, so the tries are bounded.
+                for (int tries = 0; tries < 100 && MatchGameSubSystemMgr.Instance.LevelSystem.GetAllMatch(FindDir.All, 3).Count > 0; tries++)
                 {
                     RandomSwitch(EmptySquares);
                 }
@@ -1399,7 +1403,7 @@ public class AICoroutine : MonoBehaviour
 
     public void ProcessCheckPossibleCombines()
     {
-        StartCoroutine(CheckPossibleCombines2());
+        checkCoroutine = StartCoroutine(CheckPossibleCombines2());
     }
 
     public void StopCheckPossibleCombinesCoroutine()
@@ -1409,7 +1413,8 @@ public class AICoroutine : MonoBehaviour
         StopTips();
         if (nextMoveSquares != null)
             nextMoveSquares.Clear();
-        StopCoroutine(CheckPossibleCombines2());
+        if (checkCoroutine != null)
+            StopCoroutine(checkCoroutine);
     }
 
     /// <summary>

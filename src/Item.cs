@@ -177,7 +177,7 @@ public class Item : MonoBehaviour {
 
     public bool IsNewGen {
         get { return isNewGen; }
-        set { isNewGen = true; }
+        set { isNewGen = value; }
     }
 
     public Vector3 Impuls {
@@ -302,7 +302,7 @@ public class Item : MonoBehaviour {
             // The HP is capped at ItemData.Life, and zero or negative HP becomes 1. This means an
             // obstacle always starts with at least one layer and a valid sprite index.
             if (itemInfo.HP <= ItemData.Life) {
-                HP = itemInfo.HP;
+                HP = itemInfo.HP > 0 ? itemInfo.HP : 1;
             } else {
                 Debug.LogError("障碍物层数没有这么大的：" + hp + " 使用默认的层数1");
                 HP = 1;
@@ -711,8 +711,8 @@ public class Item : MonoBehaviour {
         float d = 0.06f;
         int totalStep = 1;
 
-        // firstStep and totalStep are both 1, so every hop takes 0.11 s and starts at 0.17 s, and
-        // all hops overlap in time.
+        // totalStep is 1 and firstStep counts the hops from 1, so every hop takes 0.11 s, the
+        // first starts at 0.17 s and each next one where the one before ends.
         int firstStep = 1;
 
 
@@ -815,6 +815,7 @@ public class Item : MonoBehaviour {
             
             tweenSeq.Insert(insertTime, t);
             t.SetEase(Ease.Linear);
+            firstStep++;
         }
 
         tweenSeq.AppendCallback(OnClimbFinished);

@@ -630,9 +630,8 @@ public class LevelDataReader
 	private bool IsNeighbor(RoadPoint road1, RoadPoint road2)
 	{
 		bool result = false;
-		// This is true when either the row or the column differs by exactly one. The other axis is
-		// not compared.
-		if (Mathf.Abs(road1.row - road2.row) == 1 || Mathf.Abs(road1.col - road2.col) == 1)
+		// This is true when the row or the column differs by exactly one and the other is the same.
+		if (Mathf.Abs(road1.row - road2.row) + Mathf.Abs(road1.col - road2.col) == 1)
 		{
 			result = true;
 		}

@@ -350,7 +350,7 @@ public partial class LevelSystem : IGameSystem
                         else
                         {
                             // 消除物生成层
-                            string symbol = string.Empty;
+                            string symbol = "-1";
                             if (m_MGame.DM.curLevelData.symbolLayerArr != null)
                             {
                                 symbol = m_MGame.DM.curLevelData.symbolLayerArr[row, col];
@@ -361,7 +361,7 @@ public partial class LevelSystem : IGameSystem
                             }
                             else
                             {
-                                GenItemInfo itemData = this.GetGenerateItemInfo(m_MGame.DM.curLevelData.symbolLayerArr[row, col]);
+                                GenItemInfo itemData = this.GetGenerateItemInfo(symbol);
                                 if (itemData != null)
                                 {
                                     itemData.square = componentSquare;

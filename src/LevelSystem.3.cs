@@ -719,19 +719,18 @@ public partial class LevelSystem : IGameSystem
                 if (allSquares[i].IsHaveItem((int)Square.ItemType.Idle))
                 {
                     Item item = allSquares[i].ItemsDic[(int)Square.ItemType.Idle];
-                    // An Idle item outside the radius triggers continue, which also skips this
-                    // square's Water item.
-                    if ((item.transform.position - center).magnitude > radius)
+                    // An Idle item outside the radius is not pushed; this square's Water item is
+                    // still checked below.
+                    if ((item.transform.position - center).magnitude <= radius)
                     {
-                        continue;
+                        // The push is the offset times force times the square of (radius -
+                        // distance)/radius. Example: radius 2 at distance 1 gives a factor of
+                        // 0.25, and at the rim the push is zero.
+                        dir = (item.transform.position - center) * force;
+                        dir = dir * Mathf.Pow((radius - (item.transform.position - center).magnitude) / radius, 2f);
+                        item.IsTweening = true;
+                        item.Impuls += dir;
                     }
-                    // The push is the offset times force times the square of (radius -
-                    // distance)/radius. Example: radius 2 at distance 1 gives a factor of 0.25,
-                    // and at the rim the push is zero.
-                    dir = (item.transform.position - center) * force;
-                    dir = dir * Mathf.Pow((radius - (item.transform.position - center).magnitude) / radius, 2f);
-                    item.IsTweening = true;
-                    item.Impuls += dir;
                 }
                 if (allSquares[i].IsHaveItem((int)Square.ItemType.Water))
                 {
@@ -751,8 +750,8 @@ public partial class LevelSystem : IGameSystem
 
     /// <summary>
     /// This runs straight away from a world point, so the square at the centre is included and gets
-    /// a push of zero. As in Explode2, an Idle item beyond the radius stops this square's Water
-    /// item from being checked.
+    /// a push of zero. As in Explode2, the Idle and the Water item of a square are each pushed when
+    /// they are within the radius.
     /// </summary>
     public void Explode(Vector3 center, float radius, float force)
     {
@@ -763,14 +762,13 @@ public partial class LevelSystem : IGameSystem
             if (allSquares[i].IsHaveItem((int)Square.ItemType.Idle))
             {
                 Item item = allSquares[i].ItemsDic[(int)Square.ItemType.Idle];
-                if ((item.transform.position - center).magnitude > radius)
+                if ((item.transform.position - center).magnitude <= radius)
                 {
-                    continue;
+                    dir = (item.transform.position - center) * force;
+                    dir = dir * Mathf.Pow((radius - (item.transform.position - center).magnitude) / radius, 2f);
+                    item.IsTweening = true;
+                    item.Impuls += dir;
                 }
-                dir = (item.transform.position - center) * force;
-                dir = dir * Mathf.Pow((radius - (item.transform.position - center).magnitude) / radius, 2f);
-                item.IsTweening = true;
-                item.Impuls += dir;
             }
             if (allSquares[i].IsHaveItem((int)Square.ItemType.Water))
             {

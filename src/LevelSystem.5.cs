@@ -621,7 +621,7 @@ public partial class LevelSystem : IGameSystem
                 targetSquare = squaresLayer3[randomIndex];
                 targetSquareList.Add(targetSquare);
             }
-            else
+            else if (squaresLayer4.Count > 0)
             {
                 randomIndex = Random.Range(0, squaresLayer4.Count);
                 targetSquare = squaresLayer4[randomIndex];
@@ -648,7 +648,7 @@ public partial class LevelSystem : IGameSystem
                 targetSquare = squaresLayer3[randomIndex];
                 targetSquareList.Add(targetSquare); 
             }
-            else
+            else if (squaresLayer4.Count > 0)
             {
                 randomIndex = Random.Range(0, squaresLayer4.Count);
                 targetSquare = squaresLayer4[randomIndex];
@@ -669,20 +669,26 @@ public partial class LevelSystem : IGameSystem
         else if (squaresLayer3.Count > 0)
         {
             targetSquareList.Add(squaresLayer3[0]);
-            randomIndex = Random.Range(0, squaresLayer4.Count);
-            targetSquare = squaresLayer4[randomIndex];
-            targetSquareList.Add(targetSquare);
+            if (squaresLayer4.Count > 0)
+            {
+                randomIndex = Random.Range(0, squaresLayer4.Count);
+                targetSquare = squaresLayer4[randomIndex];
+                targetSquareList.Add(targetSquare);
+            }
         }
-        else
+        else if (squaresLayer4.Count > 0)
         {
             randomIndex = Random.Range(0, squaresLayer4.Count);
             targetSquare = squaresLayer4[randomIndex];
             targetSquareList.Add(targetSquare);
             
             squaresLayer4.Remove(targetSquare); 
-            randomIndex = Random.Range(0, squaresLayer4.Count);
-            targetSquare = squaresLayer4[randomIndex];
-            targetSquareList.Add(targetSquare);
+            if (squaresLayer4.Count > 0)
+            {
+                randomIndex = Random.Range(0, squaresLayer4.Count);
+                targetSquare = squaresLayer4[randomIndex];
+                targetSquareList.Add(targetSquare);
+            }
         }
 
         // The chosen squares are marked so the next call does not pick them again.

@@ -421,6 +421,10 @@ public partial class LevelSystem : IGameSystem
             if (ComputeAniItemClimbPath(animalItemList[i]))
                 findClimbCount++;
         }
+        // A climber that got out has ended the game: Over showed the fail screen and left the
+        // state at None, and no step may follow it.
+        if (GameState == GameState.None)
+            return;
         if (findClimbCount == 0)
             GameState = GameState.Playing;
         else
@@ -847,6 +851,7 @@ public partial class LevelSystem : IGameSystem
                 // rules that out.
                 if (item2.ItemData.Type != (int)ItemCategory.Tool)
                 {
+                    matchType2 = GetSquareColorMatchEliminateType2(square2, out matchSquares2);
                     if (item1.ItemData.ID == 13)
                     {
                         toolEliminateType = ToolEliminateType.H;
@@ -874,7 +879,6 @@ public partial class LevelSystem : IGameSystem
                             matchType2 = ColorMatchEliminateType.None;
                         }
                     }
-                    matchType2 = GetSquareColorMatchEliminateType2(square2, out matchSquares2);
                 }
 
             }
@@ -1037,13 +1041,13 @@ public partial class LevelSystem : IGameSystem
                         MatchGameSubSystemMgr.Instance.EffectSystem.PlayEffect(Square.ItemsDic[(int)LayerCategory.Bottom].GetEffectName(), Square.transform.position);
                     }
                     Square.OnInternalCrash(EliminateScoreWieghtType.Match);   // type Match方块自身破碎
-                    // The crash may have removed the middle item, so the sound is guarded; the
-                    // effect on the next line reads the item without that check.
+                    // The crash may have removed the middle item, so its sound and effect are
+                    // guarded.
                     if (Square.ItemsDic[(int)LayerCategory.Middle] != null)  // 播放核心层物件消除声音
                     {
                         Square.ItemsDic[(int)LayerCategory.Middle].PlayItemEliminatingSound();
+                        MatchGameSubSystemMgr.Instance.EffectSystem.PlayEffect(Square.ItemsDic[(int)LayerCategory.Middle].GetEffectName(), Square.transform.position);
                     }
-                    MatchGameSubSystemMgr.Instance.EffectSystem.PlayEffect(Square.ItemsDic[(int)LayerCategory.Middle].GetEffectName(), Square.transform.position);
                     CheckNeighbors(Square, matchSquares);//检测周围方块
                 }
             }

@@ -126,7 +126,7 @@ public partial class LevelSystem : IGameSystem
             foreach (Square sq in sameRowDic.Keys)
             {
                 // A row count of 1 with a column count of 6 means a vertical run of 6. Only its
-                // first 5 entries, in list order, are kept as a five-in-a-line.
+                // first 5 entries, in list order, are kept as a five-in-a-line, once for the run.
                 if (sameRowDic[sq].Count == 1)
                 {
                     if (sameColDic[sq].Count == 6)
@@ -136,6 +136,7 @@ public partial class LevelSystem : IGameSystem
                         {
                             newSquareList.Add(sameColDic[sq][j]);
                         }
+                        break;
                     }
                 }
                 else if (sameRowDic[sq].Count == 3)
@@ -178,6 +179,7 @@ public partial class LevelSystem : IGameSystem
                     {
                         newSquareList.Add(sameRowDic[sq][j]);
                     }
+                    break;
                 }
             }
 
@@ -228,7 +230,8 @@ public partial class LevelSystem : IGameSystem
             {
                 if (sameRowDic[sq].Count == 1)
                 {
-                    // A vertical run of 7 keeps exactly 5 tiles.
+                    // A vertical run of 7 keeps exactly 5 tiles, and a vertical run of 5 crossed
+                    // by a row of 3 keeps its 5, as a row of 5 does below.
                     if (sameColDic[sq].Count == 7)
                     {
                         colorMatchEliminateType = ColorMatchEliminateType.FiveMatch_HOrV;
@@ -236,6 +239,13 @@ public partial class LevelSystem : IGameSystem
                         {
                             newSquareList.Add(sameColDic[sq][j]);
                         }
+                        break;
+                    }
+                    else if (sameColDic[sq].Count == 5)
+                    {
+                        colorMatchEliminateType = ColorMatchEliminateType.FiveMatch_HOrV;
+                        newSquareList.AddRange(sameColDic[sq]);
+                        break;
                     }
                 }
                 else if (sameRowDic[sq].Count == 3)
@@ -351,6 +361,7 @@ public partial class LevelSystem : IGameSystem
                 {
                     colorMatchEliminateType = ColorMatchEliminateType.FiveMatch_HOrV;
                     newSquareList.AddRange(sameRowDic[sq]);
+                    break;
                 }
                 else if (sameRowDic[sq].Count == 7)
                 {
@@ -359,7 +370,7 @@ public partial class LevelSystem : IGameSystem
                     {
                         newSquareList.Add(sameRowDic[sq][j]);
                     }
-
+                    break;
                 }
             }
             squareList = newSquareList;

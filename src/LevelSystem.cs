@@ -198,10 +198,9 @@ public partial class LevelSystem : IGameSystem
         m_MGame.PromptWordPanelUI.PropWord("BonusTime", null);
         m_MGame.TimeSystem.CreateTimer(1f, delegate ()
         {
-            GameObject obj = new GameObject("randToolGenerator");
             if (randToolGenerator == null)
             {
-                randToolGenerator = obj.AddComponent<RandHVToolGenrator>();
+                randToolGenerator = new GameObject("randToolGenerator").AddComponent<RandHVToolGenrator>();
             }
             remainCount = randGenHVCount;
             randToolGenerator.ProcessGenAndEliminateTool();
@@ -1003,12 +1002,12 @@ public partial class LevelSystem : IGameSystem
 
             if (CheckNeedGenFruitItem(18))
             {
-                isFalled = GenFruitItemAtRandomGenSquare(18, step);
+                isFalled |= GenFruitItemAtRandomGenSquare(18, step);
             }
 
             if (CheckNeedGenFruitItem(19))
             {
-                isFalled = GenFruitItemAtRandomGenSquare(19, step);
+                isFalled |= GenFruitItemAtRandomGenSquare(19, step);
             }
 
             //产生新方块属于下落的一种情况
@@ -1082,7 +1081,7 @@ public partial class LevelSystem : IGameSystem
             }
         }
 
-        if (CanBeFalled(selectSquare))
+        if (CanBeFalled(selectSquare) && itemProbGenerator != null)
         {
             Item newItem = null;
             if (itemProbGenerator != null)

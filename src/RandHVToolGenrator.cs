@@ -60,11 +60,14 @@ public class RandHVToolGenrator : MonoBehaviour {
                 MatchGameSubSystemMgr.Instance.LevelSystem.CurTotalScore += 1000;
                 levelSys.remainCount--;
                 // When no square is returned, no tool is made and GenRandToolNum stays short of
-                // the target, so play does not resume here.
+                // the target, so play resumes after the last step instead.
                 Square square = levelSys.GetGenRanHVToolSquare();
                 if (square != null) {
                     OnTailEffectFinishFly(square);
                 }
+            }
+            if (GenRandToolNum < levelSys.randGenHVCount) {
+                levelSys.GameState = GameState.Playing;
             }
         }
     }

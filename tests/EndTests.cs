@@ -49,6 +49,14 @@ public class EndTests
     }
 
     [Fact]
+    public void BonusTimeEndsWhenMovesLeftOutnumberThePieces()
+    {
+        MatchGameSubSystemMgr mgr = TestGame.Start(level: 903);
+        TestGame.Drag(0, 2, 1, 2);                        // 29 moves left, 18 cells
+        Assert.True(TestGame.Wait(60f, () => Showing(mgr.SuccessPanelUI)));
+    }
+
+    [Fact]
     public void SkipStopsBonusTimeAndCreditsTheMovesLeft()
     {
         MatchGameSubSystemMgr mgr = TestGame.Start(level: 5);

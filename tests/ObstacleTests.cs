@@ -98,6 +98,17 @@ public class ObstacleTests
     }
 
     [Fact]
+    public void CocoonWithNoPieceToFlyToIsClearedAndAClimberGettingOutEndsTheLevel()
+    {
+        TestGame.Start(level: 905);                       // a row tool, a cocoon, a climber on an enter cell
+        DoubleTap(0, 0);
+        Assert.True(TestGame.Wait(10f, () => TestGame.Mgr.FailPanelUI.gameObject.activeSelf));
+        Assert.Equal(0, CountItems(22));
+        Assert.NotEqual(GameState.Playing, TestGame.Level.GameState);
+        Assert.DoesNotContain("Exception", TestGame.Log.ToString());
+    }
+
+    [Fact]
     public void VirusSpreadsOnlyWhenNoneWasDestroyed()
     {
         TestGame.Start(level: 10);

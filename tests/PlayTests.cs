@@ -208,12 +208,26 @@ public class PlayTests
     }
 
     [Fact]
+    public void HintScanStoppedBeforeItRunsShowsNoHint()
+    {
+        TestGame.Start();
+        TestGame.Mgr.AISystem.ProcessCheckPossibleCombines();
+        TestGame.Mgr.AISystem.StopCheckPossibleCombinesCoroutine();
+        TestGame.Wait(8f);
+        Assert.Equal(0, Prompting());
+    }
+
+    [Fact]
     public void BoardWithoutAMoveIsReshuffledIntoOneWithAMoveAndNoMatch()
     {
         TestGame.Start(level: 4);
         Assert.True(TestGame.Wait(3f, () => TestGame.Mgr.PromptWordPanelUI.WordText.text == "NoMoreMatch"));
         Settle();
         Assert.Empty(TestGame.Level.GetAllMatch());
+        // The first place for a move: 1,0 up to 0,0 lines up with 0,1 and 0,2.
+        int colour = TestGame.Piece(1, 0).Color;
+        Assert.Equal(new[] { colour, colour }, new[] { TestGame.Piece(0, 1).Color, TestGame.Piece(0, 2).Color });
+        Assert.NotEqual(colour, TestGame.Piece(0, 0).Color);
         TestGame.Wait(7.5f);
         Assert.True(Prompting() >= 3);
     }

@@ -98,6 +98,30 @@ public class StartTests
     }
 
     [Fact]
+    public void OpenTrackWhoseEndsAreARowApartIsNoLoop()
+    {
+        Engine.Reset();
+        LevelData data = null;
+        new LevelDataReader().LoadLevelData(904, ref data);
+
+        // 1,1 1,2 1,3 2,3 2,4 2,5: both ends face right, as an open track's ends do.
+        List<RoadPoint> points = data.RoadDic[1].roadPointList;
+        Assert.Equal(new[] { 3, 3 }, new[] { points[0].roadDir, points[points.Count - 1].roadDir });
+    }
+
+    [Fact]
+    public void BoardWithoutASymbolLayerFillsFromAboveAndIceOfNoLayerHasOne()
+    {
+        TestGame.Start(level: 904);
+        Assert.Equal(GameState.Playing, TestGame.Level.GameState);
+        for (int i = 0; i < 81; i++)
+            Assert.True(TestGame.Level.GetSquare(i / 9, i % 9).IsHaveItem(2));
+        Item ice = TestGame.Level.GetSquare(3, 0).ItemsDic[1];
+        Assert.Equal(new[] { 10, 1 }, new[] { ice.ID, ice.HP });
+        Assert.DoesNotContain("Exception", TestGame.Log.ToString());
+    }
+
+    [Fact]
     public void BoardComesUpFullWithNoReadyMatch()
     {
         TestGame.Start(seed: 7);
