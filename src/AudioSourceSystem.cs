@@ -80,9 +80,9 @@ public class AudioSourceSystem : IGameSystem
         string[] arry = ta.text.Split('\n');
         for (int i = 0; i < arry.Length; i++)
         {
-            // A trailing '\n' leaves an empty last entry, which is skipped here. A line of only
-            // whitespace or '\r' is not skipped.
-            if (string.IsNullOrEmpty(arry[i]))
+            // A trailing '\n' leaves an empty last entry, which is skipped here, as is a line of
+            // only whitespace or '\r'.
+            if (string.IsNullOrEmpty(arry[i].Trim()))
             {
                 continue;
             }
@@ -139,10 +139,11 @@ public class AudioSourceSystem : IGameSystem
         AudioSource audioSource = AudioList[0];
         AudioList.RemoveAt(0);
         // This check comes after the source has been taken from the pool. On an unknown name that
-        // source is in neither list and is not returned.
+        // source goes back to the pool.
         if (!NameClipDict.ContainsKey(audioName))
         {
             Debug.LogError("没有找到 " + audioName + " 音乐文件");
+            AudioList.Add(audioSource);
             return;
         }
 

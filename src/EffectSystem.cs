@@ -316,8 +316,9 @@ public class EffectSystem : IGameSystem
             .OnUpdate(() =>
             {
                 // y follows a parabola in x: with start (0,0), end (2,4) and x at 1, y = 4 *
-                // (1/2)^2 = 1. A start and end with the same x divide by zero and give NaN.
-                yOffset = (endPos.y - startPos.y) * Mathf.Pow((xOffset - startPos.x) / (endPos.x - startPos.x), 2) +
+                // (1/2)^2 = 1. A start and end with the same x give no parabola: y is the end's.
+                float part = endPos.x != startPos.x ? (xOffset - startPos.x) / (endPos.x - startPos.x) : 1;
+                yOffset = (endPos.y - startPos.y) * Mathf.Pow(part, 2) +
                           startPos.y;
                 tailEffectInfo.effectObj.transform.position = new Vector3(xOffset, yOffset, 0);
             }).OnComplete(() =>
@@ -357,15 +358,19 @@ public class EffectSystem : IGameSystem
         ballEffect.effectObj.transform.GetChild(0).localScale = Vector3.one * 0.57421875f;
         ballEffect.effectAnimator.enabled = true;
 
-        // Update skips effect_same_03 as special, so this callback is never invoked by Update; the
-        // 8 s timer below only returns the object.
+        // Update skips effect_same_03 as special, so the 8 s timer below invokes this callback
+        // and returns the object.
         ballEffect.OnEffectFinishCallBack -= OnEffectFinishCallBack;
         ballEffect.OnEffectFinishCallBack += OnEffectFinishCallBack;
 
         #region 特效计时销毁
 
         float clock = 0.0f;
-        DOTween.To(() => clock, t => clock = t, 1, 8f).OnComplete(() => { ballEffect.DestroySelf(); });
+        DOTween.To(() => clock, t => clock = t, 1, 8f).OnComplete(() =>
+        {
+            if (ballEffect.OnEffectFinishCallBack != null) ballEffect.OnEffectFinishCallBack();
+            ballEffect.DestroySelf();
+        });
         #endregion
     }
     #endregion
@@ -692,10 +697,15 @@ public class EffectSystem : IGameSystem
 
         #region 特效计时销毁
 
-        // This line effect is returned after 0.75 s regardless of whether Update has already
-        // finished it by particles.
+        // This line effect is finished after 0.75 s unless Update has already finished it by
+        // particles, which clears its name when it returns it.
         float clock = 0.0f;
-        DOTween.To(() => clock, t => clock = t, 1, 0.75f).OnComplete(() => { effectInfo.DestroySelf(); });
+        DOTween.To(() => clock, t => clock = t, 1, 0.75f).OnComplete(() =>
+        {
+            if (effectInfo.effectName == null) return;
+            if (effectInfo.OnEffectFinishCallBack != null) effectInfo.OnEffectFinishCallBack();
+            effectInfo.DestroySelf();
+        });
         #endregion
        
     }

@@ -75,15 +75,15 @@ public class FaceBookSDKSystem : IGameSystem
     }
     public void HandleLoginResult(IResult result)
     {
-        // Any non-empty raw response counts as a login, including error or cancelled responses.
-        if (result != null && !string.IsNullOrEmpty(result.RawResult))
+        // A non-empty raw response without an error and not cancelled counts as a login.
+        if (result != null && string.IsNullOrEmpty(result.Error) && !result.Cancelled && !string.IsNullOrEmpty(result.RawResult))
         {
             IsLogin = true;
         }
     }
     public void HandleLoginResult2(IResult result)
     {
-        if (result != null && !string.IsNullOrEmpty(result.RawResult))
+        if (result != null && string.IsNullOrEmpty(result.Error) && !result.Cancelled && !string.IsNullOrEmpty(result.RawResult))
         {
             IsLogin = true;
             // Continues the invite that Invite started before the player was logged in.

@@ -290,7 +290,7 @@ public class PlayerData
 
 	public void SetWatchVideoTimes(int value = 1)
 	{
-		PlayerPrefs.SetInt("WatchVideoTimes", 1);
+		PlayerPrefs.SetInt("WatchVideoTimes", value);
 	}
 
 	public void ResetWatchVideoTimes()

@@ -273,17 +273,17 @@ public class SDKMsgHandle : MonoBehaviour {
     public static void CallAndroidAPI(int id, object paramObj)
     {
         string paramJsonStr = Newtonsoft.Json.JsonConvert.SerializeObject(paramObj);
-        AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.android.CallMethod");
+        using AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.android.CallMethod");
         jc.CallStatic("UnityCall", id, paramJsonStr);
     }
     public static void CallAndroidAPI2(int id)
     {
-        AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.android.CallMethod");
+        using AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.android.CallMethod");
         jc.CallStatic("UnityCall", id);
     }
     public static void CallAndroidAPI3(string eventID)
     {
-        AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.android.CallMethod");
+        using AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.android.CallMethod");
         jc.CallStatic("UnityCall", eventID);
     }
     #endregion

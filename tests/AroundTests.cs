@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -167,6 +168,29 @@ public class AroundTests
 
 
     [Fact]
+    public void ClipListWithWindowsLineEndsAndABlankLineLoads()
+    {
+        // The game's Resources, but for a clip list saved with CRLF and a blank line in it.
+        string root = Resources.Root, copy = Path.Combine(Path.GetTempPath(), "res-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(Path.Combine(copy, "AudioClips"));
+        foreach (string dir in Directory.GetDirectories(root).Where(d => Path.GetFileName(d) != "AudioClips"))
+            Directory.CreateSymbolicLink(Path.Combine(copy, Path.GetFileName(dir)), dir);
+        string[] lines = File.ReadAllLines(Path.Combine(root, "AudioClips", "AudioFile.txt"));
+        File.WriteAllText(Path.Combine(copy, "AudioClips", "AudioFile.txt"), string.Join("\r\n", lines.Take(3).Append("").Concat(lines.Skip(3))) + "\r\n");
+        Resources.Root = copy;
+        try
+        {
+            TestGame.Start().AudioSourceSystem.PlayMusic("BonusTime");
+            Assert.True(GameObject.Find("BGMusic").GetComponent<AudioSource>().isPlaying);
+        }
+        finally
+        {
+            Resources.Root = root;
+            Directory.Delete(copy, true);
+        }
+    }
+
+    [Fact]
     public void ClipsPlayOnPooledSourcesThatComeBackWhenDoneAndSettingsSilenceThem()
     {
         MatchGameSubSystemMgr mgr = TestGame.Start();
@@ -223,5 +247,20 @@ public class AroundTests
         Assert.Equal(new[] { GameEventType.FBLogin, GameEventType.FBLoginOut, GameEventType.FBLogin }, events);
         Assert.Contains("{\"data\":[]}", TestGame.Log.ToString());
         Assert.Contains("Success Response:\n{\"request\":\"1\"", TestGame.Log.ToString());
+
+        // The login dialog cancelled, or answered with an error: still logged out, no invite.
+        fb.LogOut();
+        fb.HandleLoginResult(new LoginAnswer { Cancelled = true, RawResult = "{\"cancelled\":true}" });
+        fb.HandleLoginResult2(new LoginAnswer { Error = "denied", RawResult = "{\"error\":\"denied\"}" });
+        Assert.False(fb.IsLogin);
+        Assert.Equal(GameEventType.FBLoginOut, events.Last());
+        Assert.DoesNotContain("\"request\":\"2\"", TestGame.Log.ToString());
+    }
+
+    class LoginAnswer : Facebook.Unity.ILoginResult
+    {
+        public string Error { get; set; }
+        public bool Cancelled { get; set; }
+        public string RawResult { get; set; }
     }
 }

@@ -244,5 +244,12 @@ public class PlayTests
         Settle();
         TestGame.Wait(1f);
         Assert.False(effect.activeSelf);
+
+        int finished = 0;
+        TestGame.Mgr.EffectSystem.PlayHVToolEffect(true, Vector3.zero, () => finished++);
+        TestGame.Mgr.EffectSystem.Play2BallEffect(Vector3.zero, 0, () => finished++);
+        TestGame.Wait(9f);
+        Assert.Equal(2, finished);
+        Assert.DoesNotContain("Exception", TestGame.Log.ToString());
     }
 }

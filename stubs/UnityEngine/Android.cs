@@ -9,7 +9,7 @@ using System.Text.Json;
 
 namespace UnityEngine
 {
-    public class AndroidJavaClass
+    public class AndroidJavaClass : IDisposable
     {
         /// <summary>Where the calls are printed (stand-in only).</summary>
         public static TextWriter Output = Console.Out;
@@ -18,6 +18,9 @@ namespace UnityEngine
         readonly string className;
 
         public AndroidJavaClass(string className) { this.className = className; }
+
+        /// <summary>Releases the Java reference; the stand-in holds none.</summary>
+        public void Dispose() { }
 
         public void CallStatic(string methodName, params object[] args)
         {
