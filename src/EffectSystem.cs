@@ -368,7 +368,11 @@ public class EffectSystem : IGameSystem
         float clock = 0.0f;
         DOTween.To(() => clock, t => clock = t, 1, 8f).OnComplete(() =>
         {
-            if (ballEffect.OnEffectFinishCallBack != null) ballEffect.OnEffectFinishCallBack();
+            if (ballEffect.OnEffectFinishCallBack != null)
+            {
+                ballEffect.OnEffectFinishCallBack();
+            }
+
             ballEffect.DestroySelf();
         });
         #endregion
@@ -702,8 +706,16 @@ public class EffectSystem : IGameSystem
         float clock = 0.0f;
         DOTween.To(() => clock, t => clock = t, 1, 0.75f).OnComplete(() =>
         {
-            if (effectInfo.effectName == null) return;
-            if (effectInfo.OnEffectFinishCallBack != null) effectInfo.OnEffectFinishCallBack();
+            if (effectInfo.effectName == null)
+            {
+                return;
+            }
+
+            if (effectInfo.OnEffectFinishCallBack != null)
+            {
+                effectInfo.OnEffectFinishCallBack();
+            }
+
             effectInfo.DestroySelf();
         });
         #endregion
