@@ -77,37 +77,37 @@ public class AICoroutine : MonoBehaviour
                     // A neighbour counts only if it holds a Normal-layer item of Type 1 in the
                     // current colour. Any other square stays null here and cannot take part in a
                     // pattern.
-                    if (moveThis1 != null && moveThis1.IsHaveItem(ObjectLayer.Normal) && moveThis1.ItemsDic[ObjectLayer.Normal].ItemData.Type == 1 &&
-                    moveThis1.ItemsDic[ObjectLayer.Normal].Color == i)
-                        moveThis1Item = moveThis1.ItemsDic[ObjectLayer.Normal];
+                    if (moveThis1 != null && moveThis1.IsHaveItem((int)LayerCategory.Middle) && moveThis1.ItemsDic[(int)LayerCategory.Middle].ItemData.Type == (int)ItemCategory.Piece &&
+                    moveThis1.ItemsDic[(int)LayerCategory.Middle].Color == i)
+                        moveThis1Item = moveThis1.ItemsDic[(int)LayerCategory.Middle];
                     Item Match12Item = null;
-                    if (Match12 != null && Match12.IsHaveItem(ObjectLayer.Normal) && Match12.ItemsDic[ObjectLayer.Normal].ItemData.Type == 1 &&
-                    Match12.ItemsDic[ObjectLayer.Normal].Color == i)
-                        Match12Item = Match12.ItemsDic[ObjectLayer.Normal];
+                    if (Match12 != null && Match12.IsHaveItem((int)LayerCategory.Middle) && Match12.ItemsDic[(int)LayerCategory.Middle].ItemData.Type == (int)ItemCategory.Piece &&
+                    Match12.ItemsDic[(int)LayerCategory.Middle].Color == i)
+                        Match12Item = Match12.ItemsDic[(int)LayerCategory.Middle];
                     Item moveThis2Item = null;
-                    if (moveThis2 != null && moveThis2.IsHaveItem(ObjectLayer.Normal) && moveThis2.ItemsDic[ObjectLayer.Normal].ItemData.Type == 1 &&
-                    moveThis2.ItemsDic[ObjectLayer.Normal].Color == i)
-                        moveThis2Item = moveThis2.ItemsDic[ObjectLayer.Normal];
+                    if (moveThis2 != null && moveThis2.IsHaveItem((int)LayerCategory.Middle) && moveThis2.ItemsDic[(int)LayerCategory.Middle].ItemData.Type == (int)ItemCategory.Piece &&
+                    moveThis2.ItemsDic[(int)LayerCategory.Middle].Color == i)
+                        moveThis2Item = moveThis2.ItemsDic[(int)LayerCategory.Middle];
                     Item Match2Item = null;
-                    if (Match2 != null && Match2.IsHaveItem(ObjectLayer.Normal) && Match2.ItemsDic[ObjectLayer.Normal].ItemData.Type == 1 &&
-                    Match2.ItemsDic[ObjectLayer.Normal].Color == i)
-                        Match2Item = Match2.ItemsDic[ObjectLayer.Normal];
+                    if (Match2 != null && Match2.IsHaveItem((int)LayerCategory.Middle) && Match2.ItemsDic[(int)LayerCategory.Middle].ItemData.Type == (int)ItemCategory.Piece &&
+                    Match2.ItemsDic[(int)LayerCategory.Middle].Color == i)
+                        Match2Item = Match2.ItemsDic[(int)LayerCategory.Middle];
                     Item moveThis3Item = null;
-                    if (moveThis3 != null && moveThis3.IsHaveItem(ObjectLayer.Normal) && moveThis3.ItemsDic[ObjectLayer.Normal].ItemData.Type == 1 &&
-                    moveThis3.ItemsDic[ObjectLayer.Normal].Color == i)
-                        moveThis3Item = moveThis3.ItemsDic[ObjectLayer.Normal];
+                    if (moveThis3 != null && moveThis3.IsHaveItem((int)LayerCategory.Middle) && moveThis3.ItemsDic[(int)LayerCategory.Middle].ItemData.Type == (int)ItemCategory.Piece &&
+                    moveThis3.ItemsDic[(int)LayerCategory.Middle].Color == i)
+                        moveThis3Item = moveThis3.ItemsDic[(int)LayerCategory.Middle];
                     Item Match13Item = null;
-                    if (Match13 != null && Match13.IsHaveItem(ObjectLayer.Normal) && Match13.ItemsDic[ObjectLayer.Normal].ItemData.Type == 1 &&
-                    Match13.ItemsDic[ObjectLayer.Normal].Color == i)
-                        Match13Item = Match13.ItemsDic[ObjectLayer.Normal];
+                    if (Match13 != null && Match13.IsHaveItem((int)LayerCategory.Middle) && Match13.ItemsDic[(int)LayerCategory.Middle].ItemData.Type == (int)ItemCategory.Piece &&
+                    Match13.ItemsDic[(int)LayerCategory.Middle].Color == i)
+                        Match13Item = Match13.ItemsDic[(int)LayerCategory.Middle];
                     Item moveThis4Item = null;
-                    if (moveThis4 != null && moveThis4.IsHaveItem(ObjectLayer.Normal) && moveThis4.ItemsDic[ObjectLayer.Normal].ItemData.Type == 1 &&
-                    moveThis4.ItemsDic[ObjectLayer.Normal].Color == i)
-                        moveThis4Item = moveThis4.ItemsDic[ObjectLayer.Normal];
+                    if (moveThis4 != null && moveThis4.IsHaveItem((int)LayerCategory.Middle) && moveThis4.ItemsDic[(int)LayerCategory.Middle].ItemData.Type == (int)ItemCategory.Piece &&
+                    moveThis4.ItemsDic[(int)LayerCategory.Middle].Color == i)
+                        moveThis4Item = moveThis4.ItemsDic[(int)LayerCategory.Middle];
                     Item Match22Item = null;
-                    if (Match22 != null && Match22.IsHaveItem(ObjectLayer.Normal) && Match22.ItemsDic[ObjectLayer.Normal].ItemData.Type == 1 &&
-                    Match22.ItemsDic[ObjectLayer.Normal].Color == i)
-                        Match22Item = Match22.ItemsDic[ObjectLayer.Normal];
+                    if (Match22 != null && Match22.IsHaveItem((int)LayerCategory.Middle) && Match22.ItemsDic[(int)LayerCategory.Middle].ItemData.Type == (int)ItemCategory.Piece &&
+                    Match22.ItemsDic[(int)LayerCategory.Middle].Color == i)
+                        Match22Item = Match22.ItemsDic[(int)LayerCategory.Middle];
 
                     // Keys are pattern tiers: 4 is five in a line, 3 is an L or T of five, 2 is
                     // four in a line, 1 is three. Each tier keeps one randomly chosen variant, so
@@ -1096,8 +1096,8 @@ public class AICoroutine : MonoBehaviour
         // pinned into the forced match gets shuffled.
         List<Square> EmptySquares = new List<Square>();
         List<List<Square>> colorsSquares = new List<List<Square>>();
-        // For each colour, pieces are dropped if they carry a GaoJiJiaLiu item or a Normal item
-        // whose ID is not 1, so only plain pieces are moved.
+        // For each colour, pieces are dropped if they carry a top item or a middle item that is
+        // not a plain piece, so only plain pieces are moved.
         for (int i = 0; i < 6; i++)
         {
             normalSpecialSquares.Clear();
@@ -1106,7 +1106,7 @@ public class AICoroutine : MonoBehaviour
             for (int j = 0; j < squares.Count; j++)
             {
                 //移除有特效的方块
-                if (squares[j].IsHaveItem(ObjectLayer.GaoJiJiaLiu) || (squares[j].IsHaveItem(ObjectLayer.Normal) && squares[j].ItemsDic[ObjectLayer.Normal].ID != 1))
+                if (squares[j].IsHaveItem((int)LayerCategory.Top) || (squares[j].IsHaveItem((int)LayerCategory.Middle) && squares[j].ItemsDic[(int)LayerCategory.Middle].ID != ItemID.Piece))
                 {
                     normalSpecialSquares.Add(squares[j]);
                 }
@@ -1150,7 +1150,7 @@ public class AICoroutine : MonoBehaviour
                 List<Square> curMatchSquares = colorsSquares[i];
                 // m must differ in colour from n. If m matched n, moveHere would already complete
                 // the line and the board would start with a match.
-                if (curMatchSquares.Count > 0 && curMatchSquares[0].ItemsDic[ObjectLayer.Normal].Color != n.ItemsDic[ObjectLayer.Normal].Color)
+                if (curMatchSquares.Count > 0 && curMatchSquares[0].ItemsDic[(int)LayerCategory.Middle].Color != n.ItemsDic[(int)LayerCategory.Middle].Color)
                 {
                     m = curMatchSquares[0];
                     EmptySquares.Remove(m);
@@ -1183,17 +1183,17 @@ public class AICoroutine : MonoBehaviour
                 //结束处理防止玩家滑动
                 float rndTime = 0.5f;
                 Sequence curDOTSequence = DOTween.Sequence();
-                curDOTSequence.Join(m.ItemsDic[ObjectLayer.Normal].transform.DOMove(m.transform.position, rndTime));
-                curDOTSequence.Join(match1.ItemsDic[ObjectLayer.Normal].transform.DOMove(match1.transform.position, rndTime));
-                curDOTSequence.Join(match2.ItemsDic[ObjectLayer.Normal].transform.DOMove(match2.transform.position, rndTime));
-                curDOTSequence.Join(n.ItemsDic[ObjectLayer.Normal].transform.DOMove(n.transform.position, rndTime));
-                curDOTSequence.Join(moveHere.ItemsDic[ObjectLayer.Normal].transform.DOMove(moveHere.transform.position, rndTime));
-                curDOTSequence.Join(Match1.ItemsDic[ObjectLayer.Normal].transform.DOMove(Match1.transform.position, rndTime));
-                curDOTSequence.Join(Match2.ItemsDic[ObjectLayer.Normal].transform.DOMove(Match2.transform.position, rndTime));
-                curDOTSequence.Join(moveThis.ItemsDic[ObjectLayer.Normal].transform.DOMove(moveThis.transform.position, rndTime));
+                curDOTSequence.Join(m.ItemsDic[(int)LayerCategory.Middle].transform.DOMove(m.transform.position, rndTime));
+                curDOTSequence.Join(match1.ItemsDic[(int)LayerCategory.Middle].transform.DOMove(match1.transform.position, rndTime));
+                curDOTSequence.Join(match2.ItemsDic[(int)LayerCategory.Middle].transform.DOMove(match2.transform.position, rndTime));
+                curDOTSequence.Join(n.ItemsDic[(int)LayerCategory.Middle].transform.DOMove(n.transform.position, rndTime));
+                curDOTSequence.Join(moveHere.ItemsDic[(int)LayerCategory.Middle].transform.DOMove(moveHere.transform.position, rndTime));
+                curDOTSequence.Join(Match1.ItemsDic[(int)LayerCategory.Middle].transform.DOMove(Match1.transform.position, rndTime));
+                curDOTSequence.Join(Match2.ItemsDic[(int)LayerCategory.Middle].transform.DOMove(Match2.transform.position, rndTime));
+                curDOTSequence.Join(moveThis.ItemsDic[(int)LayerCategory.Middle].transform.DOMove(moveThis.transform.position, rndTime));
                 foreach (Square square in EmptySquares)
                 {
-                    curDOTSequence.Join(square.ItemsDic[ObjectLayer.Normal].transform.DOMove(square.transform.position, rndTime));
+                    curDOTSequence.Join(square.ItemsDic[(int)LayerCategory.Middle].transform.DOMove(square.transform.position, rndTime));
                 }
                 curDOTSequence.AppendCallback(() =>
                 {
@@ -1242,13 +1242,13 @@ public class AICoroutine : MonoBehaviour
     //产生可消除的条件
     bool CheckSquaresCanGenMatch(Square moveHere, Square moveThis, Square match1, Square match2)
     {
-        // Only presence, Type 1 plain items, the absence of GaoJiJiaLiu on the two swapping
+        // Only presence, plain pieces, the absence of a top item on the two swapping
         // squares, and switchability are checked. Colour is left to the rearrangement.
         if (moveHere == null || moveThis == null || match1 == null || match2 == null) return false;
-        if (!moveHere.IsHaveItem(ObjectLayer.Normal) || !moveThis.IsHaveItem(ObjectLayer.Normal) || !match1.IsHaveItem(ObjectLayer.Normal) || !match2.IsHaveItem(ObjectLayer.Normal)) return false;
-        if (moveHere.ItemsDic[ObjectLayer.Normal].ItemData.Type != 1 || moveThis.ItemsDic[ObjectLayer.Normal].ItemData.Type != 1 ||
-            match1.ItemsDic[ObjectLayer.Normal].ItemData.Type != 1 || match2.ItemsDic[ObjectLayer.Normal].ItemData.Type != 1) return false;
-        if (moveHere.IsHaveItem(ObjectLayer.GaoJiJiaLiu) || moveThis.IsHaveItem(ObjectLayer.GaoJiJiaLiu)) return false;
+        if (!moveHere.IsHaveItem((int)LayerCategory.Middle) || !moveThis.IsHaveItem((int)LayerCategory.Middle) || !match1.IsHaveItem((int)LayerCategory.Middle) || !match2.IsHaveItem((int)LayerCategory.Middle)) return false;
+        if (moveHere.ItemsDic[(int)LayerCategory.Middle].ItemData.Type != (int)ItemCategory.Piece || moveThis.ItemsDic[(int)LayerCategory.Middle].ItemData.Type != (int)ItemCategory.Piece ||
+            match1.ItemsDic[(int)LayerCategory.Middle].ItemData.Type != (int)ItemCategory.Piece || match2.ItemsDic[(int)LayerCategory.Middle].ItemData.Type != (int)ItemCategory.Piece) return false;
+        if (moveHere.IsHaveItem((int)LayerCategory.Top) || moveThis.IsHaveItem((int)LayerCategory.Top)) return false;
 
         if (!MatchGameSubSystemMgr.Instance.LevelSystem.CanSwitchBetweenNeighbors(moveHere, moveThis)) return false;
         return true;
@@ -1271,11 +1271,11 @@ public class AICoroutine : MonoBehaviour
     bool CheckSquaresMatch(Square moveHere, Square moveThis, Square match1, Square match2)
     {
         if (moveHere == null || moveThis == null || match1 == null || match2 == null) return false;
-        if (!moveThis.IsHaveItem(ObjectLayer.Normal) || !match1.IsHaveItem(ObjectLayer.Normal) || !match2.IsHaveItem(ObjectLayer.Normal)) return false;
-        if (moveThis.ItemsDic[ObjectLayer.Normal].ItemData.Type != 1 || match1.ItemsDic[ObjectLayer.Normal].ItemData.Type != 1 ||
-            match2.ItemsDic[ObjectLayer.Normal].ItemData.Type != 1) return false;
-        if (match1.ItemsDic[ObjectLayer.Normal].Color == match2.ItemsDic[ObjectLayer.Normal].Color
-            && match1.ItemsDic[ObjectLayer.Normal].Color == moveThis.ItemsDic[ObjectLayer.Normal].Color
+        if (!moveThis.IsHaveItem((int)LayerCategory.Middle) || !match1.IsHaveItem((int)LayerCategory.Middle) || !match2.IsHaveItem((int)LayerCategory.Middle)) return false;
+        if (moveThis.ItemsDic[(int)LayerCategory.Middle].ItemData.Type != (int)ItemCategory.Piece || match1.ItemsDic[(int)LayerCategory.Middle].ItemData.Type != (int)ItemCategory.Piece ||
+            match2.ItemsDic[(int)LayerCategory.Middle].ItemData.Type != (int)ItemCategory.Piece) return false;
+        if (match1.ItemsDic[(int)LayerCategory.Middle].Color == match2.ItemsDic[(int)LayerCategory.Middle].Color
+            && match1.ItemsDic[(int)LayerCategory.Middle].Color == moveThis.ItemsDic[(int)LayerCategory.Middle].Color
             && MatchGameSubSystemMgr.Instance.LevelSystem.CanSwitchBetweenNeighbors(moveHere, moveThis))
         {
             return true;
@@ -1287,13 +1287,13 @@ public class AICoroutine : MonoBehaviour
 
     #region 提示
     /// <summary>
-    /// A tool square holds a Normal item of Type 3 and no GaoJiJiaLiu item.
+    /// A tool square holds a tool in the middle and no top item.
     /// </summary>
     bool CheckToolSquare(Square square)
     {
         if (square == null) return false;
-        if (!square.IsHaveItem(ObjectLayer.Normal) || square.IsHaveItem(ObjectLayer.GaoJiJiaLiu)) return false;
-        if (square.ItemsDic[ObjectLayer.Normal].ItemData.Type == 3) return true;
+        if (!square.IsHaveItem((int)LayerCategory.Middle) || square.IsHaveItem((int)LayerCategory.Top)) return false;
+        if (square.ItemsDic[(int)LayerCategory.Middle].ItemData.Type == (int)ItemCategory.Tool) return true;
         return false;
     }
     /// <summary>
@@ -1342,12 +1342,12 @@ public class AICoroutine : MonoBehaviour
             // Only the moving piece gets a direction. The line pieces at index 2 and up play the
             // plain prompt (0), and the empty target at index 0 plays nothing.
             int switchPos = GetSwitchPos(tipSquares[0], tipSquares[1]);
-            if (tipSquares[1].ItemsDic[ObjectLayer.Normal] != null)
-                tipSquares[1].ItemsDic[ObjectLayer.Normal].PlayPromptAni(switchPos);
+            if (tipSquares[1].ItemsDic[(int)LayerCategory.Middle] != null)
+                tipSquares[1].ItemsDic[(int)LayerCategory.Middle].PlayPromptAni(switchPos);
             for (int i = 2; i < tipSquares.Count; i++)
             {
-                if (tipSquares[i].ItemsDic[ObjectLayer.Normal] != null)
-                    tipSquares[i].ItemsDic[ObjectLayer.Normal].PlayPromptAni(0);
+                if (tipSquares[i].ItemsDic[(int)LayerCategory.Middle] != null)
+                    tipSquares[i].ItemsDic[(int)LayerCategory.Middle].PlayPromptAni(0);
             }
         }
     }
@@ -1388,8 +1388,8 @@ public class AICoroutine : MonoBehaviour
         // because pieces may have moved since the hint was found.
         for (int i = 0; i < tipSquares.Count; i++)
         {
-            if (tipSquares[i].IsHaveItem(ObjectLayer.Normal))
-                tipSquares[i].ItemsDic[ObjectLayer.Normal].StopPromptAni();
+            if (tipSquares[i].IsHaveItem((int)LayerCategory.Middle))
+                tipSquares[i].ItemsDic[(int)LayerCategory.Middle].StopPromptAni();
         }
     }
     #endregion

@@ -13,7 +13,7 @@ public class ButterflyCtrl : MonoBehaviour
     {
         transform.position = from.transform.position;
         to.IsButterFlyTarget = true;
-        Item target = to.IsHaveItem(2) ? to.ItemsDic[2] : null;
+        Item target = to.IsHaveItem((int)LayerCategory.Middle) ? to.ItemsDic[(int)LayerCategory.Middle] : null;
         if (target != null)
         {
             target.IsTweening = true;

@@ -488,9 +488,9 @@ public class EffectSystem : IGameSystem
         // runs after the last one lands.
         for (int i = 0; i < squareList.Count; i++)
         {
-            if (squareList[i].IsHaveItem((int) ItemType.BALL_ITEM))
+            if (squareList[i].IsHaveItem((int)LayerCategory.Middle))
             {
-                squareList[i].ItemsDic[(int) ItemType.BALL_ITEM].IsTweening = true;
+                squareList[i].ItemsDic[(int)LayerCategory.Middle].IsTweening = true;
             }
 
 
@@ -500,8 +500,8 @@ public class EffectSystem : IGameSystem
             raycastList.Add(tailEffectInfo);
             var square1 = squareList[i];
             // Reads the ball item without checking it exists, so every square passed in must hold
-            // a BALL_ITEM.
-            var squareColor = squareList[i].ItemsDic[(int) ItemType.BALL_ITEM].Color;
+            // a middle item.
+            var squareColor = squareList[i].ItemsDic[(int)LayerCategory.Middle].Color;
             var pos = squareList[i].transform.position;
             var dis = Vector3.Distance(ballPos, pos);
             // Flight time scales with distance: 3.675 units at speed 0.735 gives 5, times 0.05
@@ -534,9 +534,9 @@ public class EffectSystem : IGameSystem
 
             for (int i = 0; i < squareList.Count; i++)
             {
-                if (squareList[i].IsHaveItem((int) ItemType.BALL_ITEM))
+                if (squareList[i].IsHaveItem((int)LayerCategory.Middle))
                 {
-                    squareList[i].ItemsDic[(int) ItemType.BALL_ITEM].IsTweening = false;
+                    squareList[i].ItemsDic[(int)LayerCategory.Middle].IsTweening = false;
                 }
             }
 
@@ -591,9 +591,9 @@ public class EffectSystem : IGameSystem
 
         for (int i = 0; i < squareList.Count; i++)
         {
-            if (squareList[i].IsHaveItem((int) ItemType.BALL_ITEM))
+            if (squareList[i].IsHaveItem((int)LayerCategory.Middle))
             {
-                squareList[i].ItemsDic[(int) ItemType.BALL_ITEM].IsTweening = true;
+                squareList[i].ItemsDic[(int)LayerCategory.Middle].IsTweening = true;
             }
 
 
@@ -601,7 +601,7 @@ public class EffectSystem : IGameSystem
             tailEffectInfo.effectObj.transform.localScale = Vector3.one * 0.57421875f;
             tailEffectInfo.effectObj.transform.position = ballPos;
             raycastList.Add(tailEffectInfo);
-            var squareColor = squareList[i].ItemsDic[(int) ItemType.BALL_ITEM].Color;
+            var squareColor = squareList[i].ItemsDic[(int)LayerCategory.Middle].Color;
             var pos = squareList[i].transform.position;
             var dis = Vector3.Distance(ballPos, pos);
             var time = dis / flySpeed;
@@ -629,9 +629,9 @@ public class EffectSystem : IGameSystem
             {
                 for (int i = 0; i < squareList.Count; i++)
                 {
-                    if (squareList[i].IsHaveItem((int) ItemType.BALL_ITEM))
+                    if (squareList[i].IsHaveItem((int)LayerCategory.Middle))
                     {
-                        squareList[i].ItemsDic[(int) ItemType.BALL_ITEM].IsTweening = false;
+                        squareList[i].ItemsDic[(int)LayerCategory.Middle].IsTweening = false;
                     }
 
                     var effectInfo = PlayEffect("effect_same_glow", squareList[i].transform.position, null);

@@ -245,7 +245,7 @@ public class Item : MonoBehaviour {
         onForce = false;
         Impuls = Vector3.zero;
 
-        if (ID == 11 && animator != null) {
+        if (ID == ItemID.Virus && animator != null) {
             animator.enabled = true;
         }
 
@@ -256,13 +256,13 @@ public class Item : MonoBehaviour {
         // they draw over the piece, and 2 for everything else.
         if (ID == 23) {
             Renderer.sortingOrder = 3 + ItemData.Layer;
-        } else if (ID == 8 || ID == 20) { //锁层和油层
+        } else if (ID == ItemID.Lock || ID == 20) { //锁层和油层
             Renderer.sortingOrder = 8 + ItemData.Layer;
         } else {
             Renderer.sortingOrder = 2 + ItemData.Layer;
         }
 
-        if (ItemData.Type == 1) {
+        if (ItemData.Type == (int)ItemCategory.Piece) {
             HP = 1;
 
             // A negative colour is raised to 0. A colour not below the item's colour count falls
@@ -292,7 +292,7 @@ public class Item : MonoBehaviour {
                 Renderer.sprite = SpriteList[(int)Color];
             }
 		} else if (ItemData.Type == 2) {
-            if (itemInfo.ID != 24){//color stone 没有颜色
+            if (itemInfo.ID != ItemID.ColorStone){//color stone 没有颜色
                 Color = -1;
             }
             else{
@@ -319,7 +319,7 @@ public class Item : MonoBehaviour {
                     pieIndex = itemInfo.pieStartIndex;
                     Renderer.sprite = SpriteList[HP - 1 + pieIndex];
                 }
-                else if (ID == 24){
+                else if (ID == ItemID.ColorStone){
                     // Each colour of ID 24 owns a block of 5 sprites. For example, colour 2 with
                     // HP 3 uses sprite 2*5 + 2 = 12.
                     colorStoneIndex = itemInfo.Color * 5;
@@ -355,7 +355,7 @@ public class Item : MonoBehaviour {
 	private void SetItemState() 
 	{
 		switch (ItemData.Type) {
-		case 1:
+		case (int)ItemCategory.Piece:
 				//基础无障碍功能道具
 				break;
 		case 2:
@@ -368,7 +368,7 @@ public class Item : MonoBehaviour {
                     Renderer.sprite = SpriteList[HP - 1 + pieIndex]; 
                     }
                 }
-                else if (ID == 24) {//color stone
+                else if (ID == ItemID.ColorStone) {//color stone
                     int index = HP - 1 + colorStoneIndex;
                     if (index >= 0){
                         Renderer.sprite = SpriteList[index];
@@ -379,10 +379,10 @@ public class Item : MonoBehaviour {
                 }
 				}
 				break;
-		case 3:
+		case (int)ItemCategory.Tool:
 				//固定道具
 				break;
-		case 4:
+		case (int)ItemCategory.Unclearable:
 				//自定义道具
                 break;
 		default:
@@ -406,16 +406,16 @@ public class Item : MonoBehaviour {
 	public string GetEffectName() {
 		string name = string.Empty;
 		switch (ID) {
-		case 1: //Gems-A
+		case (int)ItemCategory.Piece: //Gems-A
 			name = "effect_xiaochu_" + Color;
 			break;
 		case 2:
 			name = "effect_xiaochu_" + Color;
 			break;
-		case 3:
+		case (int)ItemCategory.Tool:
 			name = "effect_xiaochu_" + Color;
 			break;
-		case 4:
+		case (int)ItemCategory.Unclearable:
 			name = "effect_xiaochu_" + Color;
 			break;
         case 5:
@@ -513,7 +513,7 @@ public class Item : MonoBehaviour {
 
         #endregion
 
-        if (ID == 11){//chocolate
+        if (ID == ItemID.Virus){//chocolate
             MatchGameSubSystemMgr.Instance.LevelSystem.DestroyedVirusCount++;
         }
         if (ID == 22) // cocoon
@@ -565,7 +565,7 @@ public class Item : MonoBehaviour {
         this.toolEliminateInfo = toolEliminateInfo;
         //除去不可消除的障碍物类型,继续道具连锁内容
 
-        if (ItemData.Type == 4 || (ItemData.Type == 2 && ID == 12)) {
+        if (ItemData.Type == (int)ItemCategory.Unclearable || (ItemData.Type == 2 && ID == 12)) {
             // 不可消除的
             return;
         }
@@ -583,7 +583,7 @@ public class Item : MonoBehaviour {
         ComputeScore(weightType);
 
         // 空消：是在宝石与障碍物一起消除的时候，障碍物不能链接消除
-		if (ItemData.Type == 3) {
+		if (ItemData.Type == (int)ItemCategory.Tool) {
 
 			// 道具作为自己引爆      
 			if (toolEliminateInfo != null && Square != toolEliminateInfo.beSelectSquare &&
@@ -598,7 +598,7 @@ public class Item : MonoBehaviour {
 
 				// ID 16 takes its reference square from the level, while other tools use their own
 				// square as the blast centre.
-				if (ItemData.ID == 16) {//横竖引爆道具
+				if (ItemData.ID == ItemID.ColorBall) {//横竖引爆道具
 					tmpToolEliminateInfo.ReferenceSquare = MatchGameSubSystemMgr.Instance.LevelSystem.GetReferenceSquare();
 				} else {
                                                                            //爆炸道具
@@ -644,7 +644,7 @@ public class Item : MonoBehaviour {
     /// 相邻的消除点击时的动作
     /// </summary>
     public void OnExternalCrush(EliminateScoreWieghtType crashType) {
-        if (ItemData.Type == 4 || (ItemData.Type == 2 && ID == 12)) {
+        if (ItemData.Type == (int)ItemCategory.Unclearable || (ItemData.Type == 2 && ID == 12)) {
             // 不可消除的
             return;
         }
@@ -958,7 +958,7 @@ public class Item : MonoBehaviour {
     /// </summary>
     public void PlayPromptAni(int pos) {
         if (animator == null) return;
-        if (ItemData.Type != 1) {
+        if (ItemData.Type != (int)ItemCategory.Piece) {
             return;
         }
 
@@ -996,7 +996,7 @@ public class Item : MonoBehaviour {
     public void ResetPromptAni() {
         // The reset is skipped until ItemData has been read at least once, because only that read
         // fills itemData.
-        if (animator == null || name.Equals(string.Empty) || itemData == null || itemData.Type != 1) {
+        if (animator == null || name.Equals(string.Empty) || itemData == null || itemData.Type != (int)ItemCategory.Piece) {
             return;
         }
 

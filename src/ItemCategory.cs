@@ -1,8 +1,10 @@
 /// <summary>
-/// ItemData.Type of the tools (13-16) and of the pieces that cannot be cleared (the cats).
+/// ItemData.Type: the coloured pieces, the tools (13-16) and the pieces that cannot be cleared
+/// (the cats).
 /// </summary>
 public enum ItemCategory
 {
+    Piece = 1,
     Tool = 3,
-    Ribbon = 4,
+    Unclearable = 4,
 }

@@ -3,7 +3,7 @@ namespace Tool.Database
     /// <summary>
     /// The item table, by item ID.
     /// </summary>
-    public class ItemDatabase : Database<ItemGoodsData>
+    public class ItemDatabase : Database<ItemData>
     {
     }
 }

@@ -1,12 +1,14 @@
 /// <summary>
-/// Item IDs: the coloured piece, the colour stone, and the four tools that pop in when made.
+/// Item IDs of the item table that the board names.
 /// </summary>
 public class ItemID
 {
-    public const int Color = 1;
-    public const int BubbleColor = 24;
-    public const int Target = 13;
-    public const int PassDoor = 14;
-    public const int Support = 15;
-    public const int Concrete = 16;
+    public const int Piece = 1;
+    public const int Lock = 8;
+    public const int Virus = 11;
+    public const int RowTool = 13;
+    public const int ColTool = 14;
+    public const int BombTool = 15;
+    public const int ColorBall = 16;
+    public const int ColorStone = 24;
 }

@@ -651,7 +651,7 @@ public class LevelDataReader
 					Target target = new Target();
 					// Color goals use item ID 1 and butterfly goals use 22. The dictionary key is
 					// stored as the color.
-					target.itemID = 1;
+					target.itemID = ItemID.Piece;
 					target.color = colorTarget.Key;
 					target.itemCount = colorTarget.Value;
 					curLevelData.targetList.Add(target);
@@ -708,7 +708,7 @@ public class LevelDataReader
 		if (curLevelData.lockTarget != 0)
 		{
 			Target target7 = new Target();
-			target7.itemID = 8;
+			target7.itemID = ItemID.Lock;
 			int num4 = this.ComputeSpecialItemNumber(ref curLevelData, target7.itemID);
 			target7.itemCount = (num4 == 0) ? curLevelData.lockTarget : num4;
 			curLevelData.targetList.Add(target7);
@@ -724,7 +724,7 @@ public class LevelDataReader
 		if (curLevelData.virusTarget != 0)
 		{
 			Target target9 = new Target();
-			target9.itemID = 11;
+			target9.itemID = ItemID.Virus;
 			target9.itemCount = curLevelData.virusTarget;
 			curLevelData.targetList.Add(target9);
 		}
@@ -773,7 +773,7 @@ public class LevelDataReader
 	{
 		int result = 0;
 		string[,] array = null;
-		if (itemID == 8)
+		if (itemID == ItemID.Lock)
 		{
 			array = curLevelData.lockLayerArr;
 		}

@@ -35,7 +35,7 @@ public partial class LevelSystem : IGameSystem
             // If the square holds an item that is not fallable, the checks above have already
             // returned, so this branch always runs. The walk therefore never loops on the same
             // square.
-            if (!sqrTempT1.IsHaveItem(2) && !IsGenSquare(sqrTempT1))
+            if (!sqrTempT1.IsHaveItem((int)LayerCategory.Middle) && !IsGenSquare(sqrTempT1))
             {
                 // Gateway coordinates in the level data are 1-based, while squares use 0-based
                 // indices.
@@ -78,11 +78,11 @@ public partial class LevelSystem : IGameSystem
     /// </summary>
     private bool ProcessOnFall(Square target, Square fallTarget, FallInfo fallInfo)
     {
-        target.ItemsDic[2].IsBusy = true;
-        target.ItemsDic[2].Square = fallTarget;
-        fallTarget.ItemsDic[2] = target.ItemsDic[2];
-        target.ItemsDic[2].FallPath.Add(fallInfo);
-        target.ItemsDic[2] = null;
+        target.ItemsDic[(int)LayerCategory.Middle].IsBusy = true;
+        target.ItemsDic[(int)LayerCategory.Middle].Square = fallTarget;
+        fallTarget.ItemsDic[(int)LayerCategory.Middle] = target.ItemsDic[(int)LayerCategory.Middle];
+        target.ItemsDic[(int)LayerCategory.Middle].FallPath.Add(fallInfo);
+        target.ItemsDic[(int)LayerCategory.Middle] = null;
         return true;
     }
     #endregion
@@ -90,7 +90,7 @@ public partial class LevelSystem : IGameSystem
     #region 处理物品垂直上升
     private void ProcessAniItemOnClimb(Square target, ClimbPathInfo climbInfo)
     {
-        target.ItemsDic[2].ClimbPath.Add(climbInfo);
+        target.ItemsDic[(int)LayerCategory.Middle].ClimbPath.Add(climbInfo);
     }
     #endregion
 
@@ -375,7 +375,7 @@ public partial class LevelSystem : IGameSystem
                         {
                             GenItemInfo lockInfo = new GenItemInfo();
                             lockInfo.square = componentSquare;
-                            lockInfo.ID = 8;
+                            lockInfo.ID = ItemID.Lock;
                             if (m_MGame.DM.curLevelData.lockLayerArr[row, col] == "1")
                             {
                                 lockInfo.HP = 1;
@@ -575,8 +575,8 @@ public partial class LevelSystem : IGameSystem
             // 气泡
             if(guideSquareList[i].mark == 2){
                 var square = guideSquareList[i].square;
-                if(square.IsHaveItem(2)){
-                    square.ItemsDic[2].transform.DOShakeRotation(1, new Vector3(0,0,20), 10, 90).SetEase(Ease.InQuad);
+                if(square.IsHaveItem((int)LayerCategory.Middle)){
+                    square.ItemsDic[(int)LayerCategory.Middle].transform.DOShakeRotation(1, new Vector3(0,0,20), 10, 90).SetEase(Ease.InQuad);
                 }
             }
         }
@@ -654,14 +654,14 @@ public partial class LevelSystem : IGameSystem
         {
             if (allSquares[i].IsExit)
             {
-                if (allSquares[i].IsHaveItem(2))
+                if (allSquares[i].IsHaveItem((int)LayerCategory.Middle))
                 {
-                    if (allSquares[i].ItemsDic[2].ID == 18 || allSquares[i].ItemsDic[2].ID == 19)
+                    if (allSquares[i].ItemsDic[(int)LayerCategory.Middle].ID == 18 || allSquares[i].ItemsDic[(int)LayerCategory.Middle].ID == 19)
                     {
                         // isUpdated is cleared so the board is processed again after the item is
                         // removed.
                         isUpdated = false;
-                        allSquares[i].ItemsDic[2].Destroy();
+                        allSquares[i].ItemsDic[(int)LayerCategory.Middle].Destroy();
                     }
                 }
             }
@@ -857,7 +857,7 @@ public partial class LevelSystem : IGameSystem
         int count = 0;
         for (int j = 0; j < pieDic[temp].Count; j++)
         {
-            if (pieDic[temp][j].IsHaveItem(2) && pieDic[temp][j].ItemsDic[2].HP == 0)
+            if (pieDic[temp][j].IsHaveItem((int)LayerCategory.Middle) && pieDic[temp][j].ItemsDic[(int)LayerCategory.Middle].HP == 0)
             {
                 count++;
             }
@@ -869,9 +869,9 @@ public partial class LevelSystem : IGameSystem
             temp.panObj.SetActive(false);
             for (int i = 0; i < pieDic[temp].Count; i++)
             {
-                if (pieDic[temp][i].IsHaveItem(2))
+                if (pieDic[temp][i].IsHaveItem((int)LayerCategory.Middle))
                 {
-                    pieDic[temp][i].ItemsDic[2].Destroy();
+                    pieDic[temp][i].ItemsDic[(int)LayerCategory.Middle].Destroy();
                 }
             }
         }
@@ -900,9 +900,9 @@ public partial class LevelSystem : IGameSystem
             for (int j = 0; j < pieDic[pie].Count; j++)
             {
                 // Any item already in slot 2 is removed so the pie quarter can take its place.
-                if (pieDic[pie][j].IsHaveItem(2))
+                if (pieDic[pie][j].IsHaveItem((int)LayerCategory.Middle))
                 {
-                    pieDic[pie][j].RemoveItem(pieDic[pie][j].ItemsDic[2]);
+                    pieDic[pie][j].RemoveItem(pieDic[pie][j].ItemsDic[(int)LayerCategory.Middle]);
                 }
                 var pieData = new GenItemInfo();
                 pieData.ID = 23;
@@ -952,7 +952,7 @@ public partial class LevelSystem : IGameSystem
                 for (int j = 0; j < bearT.bearSquareDic[bear].Count; j++)
                 {
                     var square = bearT.bearSquareDic[bear][j];
-                    if (!square.IsHaveItem(1))
+                    if (!square.IsHaveItem((int)LayerCategory.Bottom))
                     {
                         GenItemInfo iceData = new GenItemInfo();
                         iceData.ID = 10;

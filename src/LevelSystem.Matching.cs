@@ -779,7 +779,7 @@ public partial class LevelSystem : IGameSystem
 
         // The start tile must hold common goods. Any other tile, or one without goods, gives an
         // empty list, which callers read as no match.
-        if (!square.IsHaveItem((int)ItemType.Goods) || (square.ItemsDic[(int)ItemType.Goods].ItemData as ItemGoodsData).Type != (int)GoodsType.COMMON)
+        if (!square.IsHaveItem((int)LayerCategory.Middle) || square.ItemsDic[(int)LayerCategory.Middle].ItemData.Type != (int)ItemCategory.Piece)
         {
             return matchList;
         }
@@ -790,7 +790,7 @@ public partial class LevelSystem : IGameSystem
         // the ordering checks in the caller rely on this.
         if (findDir != FindDir.Horizontal)
         {
-            FindMoreMatch(square, FindDir.Vertiacl, square.ItemsDic[(int)ItemType.Goods].Color, localMap);
+            FindMoreMatch(square, FindDir.Vertiacl, square.ItemsDic[(int)LayerCategory.Middle].Color, localMap);
         }
 
         //所有方向的情况都需要全部计算，以获得更多的匹配
@@ -821,7 +821,7 @@ public partial class LevelSystem : IGameSystem
 
         if (findDir != FindDir.Vertiacl)
         {
-            FindMoreMatch(square, FindDir.Horizontal, square.ItemsDic[(int)ItemType.Goods].Color, localMap);
+            FindMoreMatch(square, FindDir.Horizontal, square.ItemsDic[(int)LayerCategory.Middle].Color, localMap);
         }
 
         foreach (var item in localMap.Values)
@@ -855,7 +855,7 @@ public partial class LevelSystem : IGameSystem
     /// <param name="map"></param>
     private void FindMoreMatch(Square square, FindDir dir, int color, Dictionary<int, Square> map)
     {
-        if (!square.IsHaveItem((int)ItemType.Goods) || (square.ItemsDic[(int)ItemType.Goods].ItemData as ItemGoodsData).Type != (int)GoodsType.COMMON)
+        if (!square.IsHaveItem((int)LayerCategory.Middle) || square.ItemsDic[(int)LayerCategory.Middle].ItemData.Type != (int)ItemCategory.Piece)
         {
             return;
         }
@@ -865,7 +865,7 @@ public partial class LevelSystem : IGameSystem
             return;
         }
 
-        if (square.ItemsDic[(int)ItemType.Goods].Color == color)
+        if (square.ItemsDic[(int)LayerCategory.Middle].Color == color)
         {
             // The tile is recorded before recursing, so neighbours that lead back to it end at the
             // ContainsValue check.
@@ -918,14 +918,14 @@ public partial class LevelSystem : IGameSystem
     /// <param name="targetNeighbor"></param>
     public bool CanSwitchBetweenNeighbors(Square curSquare, Square targetNeighbor)
     {
-        if (!curSquare.IsHaveItem((int)ItemType.Goods) || !targetNeighbor.IsHaveItem((int)ItemType.Goods))
+        if (!curSquare.IsHaveItem((int)LayerCategory.Middle) || !targetNeighbor.IsHaveItem((int)LayerCategory.Middle))
             return false;
 
-        if (!curSquare.IsCanSwitch((int)ItemType.Goods) || !targetNeighbor.IsCanSwitch((int)ItemType.Goods))
+        if (!curSquare.IsCanSwitch((int)LayerCategory.Middle) || !targetNeighbor.IsCanSwitch((int)LayerCategory.Middle))
             return false;
 
-        if ((curSquare.IsHaveItem((int)ItemType.Bedrock)) && !curSquare.IsCanSwitch((int)ItemType.Bedrock)
-            || (targetNeighbor.IsHaveItem((int)ItemType.Bedrock) && !targetNeighbor.IsCanSwitch((int)ItemType.Bedrock)))
+        if ((curSquare.IsHaveItem((int)LayerCategory.Top)) && !curSquare.IsCanSwitch((int)LayerCategory.Top)
+            || (targetNeighbor.IsHaveItem((int)LayerCategory.Top) && !targetNeighbor.IsCanSwitch((int)LayerCategory.Top)))
             return false;
 
         if (!CanPassThrough(curSquare, targetNeighbor))
@@ -970,7 +970,7 @@ public partial class LevelSystem : IGameSystem
     /// <returns></returns>
     public bool CanBeFalled(Square fallTarget)
     {
-        if (!fallTarget.IsHaveItem((int)ItemType.Goods))
+        if (!fallTarget.IsHaveItem((int)LayerCategory.Middle))
         {
             if (CanPassThrough(fallTarget, Direction.UP) || CanPassThrough(fallTarget, Direction.LEFT_UP) || CanPassThrough(fallTarget, Direction.RIGHT_UP))
             {
@@ -1172,16 +1172,16 @@ public partial class LevelSystem : IGameSystem
     /// <param name="square"></param>
     private void PlayItemClickAni(Square square)
     {
-        if (square != null && square.IsHaveItem((int)ItemType.Goods) && !square.IsHaveItem((int)ItemType.Bedrock))
-            square.ItemsDic[(int)ItemType.Goods].transform.DOPunchScale(square.ItemsDic[(int)ItemType.Goods].transform.localScale * 0.25f, 0.2f, 5, 0.5f).OnComplete(
+        if (square != null && square.IsHaveItem((int)LayerCategory.Middle) && !square.IsHaveItem((int)LayerCategory.Top))
+            square.ItemsDic[(int)LayerCategory.Middle].transform.DOPunchScale(square.ItemsDic[(int)LayerCategory.Middle].transform.localScale * 0.25f, 0.2f, 5, 0.5f).OnComplete(
                 () =>
                 {
                     // The goods may have been removed during the 0.2 s tween. Resetting to the
                     // fixed scale keeps quick repeated taps from leaving the tile permanently
                     // resized.
-                    if (square.ItemsDic[(int)ItemType.Goods] != null)
+                    if (square.ItemsDic[(int)LayerCategory.Middle] != null)
                     {
-                        square.ItemsDic[(int)ItemType.Goods].transform.localScale = Vector3.one * SCALE_FACTOR;
+                        square.ItemsDic[(int)LayerCategory.Middle].transform.localScale = Vector3.one * SCALE_FACTOR;
                     }
                 }
             );

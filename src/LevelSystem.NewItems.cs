@@ -262,8 +262,8 @@ public partial class LevelSystem : IGameSystem {
             itemInfo.square = square;
         }
         // The old layer-2 item must go before the new one is added, or the square would hold two.
-        if (square.IsHaveItem(2)) {
-            square.RemoveItem(square.ItemsDic[2]);
+        if (square.IsHaveItem((int)LayerCategory.Middle)) {
+            square.RemoveItem(square.ItemsDic[(int)LayerCategory.Middle]);
         }
         GenNewItemAtTargetSquare(itemInfo);
         List<Square> pieceSquares = FindSquareAroundMatch(square, FindDir.All, 3);
@@ -284,7 +284,7 @@ public partial class LevelSystem : IGameSystem {
         if (itemInfo.square != null)
             itemInfo.square.AddItem(item);
         item.IsTweening = true;
-        if (itemInfo.ID == ItemID.Target || itemInfo.ID == ItemID.PassDoor || itemInfo.ID == ItemID.Support || itemInfo.ID == ItemID.Concrete) {
+        if (itemInfo.ID == ItemID.RowTool || itemInfo.ID == ItemID.ColTool || itemInfo.ID == ItemID.BombTool || itemInfo.ID == ItemID.ColorBall) {
             if (isNeedGenAni) {
                 Vector3 scale = item.transform.localScale;
                 item.transform.localScale = Vector3.zero;
@@ -329,8 +329,8 @@ public partial class LevelSystem : IGameSystem {
         if (square == null || matchSqaures == null) {
             return;
         }
-        if (square.IsHaveItem(3) && square.ItemsDic[3].ItemData.Type == ElementType.ColorChess
-            || square.IsHaveItem(2) && square.ItemsDic[2].ItemData.Type == ElementType.ColorChess) {
+        if (square.IsHaveItem((int)LayerCategory.Top) && square.ItemsDic[(int)LayerCategory.Top].ItemData.Type == (int)ItemCategory.Unclearable
+            || square.IsHaveItem((int)LayerCategory.Middle) && square.ItemsDic[(int)LayerCategory.Middle].ItemData.Type == (int)ItemCategory.Unclearable) {
             return;
         }
         Square upSquare = GetUpNeighbor(square);
@@ -340,9 +340,9 @@ public partial class LevelSystem : IGameSystem {
         // A neighbour is skipped if it is part of the match, is covered by a layer-3 item, cannot
         // fall, or is already moving. IsTweening is raised for the shake, so a second shake cannot
         // start on top of it.
-        if (upSquare != null && !matchSqaures.Contains(upSquare) && !upSquare.IsHaveItem(3) && upSquare.IsHaveItem(2)
-        && upSquare.ItemsDic[2].ItemData.canFall && !upSquare.ItemsDic[2].IsTweening) {
-            Item upItem = upSquare.ItemsDic[2];
+        if (upSquare != null && !matchSqaures.Contains(upSquare) && !upSquare.IsHaveItem((int)LayerCategory.Top) && upSquare.IsHaveItem((int)LayerCategory.Middle)
+        && upSquare.ItemsDic[(int)LayerCategory.Middle].ItemData.canFall && !upSquare.ItemsDic[(int)LayerCategory.Middle].IsTweening) {
+            Item upItem = upSquare.ItemsDic[(int)LayerCategory.Middle];
             if (upItem != null) {
                 upItem.IsTweening = true;
                 upItem.transform.DOPunchPosition(new Vector3(0, 0.05f, 0), 0.25f, 1).OnComplete(() => {
@@ -354,9 +354,9 @@ public partial class LevelSystem : IGameSystem {
 
 
         }
-        if (downSquare != null && !matchSqaures.Contains(downSquare) && !downSquare.IsHaveItem(3) && downSquare.IsHaveItem(2)
-        && downSquare.ItemsDic[2].ItemData.canFall && !downSquare.ItemsDic[2].IsTweening) {
-            Item downItem = downSquare.ItemsDic[2];
+        if (downSquare != null && !matchSqaures.Contains(downSquare) && !downSquare.IsHaveItem((int)LayerCategory.Top) && downSquare.IsHaveItem((int)LayerCategory.Middle)
+        && downSquare.ItemsDic[(int)LayerCategory.Middle].ItemData.canFall && !downSquare.ItemsDic[(int)LayerCategory.Middle].IsTweening) {
+            Item downItem = downSquare.ItemsDic[(int)LayerCategory.Middle];
             if (downItem != null) {
                 downItem.IsTweening = true;
                 downItem.transform.DOPunchPosition(new Vector3(0, -0.05f, 0), 0.25f, 1).OnComplete(() => {
@@ -366,9 +366,9 @@ public partial class LevelSystem : IGameSystem {
                 });
             }
         }
-        if (leftSquare != null && !matchSqaures.Contains(leftSquare) && !leftSquare.IsHaveItem(3) && leftSquare.IsHaveItem(2)
-        && leftSquare.ItemsDic[2].ItemData.canFall && !leftSquare.ItemsDic[2].IsTweening) {
-            Item leftItem = leftSquare.ItemsDic[2];
+        if (leftSquare != null && !matchSqaures.Contains(leftSquare) && !leftSquare.IsHaveItem((int)LayerCategory.Top) && leftSquare.IsHaveItem((int)LayerCategory.Middle)
+        && leftSquare.ItemsDic[(int)LayerCategory.Middle].ItemData.canFall && !leftSquare.ItemsDic[(int)LayerCategory.Middle].IsTweening) {
+            Item leftItem = leftSquare.ItemsDic[(int)LayerCategory.Middle];
             if (leftItem != null) {
                 leftItem.IsTweening = true;
                 leftItem.transform.DOPunchPosition(new Vector3(-0.05f, 0, 0), 0.25f, 1).OnComplete(() => {
@@ -378,9 +378,9 @@ public partial class LevelSystem : IGameSystem {
                 });
             }
         }
-        if (rightSquare != null && !matchSqaures.Contains(rightSquare) && !rightSquare.IsHaveItem(3) && rightSquare.IsHaveItem(2)
-        && rightSquare.ItemsDic[2].ItemData.canFall && !rightSquare.ItemsDic[2].IsTweening) {
-            Item rightItem = rightSquare.ItemsDic[2];
+        if (rightSquare != null && !matchSqaures.Contains(rightSquare) && !rightSquare.IsHaveItem((int)LayerCategory.Top) && rightSquare.IsHaveItem((int)LayerCategory.Middle)
+        && rightSquare.ItemsDic[(int)LayerCategory.Middle].ItemData.canFall && !rightSquare.ItemsDic[(int)LayerCategory.Middle].IsTweening) {
+            Item rightItem = rightSquare.ItemsDic[(int)LayerCategory.Middle];
             if (rightItem != null) {
                 rightItem.IsTweening = true;
                 rightItem.transform.DOPunchPosition(new Vector3(0.05f, 0, 0), 0.25f, 1).OnComplete(() => {
@@ -398,8 +398,8 @@ public partial class LevelSystem : IGameSystem {
     /// 检查周围格子的碰撞
     /// </summary>
     public void CheckNeighbors(Square square, List<Square> matchedSquares = null) {
-        if (square.IsHaveItem(3) && square.ItemsDic[3].ItemData.Type == ElementType.ColorChess
-            || square.IsHaveItem(2) && square.ItemsDic[2].ItemData.Type == ElementType.ColorChess) {
+        if (square.IsHaveItem((int)LayerCategory.Top) && square.ItemsDic[(int)LayerCategory.Top].ItemData.Type == (int)ItemCategory.Unclearable
+            || square.IsHaveItem((int)LayerCategory.Middle) && square.ItemsDic[(int)LayerCategory.Middle].ItemData.Type == (int)ItemCategory.Unclearable) {
             return;
         }
         List<Square> neighborSquareList = GetNeighbors(square);
@@ -419,7 +419,7 @@ public partial class LevelSystem : IGameSystem {
     private void DealWithNeighorCrash(Square square, Square neighbor) {
         // A BubbleColor neighbour breaks only when the source square holds a plain Color piece of
         // the same colour. Every other neighbour is always hit.
-        if (neighbor.IsHaveItem(2) && neighbor.ItemsDic[2].ID == ItemID.BubbleColor) {
+        if (neighbor.IsHaveItem((int)LayerCategory.Middle) && neighbor.ItemsDic[(int)LayerCategory.Middle].ID == ItemID.ColorStone) {
             if (CheckColorStoneItemExternalCrash(square, neighbor)) {
                 neighbor.OnExternalCrash(EliminateScoreWieghtType.Match);
             }
@@ -435,8 +435,8 @@ public partial class LevelSystem : IGameSystem {
         bool isCrash = false;
         if (square == null || neighbor == null)
             return false;
-        if (square.IsHaveItem(2) && square.ItemsDic[2].ID == ItemID.Color && neighbor.IsHaveItem(2) && neighbor.ItemsDic[2].ID == ItemID.BubbleColor) {
-            if (square.ItemsDic[2].Color == neighbor.ItemsDic[2].Color) {
+        if (square.IsHaveItem((int)LayerCategory.Middle) && square.ItemsDic[(int)LayerCategory.Middle].ID == ItemID.Piece && neighbor.IsHaveItem((int)LayerCategory.Middle) && neighbor.ItemsDic[(int)LayerCategory.Middle].ID == ItemID.ColorStone) {
+            if (square.ItemsDic[(int)LayerCategory.Middle].Color == neighbor.ItemsDic[(int)LayerCategory.Middle].Color) {
                 isCrash = true;
             }
         }

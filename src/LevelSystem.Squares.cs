@@ -656,13 +656,13 @@ public partial class LevelSystem : IGameSystem
         List<Square> allSquares = GetAllSquares();
         foreach (var item in allSquares)
         {
-            if(!item.IsHaveItem((int)Square.ItemType.Water))
+            if(!item.IsHaveItem((int)LayerCategory.Middle))
             {
                 continue;
             }
-            // Only Water items whose ItemData.Type is 1 and whose Color matches are collected.
-            // Squares without a Water item are skipped before the dictionary is indexed.
-            if (item.ItemsDic[(int)Square.ItemType.Water].ItemData.Type == 1 && item.ItemsDic[(int)Square.ItemType.Water].Color == color)
+            // Only middle items that are plain pieces and whose Color matches are collected.
+            // Squares without a middle item are skipped before the dictionary is indexed.
+            if (item.ItemsDic[(int)LayerCategory.Middle].ItemData.Type == (int)ItemCategory.Piece && item.ItemsDic[(int)LayerCategory.Middle].Color == color)
             {
                 squares.Add(item);
             }
@@ -716,10 +716,10 @@ public partial class LevelSystem : IGameSystem
                 {
                     continue;
                 }
-                if (allSquares[i].IsHaveItem((int)Square.ItemType.Idle))
+                if (allSquares[i].IsHaveItem((int)LayerCategory.Bottom))
                 {
-                    Item item = allSquares[i].ItemsDic[(int)Square.ItemType.Idle];
-                    // An Idle item outside the radius is not pushed; this square's Water item is
+                    Item item = allSquares[i].ItemsDic[(int)LayerCategory.Bottom];
+                    // A bottom item outside the radius is not pushed; this square's middle item is
                     // still checked below.
                     if ((item.transform.position - center).magnitude <= radius)
                     {
@@ -732,9 +732,9 @@ public partial class LevelSystem : IGameSystem
                         item.Impuls += dir;
                     }
                 }
-                if (allSquares[i].IsHaveItem((int)Square.ItemType.Water))
+                if (allSquares[i].IsHaveItem((int)LayerCategory.Middle))
                 {
-                    Item item = allSquares[i].ItemsDic[(int)Square.ItemType.Water];
+                    Item item = allSquares[i].ItemsDic[(int)LayerCategory.Middle];
                     if ((item.transform.position - center).magnitude > radius)
                     {
                         continue;
@@ -750,7 +750,7 @@ public partial class LevelSystem : IGameSystem
 
     /// <summary>
     /// This runs straight away from a world point, so the square at the centre is included and gets
-    /// a push of zero. As in Explode2, the Idle and the Water item of a square are each pushed when
+    /// a push of zero. As in Explode2, the bottom and the middle item of a square are each pushed when
     /// they are within the radius.
     /// </summary>
     public void Explode(Vector3 center, float radius, float force)
@@ -759,9 +759,9 @@ public partial class LevelSystem : IGameSystem
         List<Square> allSquares = GetAllSquares();
         for (int i = 0; i < allSquares.Count; i++)
         {
-            if (allSquares[i].IsHaveItem((int)Square.ItemType.Idle))
+            if (allSquares[i].IsHaveItem((int)LayerCategory.Bottom))
             {
-                Item item = allSquares[i].ItemsDic[(int)Square.ItemType.Idle];
+                Item item = allSquares[i].ItemsDic[(int)LayerCategory.Bottom];
                 if ((item.transform.position - center).magnitude <= radius)
                 {
                     dir = (item.transform.position - center) * force;
@@ -770,9 +770,9 @@ public partial class LevelSystem : IGameSystem
                     item.Impuls += dir;
                 }
             }
-            if (allSquares[i].IsHaveItem((int)Square.ItemType.Water))
+            if (allSquares[i].IsHaveItem((int)LayerCategory.Middle))
             {
-                Item item = allSquares[i].ItemsDic[(int)Square.ItemType.Water];
+                Item item = allSquares[i].ItemsDic[(int)LayerCategory.Middle];
                 if ((item.transform.position - center).magnitude > radius)
                 {
                     continue;
@@ -810,9 +810,9 @@ public partial class LevelSystem : IGameSystem
                 vd = vd * powerFactor;
                 // Items that are falling or already tweening are left alone, so a shake never
                 // overlaps another tween. IsTweening is cleared only when the punch completes.
-                if(sq.IsHaveItem((int)Square.ItemType.Idle) && !sq.ItemsDic[(int)Square.ItemType.Idle].IsFalling && !sq.ItemsDic[(int)Square.ItemType.Idle].IsTweening)
+                if(sq.IsHaveItem((int)LayerCategory.Bottom) && !sq.ItemsDic[(int)LayerCategory.Bottom].IsFalling && !sq.ItemsDic[(int)LayerCategory.Bottom].IsTweening)
                 {
-                    Item item = sq.ItemsDic[(int)Square.ItemType.Idle];
+                    Item item = sq.ItemsDic[(int)LayerCategory.Bottom];
                     item.IsTweening = true;
                     Vector3 originalP = item.transform.localPosition;
                     item.transform.DOPunchPosition(vd, duration, vibrate).OnComplete(delegate ()
@@ -826,9 +826,9 @@ public partial class LevelSystem : IGameSystem
                         }
                     });
                 }
-                if (sq.IsHaveItem((int)Square.ItemType.Water) && !sq.ItemsDic[(int)Square.ItemType.Water].IsFalling && !sq.ItemsDic[(int)Square.ItemType.Water].IsTweening)
+                if (sq.IsHaveItem((int)LayerCategory.Middle) && !sq.ItemsDic[(int)LayerCategory.Middle].IsFalling && !sq.ItemsDic[(int)LayerCategory.Middle].IsTweening)
                 {
-                    Item item = sq.ItemsDic[(int)Square.ItemType.Water];
+                    Item item = sq.ItemsDic[(int)LayerCategory.Middle];
                     item.IsTweening = true;
                     Vector3 originalP = item.transform.localPosition;
                     item.transform.DOPunchPosition(vd, duration, vibrate).OnComplete(delegate ()

@@ -353,15 +353,15 @@ public partial class LevelSystem : IGameSystem
             {
                 // Squares under a COVER item are left out, so a covered piece never decides the
                 // colour and is never returned.
-                if (square.IsHaveItem(ItemLayer.COVER))
+                if (square.IsHaveItem((int)LayerCategory.Top))
                 {
                     continue;
                 }
-                if (!square.IsHaveItem(ItemLayer.PROP))
+                if (!square.IsHaveItem((int)LayerCategory.Middle))
                 {
                     continue;
                 }
-                if (square.ItemsDic[ItemLayer.PROP].ItemData.Type == 1 && square.ItemsDic[ItemLayer.PROP].Color == color)
+                if (square.ItemsDic[(int)LayerCategory.Middle].ItemData.Type == (int)ItemCategory.Piece && square.ItemsDic[(int)LayerCategory.Middle].Color == color)
                 {
                     list.Add(square);
                 }
@@ -736,7 +736,7 @@ public partial class LevelSystem : IGameSystem
     /// </summary>
     private List<Square> GetSquaresForBallTool(Square targetSquare)
     {
-        if (targetSquare == null || !targetSquare.IsHaveItem(ItemLayer.PROP))
+        if (targetSquare == null || !targetSquare.IsHaveItem((int)LayerCategory.Middle))
         {
             return null;
         }
@@ -744,13 +744,13 @@ public partial class LevelSystem : IGameSystem
         List<Square> allSquares = GetAllSquares();
         for (int i = 0; i < allSquares.Count; i++)
         {
-            if (!allSquares[i].IsHaveItem(ItemLayer.PROP))
+            if (!allSquares[i].IsHaveItem((int)LayerCategory.Middle))
             {
                 continue;
             }
-            if (allSquares[i].ItemsDic[ItemLayer.PROP].ItemData.Type == 1 &&
-                allSquares[i].ItemsDic[ItemLayer.PROP].Color == targetSquare.ItemsDic[ItemLayer.PROP].Color &&
-                !allSquares[i].ItemsDic[ItemLayer.PROP].IsDestroying&&
+            if (allSquares[i].ItemsDic[(int)LayerCategory.Middle].ItemData.Type == (int)ItemCategory.Piece &&
+                allSquares[i].ItemsDic[(int)LayerCategory.Middle].Color == targetSquare.ItemsDic[(int)LayerCategory.Middle].Color &&
+                !allSquares[i].ItemsDic[(int)LayerCategory.Middle].IsDestroying&&
                 CheckSquareMatching(allSquares[i])==false)
             {
                 squares.Add(allSquares[i]);
@@ -866,16 +866,16 @@ public partial class LevelSystem : IGameSystem
         switch (symbol)
         {
             case "1":
-                genObj.ID = 13;
+                genObj.ID = ItemID.RowTool;
                 break;
             case "2":
-                genObj.ID = 14;
+                genObj.ID = ItemID.ColTool;
                 break;
             case "3":
-                genObj.ID = 15;
+                genObj.ID = ItemID.BombTool;
                 break;
             case "4":
-                genObj.ID = 16;
+                genObj.ID = ItemID.ColorBall;
                 break;
             default:
                 genObj = null;
@@ -986,7 +986,7 @@ public partial class LevelSystem : IGameSystem
                 genObj = null;
                 break;
             case "*":    //大球
-                genObj.ID = 1;
+                genObj.ID = ItemID.Piece;
                 genObj.Color = curRandColorValue;
                 break;
             case "0":
@@ -995,7 +995,7 @@ public partial class LevelSystem : IGameSystem
             case "3":
             case "4":
             case "5":
-                genObj.ID = 1;
+                genObj.ID = ItemID.Piece;
                 // For symbols "0" to "5", the colour is the digit itself.
                 genObj.Color = int.Parse(symbol);
                 break;
@@ -1076,7 +1076,7 @@ public partial class LevelSystem : IGameSystem
             case "73":
             case "74":
             case "75":
-                genObj.ID = 24;
+                genObj.ID = ItemID.ColorStone;
                 genObj.Color = int.Parse(symbol) - 70;
                 // This item starts with 5 HP, unlike the other coloured symbols, which leave HP at
                 // its default.
@@ -1128,11 +1128,11 @@ public partial class LevelSystem : IGameSystem
                 genObj.HP = 2;
                 break;
             case "P":    //红木
-                genObj.ID = 11;
+                genObj.ID = ItemID.Virus;
                 genObj.HP = 1;
                 break;
             case "Q":    //双层红木
-                genObj.ID = 11;
+                genObj.ID = ItemID.Virus;
                 genObj.HP = 2;
                 break;
             case "X":    //小电器
@@ -1202,7 +1202,7 @@ public partial class LevelSystem : IGameSystem
         bool result = false;
         foreach (Target t in targetNumDic.Keys)
         {
-            if (item.ItemData.Type == 1 && t.color == item.Color && targetNumDic[t] > 0)
+            if (item.ItemData.Type == (int)ItemCategory.Piece && t.color == item.Color && targetNumDic[t] > 0)
             {
                 result = true;
                 break;

@@ -139,18 +139,18 @@ public partial class LevelSystem : IGameSystem
                     // The square whose item has ID 16 becomes the target. The selected square is
                     // checked before the switched one. Later lines dereference targerSquare
                     // without a null check.
-                    if(toolEliminateInfo.beSelectSquare != null && toolEliminateInfo.beSelectSquare.ItemsDic[2].ID == 16)
+                    if(toolEliminateInfo.beSelectSquare != null && toolEliminateInfo.beSelectSquare.ItemsDic[(int)LayerCategory.Middle].ID == ItemID.ColorBall)
                     {
                         targerSquare = toolEliminateInfo.beSelectSquare;
                     }
-                    else if (toolEliminateInfo.beSwitchSquare != null && toolEliminateInfo.beSwitchSquare.ItemsDic[2].ID == 16)
+                    else if (toolEliminateInfo.beSwitchSquare != null && toolEliminateInfo.beSwitchSquare.ItemsDic[(int)LayerCategory.Middle].ID == ItemID.ColorBall)
                     {
                         targerSquare = toolEliminateInfo.beSwitchSquare;
                     }
 
                     Explode2(toolEliminateInfo.ReferenceSquare, 3 , 10f);
 
-                    Item i = targerSquare.ItemsDic[2];
+                    Item i = targerSquare.ItemsDic[(int)LayerCategory.Middle];
 
                     // The item is hidden and flagged as tweening until the effect callback clears
                     // the flag.
@@ -249,9 +249,9 @@ public partial class LevelSystem : IGameSystem
                     if (toolEliminateInfo.beSelectSquare != null)
                     {
                         // Setting HP to 1 before the crash lets the item break in a single hit.
-                        if (toolEliminateInfo.beSelectSquare.IsHaveItem(2))
+                        if (toolEliminateInfo.beSelectSquare.IsHaveItem((int)LayerCategory.Middle))
                         {
-                            toolEliminateInfo.beSelectSquare.ItemsDic[2].HP = 1;
+                            toolEliminateInfo.beSelectSquare.ItemsDic[(int)LayerCategory.Middle].HP = 1;
                         }
 
                         toolEliminateInfo.beSelectSquare.SetSquareHighLight();
@@ -262,9 +262,9 @@ public partial class LevelSystem : IGameSystem
 
                     if (toolEliminateInfo.beSwitchSquare != null)
                     {
-                        if (toolEliminateInfo.beSwitchSquare.IsHaveItem(2))
+                        if (toolEliminateInfo.beSwitchSquare.IsHaveItem((int)LayerCategory.Middle))
                         {
-                            toolEliminateInfo.beSwitchSquare.ItemsDic[2].HP = 1;
+                            toolEliminateInfo.beSwitchSquare.ItemsDic[(int)LayerCategory.Middle].HP = 1;
                         }
                         toolEliminateInfo.beSwitchSquare.SetSquareHighLight();
                         toolEliminateInfo.beSwitchSquare.OnInternalCrash(EliminateScoreWieghtType.Bomb, null, toolEliminateInfo);
@@ -335,10 +335,10 @@ public partial class LevelSystem : IGameSystem
                     // HP is forced to 1 only when the slot-2 item has ID 15.
                     if(toolEliminateInfo.beSelectSquare != null)
                     {
-                        if(toolEliminateInfo.beSelectSquare.IsHaveItem(2) &&
-                            toolEliminateInfo.beSelectSquare.ItemsDic[2].ID == 15)
+                        if(toolEliminateInfo.beSelectSquare.IsHaveItem((int)LayerCategory.Middle) &&
+                            toolEliminateInfo.beSelectSquare.ItemsDic[(int)LayerCategory.Middle].ID == ItemID.BombTool)
                         {
-                            toolEliminateInfo.beSelectSquare.ItemsDic[2].HP = 1;
+                            toolEliminateInfo.beSelectSquare.ItemsDic[(int)LayerCategory.Middle].HP = 1;
                         }
 
                         toolEliminateInfo.beSelectSquare.SetSquareHighLight();
@@ -349,10 +349,10 @@ public partial class LevelSystem : IGameSystem
 
                     if(toolEliminateInfo.beSwitchSquare != null)
                     {
-                        if(toolEliminateInfo.beSwitchSquare.IsHaveItem(2) &&
-                            toolEliminateInfo.beSwitchSquare.ItemsDic[2].ID == 15)
+                        if(toolEliminateInfo.beSwitchSquare.IsHaveItem((int)LayerCategory.Middle) &&
+                            toolEliminateInfo.beSwitchSquare.ItemsDic[(int)LayerCategory.Middle].ID == ItemID.BombTool)
                         {
-                            toolEliminateInfo.beSwitchSquare.ItemsDic[2].HP = 1;
+                            toolEliminateInfo.beSwitchSquare.ItemsDic[(int)LayerCategory.Middle].HP = 1;
                         }
 
                         toolEliminateInfo.beSwitchSquare.SetSquareHighLight();
@@ -426,19 +426,19 @@ public partial class LevelSystem : IGameSystem
                     GameState = GameState.Tweening;
                     if(toolEliminateInfo.beSelectSquare != null)
                     {
-                        if(toolEliminateInfo.beSelectSquare.IsHaveItem(2))
+                        if(toolEliminateInfo.beSelectSquare.IsHaveItem((int)LayerCategory.Middle))
                         {
-                            toolEliminateInfo.beSelectSquare.ItemsDic[2].IsTweening = true;
-                            toolEliminateInfo.beSelectSquare.ItemsDic[2].ResetRenderAlpha(0f);
+                            toolEliminateInfo.beSelectSquare.ItemsDic[(int)LayerCategory.Middle].IsTweening = true;
+                            toolEliminateInfo.beSelectSquare.ItemsDic[(int)LayerCategory.Middle].ResetRenderAlpha(0f);
                         }
                     }
 
                     if(toolEliminateInfo.beSwitchSquare != null)
                     {
-                        if(toolEliminateInfo.beSwitchSquare.IsHaveItem(2))
+                        if(toolEliminateInfo.beSwitchSquare.IsHaveItem((int)LayerCategory.Middle))
                         {
-                            toolEliminateInfo.beSwitchSquare.ItemsDic[2].IsTweening = true;
-                            toolEliminateInfo.beSwitchSquare.ItemsDic[2].ResetRenderAlpha(0f);
+                            toolEliminateInfo.beSwitchSquare.ItemsDic[(int)LayerCategory.Middle].IsTweening = true;
+                            toolEliminateInfo.beSwitchSquare.ItemsDic[(int)LayerCategory.Middle].ResetRenderAlpha(0f);
                         }
                     }
 
@@ -456,17 +456,17 @@ public partial class LevelSystem : IGameSystem
 
                         if(toolEliminateInfo.beSelectSquare != null)
                         {
-                            if(toolEliminateInfo.beSelectSquare.IsHaveItem(2))
+                            if(toolEliminateInfo.beSelectSquare.IsHaveItem((int)LayerCategory.Middle))
                             {
-                                toolEliminateInfo.beSelectSquare.ItemsDic[2].IsTweening = false;
+                                toolEliminateInfo.beSelectSquare.ItemsDic[(int)LayerCategory.Middle].IsTweening = false;
                             }
                         }
 
                         if(toolEliminateInfo.beSwitchSquare != null)
                         {
-                            if(toolEliminateInfo.beSwitchSquare.IsHaveItem(2))
+                            if(toolEliminateInfo.beSwitchSquare.IsHaveItem((int)LayerCategory.Middle))
                             {
-                                toolEliminateInfo.beSwitchSquare.ItemsDic[2].IsTweening = false;
+                                toolEliminateInfo.beSwitchSquare.ItemsDic[(int)LayerCategory.Middle].IsTweening = false;
                             }
                         }
 
@@ -505,11 +505,11 @@ public partial class LevelSystem : IGameSystem
 
         // The effect starts at whichever swapped square holds item ID 16, checking the selected
         // square first. If neither does, it starts at the world origin.
-        if(toolEliminateInfo.beSelectSquare.ItemsDic[2].ID == 16)
+        if(toolEliminateInfo.beSelectSquare.ItemsDic[(int)LayerCategory.Middle].ID == ItemID.ColorBall)
         {
             effectPos = toolEliminateInfo.beSelectSquare.transform.position;
         }
-        else if(toolEliminateInfo.beSwitchSquare.ItemsDic[2].ID == 16)
+        else if(toolEliminateInfo.beSwitchSquare.ItemsDic[(int)LayerCategory.Middle].ID == ItemID.ColorBall)
         {
             effectPos = toolEliminateInfo.beSwitchSquare.transform.position;
         }
@@ -529,10 +529,10 @@ public partial class LevelSystem : IGameSystem
 
             Square ballExistSquare = null;
             Square otherSquare = null;
-            // This tests ItemData.ID, while the earlier check tests ItemsDic[2].ID. A square whose
+            // This tests ItemData.ID, while the earlier check tests ItemsDic[(int)LayerCategory.Middle].ID. A square whose
             // item is not ID 16 is treated as the side whose own effect is fired from its
             // position.
-            if(toolEliminateInfo.beSelectSquare.ItemsDic[2].ItemData.ID != 16)
+            if(toolEliminateInfo.beSelectSquare.ItemsDic[(int)LayerCategory.Middle].ItemData.ID != ItemID.ColorBall)
             {
                 ballExistSquare = toolEliminateInfo.beSelectSquare;
                 otherSquare = toolEliminateInfo.beSwitchSquare;
@@ -606,9 +606,9 @@ public partial class LevelSystem : IGameSystem
                     // item in slot 2.
                     if(ballExistSquare != null)
                     {
-                        if(ballExistSquare.IsHaveItem(2))
+                        if(ballExistSquare.IsHaveItem((int)LayerCategory.Middle))
                         {
-                            ballExistSquare.ItemsDic[2].HP = 1;
+                            ballExistSquare.ItemsDic[(int)LayerCategory.Middle].HP = 1;
 
                             ballExistSquare.SetSquareHighLight();
                             ballExistSquare.OnInternalCrash(EliminateScoreWieghtType.Bomb_Ball, null, toolEliminateInfo);
@@ -666,14 +666,14 @@ public partial class LevelSystem : IGameSystem
                 gii.ID = UnityEngine.Random.Range(13, 15);
                 break;
             case ToolEliminateType.Bomb_Ball:
-                gii.ID = 15;
+                gii.ID = ItemID.BombTool;
                 break;
         }
 
         gii.square = square;
 
         // The existing item is removed before the new one is generated in the same square.
-        square.RemoveItem(square.ItemsDic[2]);
+        square.RemoveItem(square.ItemsDic[(int)LayerCategory.Middle]);
 
         GenNewItemAtTargetSquare(gii , true);
     }

@@ -92,7 +92,7 @@ public partial class LevelSystem : IGameSystem
                     TargetSquare = null;
                     //check if there is the item on the middle layer of tile
                     //and if the item is the tool
-                    if (curSelectedSquare.IsHaveItem(2) && curSelectedSquare.ItemsDic[(int)LayerCategory.Middle].ItemData.Type
+                    if (curSelectedSquare.IsHaveItem((int)LayerCategory.Middle) && curSelectedSquare.ItemsDic[(int)LayerCategory.Middle].ItemData.Type
                         == (int)ItemCategory.Tool)
                     {
                         // During the guide only squares marked 2 in the guide list may act, and
@@ -126,12 +126,12 @@ public partial class LevelSystem : IGameSystem
                         //if operation is allowed
                         ToolEliminateInfo toolEliminateInfo = new ToolEliminateInfo();
                         toolEliminateInfo.toolEliminateType =
-                            GetToolEliminateType(curSelectedSquare.ItemsDic[2].ItemData.ID);
+                            GetToolEliminateType(curSelectedSquare.ItemsDic[(int)LayerCategory.Middle].ItemData.ID);
                         toolEliminateInfo.beSelectSquare = curSelectedSquare;
                         toolEliminateInfo.beSwitchSquare = curSelectedSquare;
                         // A tool with ID 16 has no colour of its own, so a random reference square
                         // supplies the colour it clears; other tools use the tapped square itself.
-                        if (curSelectedSquare.ItemsDic[2].ItemData.ID == 16)
+                        if (curSelectedSquare.ItemsDic[(int)LayerCategory.Middle].ItemData.ID == ItemID.ColorBall)
                             toolEliminateInfo.ReferenceSquare = GetReferenceSquare();
                         else
                             toolEliminateInfo.ReferenceSquare = curSelectedSquare;
@@ -211,7 +211,7 @@ public partial class LevelSystem : IGameSystem
         {
             //没有锁或栓，是糖果类
             if (!Square.IsHaveItem((int)LayerCategory.Top) && Square.IsHaveItem((int)LayerCategory.Middle)
-                && Square.ItemsDic[(int)LayerCategory.Middle].ItemData.ID == (int)MidItemID.Crush)
+                && Square.ItemsDic[(int)LayerCategory.Middle].ItemData.ID == ItemID.Piece)
             {
                 if (TargetSquares.Find((Square t) =>
                {
@@ -239,16 +239,16 @@ public partial class LevelSystem : IGameSystem
         {
             // ID 13 clears a row, 14 a column, 15 is the bomb and 16 the ball; the match code
             // elsewhere uses the same IDs.
-            case 13:
+            case ItemID.RowTool:
                 toolEliminateType = ToolEliminateType.H;
                 break;
-            case 14:
+            case ItemID.ColTool:
                 toolEliminateType = ToolEliminateType.V;
                 break;
-            case 15:
+            case ItemID.BombTool:
                 toolEliminateType = ToolEliminateType.Bomb;
                 break;
-            case 16:
+            case ItemID.ColorBall:
                 toolEliminateType = ToolEliminateType.Ball;
                 break;
         } 
@@ -314,7 +314,7 @@ public partial class LevelSystem : IGameSystem
                 {
                     UFOItemList.Add(allSquares[i].ItemsDic[(int)LayerCategory.Middle]);
                 }
-                else if (allSquares[i].ItemsDic[(int)LayerCategory.Middle].ID == (int)MidItemID.Virus)//the virus
+                else if (allSquares[i].ItemsDic[(int)LayerCategory.Middle].ID == ItemID.Virus)//the virus
                 {
                     //添加病毒到集合
                     lockItemList.Add(allSquares[i].ItemsDic[(int)LayerCategory.Middle]);
@@ -345,7 +345,7 @@ public partial class LevelSystem : IGameSystem
             {
                 square.RemoveItem(square.ItemsDic[(int)LayerCategory.Middle]);
                 GenItemInfo genItemInfo = new GenItemInfo();
-                genItemInfo.ID = (int)MidItemID.Virus;
+                genItemInfo.ID = ItemID.Virus;
                 genItemInfo.HP = 1;
                 genItemInfo.square = square;
                 GenNewItemAtTargetSquare(genItemInfo, true);
@@ -383,7 +383,7 @@ public partial class LevelSystem : IGameSystem
                 // holds a plain candy.
                 if (!lockSquareList.Contains(NeighborSquares[j]) && !NeighborSquares[j].IsHaveItem((int)LayerCategory.Top)
                         && NeighborSquares[j].IsHaveItem((int)LayerCategory.Middle)
-                        && NeighborSquares[j].ItemsDic[(int)LayerCategory.Middle].ID == (int)MidItemID.Crush)
+                        && NeighborSquares[j].ItemsDic[(int)LayerCategory.Middle].ID == ItemID.Piece)
                 {
                     crushSquares.Add(NeighborSquares[j]);
                 }
@@ -718,12 +718,12 @@ public partial class LevelSystem : IGameSystem
             Square tempSquare = beSelectSquare;
             // The middle items swap in the dictionary only when the second tween ends, so the
             // match check sees the board after the swap.
-            Item tempItem = beSelectSquare.ItemsDic[2];
+            Item tempItem = beSelectSquare.ItemsDic[(int)LayerCategory.Middle];
             beSelectMidItem.Square = beSwitchSquare;
             beSwitchMidItem.Square = tempSquare;
             //对换两个方块的核心层物件信息
-            beSelectSquare.ItemsDic[2] = beSwitchSquare.ItemsDic[2];
-            beSwitchSquare.ItemsDic[2] = tempItem;
+            beSelectSquare.ItemsDic[(int)LayerCategory.Middle] = beSwitchSquare.ItemsDic[(int)LayerCategory.Middle];
+            beSwitchSquare.ItemsDic[(int)LayerCategory.Middle] = tempItem;
             //如果需要回调函数，表示游戏处于交换中，则需要处理消除
             if (NeedCallBack)
             {
@@ -737,21 +737,21 @@ public partial class LevelSystem : IGameSystem
     }
     public void SwitchWithSquare(Square square1, Square square2)
     {
-        Item item1 = square1.ItemsDic[2];
-        Item item2 = square2.ItemsDic[2];
+        Item item1 = square1.ItemsDic[(int)LayerCategory.Middle];
+        Item item2 = square2.ItemsDic[(int)LayerCategory.Middle];
         Square tempSquare = square1;
-        Item tempItem = square1.ItemsDic[2];
+        Item tempItem = square1.ItemsDic[(int)LayerCategory.Middle];
         item1.Square = square2;
         item2.Square = tempSquare;
         //对换两个方块的物件信息
-        square1.ItemsDic[2] = square2.ItemsDic[2];
-        square2.ItemsDic[2] = tempItem;
+        square1.ItemsDic[(int)LayerCategory.Middle] = square2.ItemsDic[(int)LayerCategory.Middle];
+        square2.ItemsDic[(int)LayerCategory.Middle] = tempItem;
     }
     //处理消除的逻辑
     private void DealWithEliminatinng(Square square1, Square square2, bool NeedResetSwitch, moveUpFinishCallBack moveUpFinishCallBack, bool isManual = false)
     {
-        Item item1 = square1.ItemsDic[2];
-        Item item2 = square2.ItemsDic[2];
+        Item item1 = square1.ItemsDic[(int)LayerCategory.Middle];
+        Item item2 = square2.ItemsDic[(int)LayerCategory.Middle];
         ColorMatchEliminateType matchType1 = ColorMatchEliminateType.None;
         ColorMatchEliminateType matchType2 = ColorMatchEliminateType.None;
         List<Square> matchSquares1 = null;
@@ -766,47 +766,47 @@ public partial class LevelSystem : IGameSystem
             //两个方块中双道具
             if (item1.ItemData.Type == (int)ItemCategory.Tool && item2.ItemData.Type == (int)ItemCategory.Tool)
             {
-                if ((item1.ItemData.ID == 13 || item1.ItemData.ID == 14) &&
-                      (item2.ItemData.ID == 13 || item2.ItemData.ID == 14))
+                if ((item1.ItemData.ID == ItemID.RowTool || item1.ItemData.ID == ItemID.ColTool) &&
+                      (item2.ItemData.ID == ItemID.RowTool || item2.ItemData.ID == ItemID.ColTool))
                 {
                     toolEliminateType = ToolEliminateType.H_V;
                     // For row, column and bomb combinations the effect is centred on the square
                     // swapped into.
                     referenceSquare = square2;
                 }
-                else if (item1.ItemData.ID == 15 && item2.ItemData.ID == 15)
+                else if (item1.ItemData.ID == ItemID.BombTool && item2.ItemData.ID == ItemID.BombTool)
                 {
                     toolEliminateType = ToolEliminateType.Bomb_Bomb;
                     referenceSquare = square2;
                 }
-                else if (item1.ItemData.ID == 16 && item2.ItemData.ID == 16)
+                else if (item1.ItemData.ID == ItemID.ColorBall && item2.ItemData.ID == ItemID.ColorBall)
                 {
                     toolEliminateType = ToolEliminateType.Ball_Ball;
                 }
-                else if ((item1.ItemData.ID == 13 && item2.ItemData.ID == 15) ||
-                    (item1.ItemData.ID == 15 && item2.ItemData.ID == 13))
+                else if ((item1.ItemData.ID == ItemID.RowTool && item2.ItemData.ID == ItemID.BombTool) ||
+                    (item1.ItemData.ID == ItemID.BombTool && item2.ItemData.ID == ItemID.RowTool))
                 {
                     toolEliminateType = ToolEliminateType.H_Bomb;
                     referenceSquare = square2;
                 }
-                else if ((item1.ItemData.ID == 14 && item2.ItemData.ID == 15) ||
-                    (item1.ItemData.ID == 15 && item2.ItemData.ID == 14))
+                else if ((item1.ItemData.ID == ItemID.ColTool && item2.ItemData.ID == ItemID.BombTool) ||
+                    (item1.ItemData.ID == ItemID.BombTool && item2.ItemData.ID == ItemID.ColTool))
                 {
                     toolEliminateType = ToolEliminateType.V_Bomb;
                     referenceSquare = square2;
                 }
-                else if ((item1.ItemData.ID == 13 && item2.ItemData.ID == 16) ||
-                    (item1.ItemData.ID == 16 && item2.ItemData.ID == 13))
+                else if ((item1.ItemData.ID == ItemID.RowTool && item2.ItemData.ID == ItemID.ColorBall) ||
+                    (item1.ItemData.ID == ItemID.ColorBall && item2.ItemData.ID == ItemID.RowTool))
                 {
                     toolEliminateType = ToolEliminateType.H_Ball;
                 }
-                else if ((item1.ItemData.ID == 14 && item2.ItemData.ID == 16) ||
-                    (item1.ItemData.ID == 16 && item2.ItemData.ID == 14))
+                else if ((item1.ItemData.ID == ItemID.ColTool && item2.ItemData.ID == ItemID.ColorBall) ||
+                    (item1.ItemData.ID == ItemID.ColorBall && item2.ItemData.ID == ItemID.ColTool))
                 {
                     toolEliminateType = ToolEliminateType.V_Ball;
                 }
-                else if ((item1.ItemData.ID == 15 && item2.ItemData.ID == 16) ||
-                    (item1.ItemData.ID == 16 && item2.ItemData.ID == 15))
+                else if ((item1.ItemData.ID == ItemID.BombTool && item2.ItemData.ID == ItemID.ColorBall) ||
+                    (item1.ItemData.ID == ItemID.ColorBall && item2.ItemData.ID == ItemID.BombTool))
                 {
                     toolEliminateType = ToolEliminateType.Bomb_Ball;
                 }
@@ -816,29 +816,29 @@ public partial class LevelSystem : IGameSystem
                 if (item1.ItemData.Type != (int)ItemCategory.Tool)
                 {
                     matchType1 = GetSquareColorMatchEliminateType2(square1, out matchSquares1);
-                    if (item2.ItemData.ID == 13)
+                    if (item2.ItemData.ID == ItemID.RowTool)
                     {
                         toolEliminateType = ToolEliminateType.H;
                         referenceSquare = square2;
                     }
-                    else if (item2.ItemData.ID == 14)
+                    else if (item2.ItemData.ID == ItemID.ColTool)
                     {
                         toolEliminateType = ToolEliminateType.V;
                         referenceSquare = square2;
                     }
-                    else if (item2.ItemData.ID == 15)
+                    else if (item2.ItemData.ID == ItemID.BombTool)
                     {
                         toolEliminateType = ToolEliminateType.Bomb;
                         referenceSquare = square2;
                     }
-                    else if (item2.ItemData.ID == 16)
+                    else if (item2.ItemData.ID == ItemID.ColorBall)
                     {
                         toolEliminateType = ToolEliminateType.Ball;
                         referenceSquare = square1;
                         // A ball swapped with a locked middle item does nothing and clears any
                         // match found for that side.
                         if (referenceSquare.IsHaveItem((int)LayerCategory.Middle)
-                            &&referenceSquare.ItemsDic[(int)LayerCategory.Middle].ID == (int)MidItemID.Lock)
+                            &&referenceSquare.ItemsDic[(int)LayerCategory.Middle].ID == ItemID.Lock)
                         {
                             toolEliminateType = ToolEliminateType.None;
                             matchType1 = ColorMatchEliminateType.None;
@@ -852,27 +852,27 @@ public partial class LevelSystem : IGameSystem
                 if (item2.ItemData.Type != (int)ItemCategory.Tool)
                 {
                     matchType2 = GetSquareColorMatchEliminateType2(square2, out matchSquares2);
-                    if (item1.ItemData.ID == 13)
+                    if (item1.ItemData.ID == ItemID.RowTool)
                     {
                         toolEliminateType = ToolEliminateType.H;
                         referenceSquare = square1;
                     }
-                    else if (item1.ItemData.ID == 14)
+                    else if (item1.ItemData.ID == ItemID.ColTool)
                     {
                         toolEliminateType = ToolEliminateType.V;
                         referenceSquare = square1;
                     }
-                    else if (item1.ItemData.ID == 15)
+                    else if (item1.ItemData.ID == ItemID.BombTool)
                     {
                         toolEliminateType = ToolEliminateType.Bomb;
                         referenceSquare = square1;
                     }
-                    else if (item1.ItemData.ID == 16)
+                    else if (item1.ItemData.ID == ItemID.ColorBall)
                     {
                         toolEliminateType = ToolEliminateType.Ball;
                         referenceSquare = square2;
                         if(referenceSquare.IsHaveItem((int)LayerCategory.Middle)
-                            &&referenceSquare.ItemsDic[(int)LayerCategory.Middle].ID == (int)MidItemID.Lock)
+                            &&referenceSquare.ItemsDic[(int)LayerCategory.Middle].ID == ItemID.Lock)
                         {
                             toolEliminateType = ToolEliminateType.None;
                             matchType1 = ColorMatchEliminateType.None;
@@ -889,8 +889,8 @@ public partial class LevelSystem : IGameSystem
             matchType2 = GetSquareColorMatchEliminateType2(square2, out matchSquares2);
             // A plain swap spends a move only if it makes a match or moves a ribbon onto an exit.
             if ((matchType1 != ColorMatchEliminateType.None) || (matchType2 != ColorMatchEliminateType.None)  //正常交换 检测如果可以消除
-                || ((square1.IsExit && (square1.ItemsDic[2].ItemData.Type == (int)ItemCategory.Ribbon)) ||
-                (square2.IsExit && (square2.ItemsDic[2].ItemData.Type == (int)ItemCategory.Ribbon))))
+                || ((square1.IsExit && (square1.ItemsDic[(int)LayerCategory.Middle].ItemData.Type == (int)ItemCategory.Unclearable)) ||
+                (square2.IsExit && (square2.ItemsDic[(int)LayerCategory.Middle].ItemData.Type == (int)ItemCategory.Unclearable))))
             {
                 CurRemainMoves--;
             }
@@ -914,17 +914,17 @@ public partial class LevelSystem : IGameSystem
         bool isRevolving = false;
         // A ribbon that reaches an exit is destroyed, and the swap is not reversed even without a
         // match.
-        if (square1.IsExit && square1.ItemsDic[2].ItemData.Type == (int)ItemCategory.Ribbon)   
+        if (square1.IsExit && square1.ItemsDic[(int)LayerCategory.Middle].ItemData.Type == (int)ItemCategory.Unclearable)   
         {
             isUpdated = false;
             isRevolving = true;
-            square1.ItemsDic[2].Destroy();
+            square1.ItemsDic[(int)LayerCategory.Middle].Destroy();
         }
-        else if (square2.IsExit && square2.ItemsDic[2].ItemData.Type == (int)ItemCategory.Ribbon)
+        else if (square2.IsExit && square2.ItemsDic[(int)LayerCategory.Middle].ItemData.Type == (int)ItemCategory.Unclearable)
         {
             isUpdated = false;
             isRevolving = true;
-            square2.ItemsDic[2].Destroy();
+            square2.ItemsDic[(int)LayerCategory.Middle].Destroy();
         }
 
         // Each side's match is processed separately, so one swap can make two special pieces.
@@ -981,16 +981,16 @@ public partial class LevelSystem : IGameSystem
             // A four in a row makes ID 14 and a four in a column makes ID 13, the opposite of the
             // match direction.
             case ColorMatchEliminateType.FourMatch_H:
-                itemInfo.ID = 14;
+                itemInfo.ID = ItemID.ColTool;
                 break;
             case ColorMatchEliminateType.FourMatch_V:
-                itemInfo.ID = 13;
+                itemInfo.ID = ItemID.RowTool;
                 break;
             case ColorMatchEliminateType.FiveMatch_HOrV:
-                itemInfo.ID = 16;
+                itemInfo.ID = ItemID.ColorBall;
                 break;
             case ColorMatchEliminateType.FiveMatch_TOrL:
-                itemInfo.ID = 15;
+                itemInfo.ID = ItemID.BombTool;
                 break;
         }
         if (itemInfo != null)
@@ -1054,13 +1054,13 @@ public partial class LevelSystem : IGameSystem
         } else  
         { 
             SynthetiseDir synthetiseDir = SynthetiseDir.H;
-            if (itemInfo.ID == 13)
+            if (itemInfo.ID == ItemID.RowTool)
                 synthetiseDir = SynthetiseDir.V;
-            else if (itemInfo.ID == 14)
+            else if (itemInfo.ID == ItemID.ColTool)
                 synthetiseDir = SynthetiseDir.H;
-            else if (itemInfo.ID == 15)
+            else if (itemInfo.ID == ItemID.BombTool)
                 synthetiseDir = GetGenBombEffectDir2(matchSquares, squareOfNewItem);
-            else if (itemInfo.ID == 16)
+            else if (itemInfo.ID == ItemID.ColorBall)
             {
                 if (matchSquares[0].Row == matchSquares[1].Row)
                 {

@@ -23,9 +23,9 @@ public partial class LevelSystem : IGameSystem
 
         foreach (var item1 in keyArr)
         {
-            // Diamond pieces count toward targets of the same colour. All other pieces count
+            // Plain pieces count toward targets of the same colour. All other pieces count
             // toward targets with the same item ID.
-            if (item.ItemData.Type == (int)ItemType.Diamond)
+            if (item.ItemData.Type == (int)ItemCategory.Piece)
             {
                 if (item1.color == item.Color)
                 {
@@ -98,7 +98,7 @@ public partial class LevelSystem : IGameSystem
 
                 for (int k = 0; k < squareArr.Count; k++)
                 {
-                    var isHave = squareArr[k].IsHaveItem((int)ItemLevel.Cloth);
+                    var isHave = squareArr[k].IsHaveItem((int)LayerCategory.Bottom);
                     if (!isHave)
                     {
                         clearCount++;
@@ -527,10 +527,10 @@ public partial class LevelSystem : IGameSystem
         // 按权重层级对方块分类
         for (int i = 0; i < squaresAll.Count; i++)
         {
-            // Any square with a live cloth-layer item that is not already a butterfly target goes
-            // into the fallback pool, whatever its other layers hold.
+            // Any square with a live plain piece that is not already a butterfly target goes into
+            // the fallback pool, whatever its other layers hold.
             int curItemID = 0;
-            curItemID = squaresAll[i].GetItem((int)ItemLevel.Cloth);
+            curItemID = squaresAll[i].GetItem(ItemID.Piece);
             if (curItemID > 0)
             {
                 if (!squaresAll[i].ItemsDic[curItemID].IsDestroying && !squaresAll[i].IsButterFlyTarget)
@@ -1108,11 +1108,11 @@ public partial class LevelSystem : IGameSystem
         var squareArr = GetAllSquares();
         for (int i = 0; i < squareArr.Count; i++)
         {
-            if (!squareArr[i].IsHaveItem((int)ItemLevel.Pole))
+            if (!squareArr[i].IsHaveItem((int)LayerCategory.Middle))
             {
                 continue;
             }
-            retrunArr.Add(squareArr[i].ItemsDic[(int)ItemLevel.Pole]);
+            retrunArr.Add(squareArr[i].ItemsDic[(int)LayerCategory.Middle]);
         }
         return retrunArr;
     }
@@ -1150,16 +1150,16 @@ public partial class LevelSystem : IGameSystem
     {
         // A pole-layer H/V piece with nothing on the move layer above it is triggered as its own
         // tool instead of being crashed.
-        if (!TargetSquare.IsHaveItem((int)ItemLevel.MoveItem)
-               && TargetSquare.IsHaveItem((int)ItemLevel.Pole)
-               && TargetSquare.ItemsDic[(int)ItemLevel.Pole].ItemData.Type == (int)ItemType.HV)
+        if (!TargetSquare.IsHaveItem((int)LayerCategory.Top)
+               && TargetSquare.IsHaveItem((int)LayerCategory.Middle)
+               && TargetSquare.ItemsDic[(int)LayerCategory.Middle].ItemData.Type == (int)ItemCategory.Tool)
         {
             var toolEliminateInfo = new ToolEliminateInfo();
-            toolEliminateInfo.toolEliminateType = GetToolEliminateType(TargetSquare.ItemsDic[(int)ItemLevel.Pole].ItemData.ID);
+            toolEliminateInfo.toolEliminateType = GetToolEliminateType(TargetSquare.ItemsDic[(int)LayerCategory.Middle].ItemData.ID);
             toolEliminateInfo.beSelectSquare = TargetSquare;
             toolEliminateInfo.beSwitchSquare = TargetSquare;
             //非小球道具以自己为中心
-            if (TargetSquare.ItemsDic[(int)ItemLevel.Pole].ItemData.ID == (int)ItemId.Ball)
+            if (TargetSquare.ItemsDic[(int)LayerCategory.Middle].ItemData.ID == ItemID.ColorBall)
             {
                 // A ball needs a reference square from GetReferenceSquare. Other tools use the hit
                 // square itself.
@@ -1312,7 +1312,7 @@ public partial class LevelSystem : IGameSystem
         
         // The ball only works on a diamond pole piece with nothing on the move layer. Otherwise it
         // returns before anything is used up.
-        if (TargetSquare == null || TargetSquare.IsHaveItem((int)ItemLevel.MoveItem) || !TargetSquare.IsHaveItem((int)ItemLevel.Pole) || (TargetSquare.IsHaveItem((int)ItemLevel.Pole) && TargetSquare.ItemsDic[(int)ItemLevel.Pole].ItemData.Type != (int)ItemType.Diamond))
+        if (TargetSquare == null || TargetSquare.IsHaveItem((int)LayerCategory.Top) || !TargetSquare.IsHaveItem((int)LayerCategory.Middle) || (TargetSquare.IsHaveItem((int)LayerCategory.Middle) && TargetSquare.ItemsDic[(int)LayerCategory.Middle].ItemData.Type != (int)ItemCategory.Piece))
         {
             isUsing = false;
             return;
@@ -1323,17 +1323,17 @@ public partial class LevelSystem : IGameSystem
 
         for (int i = 0 ; i < squareArr.Count ; i++)
         {
-            if (!squareArr[i].IsHaveItem((int)ItemLevel.Pole))
+            if (!squareArr[i].IsHaveItem((int)LayerCategory.Middle))
             {
                 continue;
             }
-            if(squareArr[i].ItemsDic[(int)ItemLevel.Pole] == null)
+            if(squareArr[i].ItemsDic[(int)LayerCategory.Middle] == null)
             {
                 continue;
             }
             // Only diamonds of the target's colour are collected, and the target square itself is
             // among them.
-            if (squareArr[i].ItemsDic[(int)ItemLevel.Pole].ItemData.Type == (int)ItemType.Diamond && squareArr[i].ItemsDic[(int)ItemLevel.Pole].Color == TargetSquare.ItemsDic[(int)ItemLevel.Pole].Color)
+            if (squareArr[i].ItemsDic[(int)LayerCategory.Middle].ItemData.Type == (int)ItemCategory.Piece && squareArr[i].ItemsDic[(int)LayerCategory.Middle].Color == TargetSquare.ItemsDic[(int)LayerCategory.Middle].Color)
             {
                 destroyingSquares.Add(squareArr[i]);
             }
@@ -1344,11 +1344,11 @@ public partial class LevelSystem : IGameSystem
         }
 
         Explode2(TargetSquare, 8, 10);
-        if (TargetSquare.IsHaveItem((int)ItemLevel.Pole))
+        if (TargetSquare.IsHaveItem((int)LayerCategory.Middle))
         {
             // The target piece is hidden instead of removed. It is cleared in the effect callback
             // with the others.
-            TargetSquare.ItemsDic[(int)ItemLevel.Pole].ResetRenderAlpha(0);
+            TargetSquare.ItemsDic[(int)LayerCategory.Middle].ResetRenderAlpha(0);
         }
         
         m_MGame.AudioSourceSystem.PlayAudio("Ball_Trigger" , 0.8f);
@@ -1414,7 +1414,7 @@ public partial class LevelSystem : IGameSystem
                     {
                         var dir = GetItemPressDir2(curSelectedSquare);
                         //最后一个选中的方块的按下方向
-                        curSelectedSquare.ItemsDic[(int)ItemLevel.Pole].PlayItemPressedAni(dir);
+                        curSelectedSquare.ItemsDic[(int)LayerCategory.Middle].PlayItemPressedAni(dir);
                     }
                 }
                 else if (selectingSquare != value)
@@ -1427,10 +1427,10 @@ public partial class LevelSystem : IGameSystem
                         {
                             //不可切换的两个物品
                             var dir = GetItemPressDir(curSelectedSquare, value);
-                            if (curSelectedSquare != null && curSelectedSquare.ItemsDic[(int)ItemLevel.Pole] != null)
+                            if (curSelectedSquare != null && curSelectedSquare.ItemsDic[(int)LayerCategory.Middle] != null)
                             {
                                 //最后一个选中的方块的按下方向
-                                curSelectedSquare.ItemsDic[(int)ItemLevel.Pole].PlayItemPressedAni(dir);
+                                curSelectedSquare.ItemsDic[(int)LayerCategory.Middle].PlayItemPressedAni(dir);
                             }
                         }
                     }

@@ -226,22 +226,22 @@ public partial class LevelSystem : IGameSystem
         {
             ToolEliminateInfo info = new ToolEliminateInfo();
 
-            switch (squares[i].ItemsDic[2].ID)
+            switch (squares[i].ItemsDic[(int)LayerCategory.Middle].ID)
             {
-                case 13:
+                case ItemID.RowTool:
                     info.toolEliminateType = ToolEliminateType.H;
                     break;
-                case 14:
+                case ItemID.ColTool:
                     info.toolEliminateType = ToolEliminateType.V;
                     break;
-                case 15:
+                case ItemID.BombTool:
                     info.toolEliminateType = ToolEliminateType.Bomb;
                     break;
-                case 16:
+                case ItemID.ColorBall:
                     info.toolEliminateType = ToolEliminateType.Ball;
                     break;
             }
-            if (squares[i].ItemsDic[2].ID == 16)
+            if (squares[i].ItemsDic[(int)LayerCategory.Middle].ID == ItemID.ColorBall)
             {
                 info.ReferenceSquare = GetReferenceSquare();
                 info.beSelectSquare = squares[i];
@@ -264,16 +264,16 @@ public partial class LevelSystem : IGameSystem
         string prefabName = string.Empty;
         switch (itemID)
         {
-            case 13:
+            case ItemID.RowTool:
                 prefabName = "PackgeRow";
                 break;
-            case 14:
+            case ItemID.ColTool:
                 prefabName = "PackgeCol";
                 break;
-            case 15:
+            case ItemID.BombTool:
                 prefabName = "PackgeBomb";
                 break;
-            case 16:
+            case ItemID.ColorBall:
                 prefabName = "PackgeBall";
                 break;
         }
@@ -308,9 +308,9 @@ public partial class LevelSystem : IGameSystem
             {
                 continue;
             }
-            if (allSquares[i].IsHaveItem(2)
-                && allSquares[i].ItemsDic[2].ItemData.Type == 1
-                && !IsColorCollectTarget(allSquares[i].ItemsDic[2]))
+            if (allSquares[i].IsHaveItem((int)LayerCategory.Middle)
+                && allSquares[i].ItemsDic[(int)LayerCategory.Middle].ItemData.Type == (int)ItemCategory.Piece
+                && !IsColorCollectTarget(allSquares[i].ItemsDic[(int)LayerCategory.Middle]))
             {
                 basicPopSquares.Add(allSquares[i]);
             }
@@ -328,9 +328,9 @@ public partial class LevelSystem : IGameSystem
 
         for (int i = 0; i < basicPopSquares.Count; i++)
         {
-            if (!basicPopSquares[i].IsHaveItem(3))
+            if (!basicPopSquares[i].IsHaveItem((int)LayerCategory.Top))
             {
-                if (basicPopSquares[i].ItemsDic[2].ID == 1)
+                if (basicPopSquares[i].ItemsDic[(int)LayerCategory.Middle].ID == ItemID.Piece)
                 {
                     basicProtectPopSquares.Add(basicPopSquares[i]);
                 }
@@ -341,7 +341,7 @@ public partial class LevelSystem : IGameSystem
             }
             else
             {
-                if (basicPopSquares[i].ItemsDic[2].ID == 1)
+                if (basicPopSquares[i].ItemsDic[(int)LayerCategory.Middle].ID == ItemID.Piece)
                 {
                     otherProtectPopSquares.Add(basicPopSquares[i]);
                 }
@@ -386,20 +386,20 @@ public partial class LevelSystem : IGameSystem
             int rand = UnityEngine.Random.Range(0, 2);
             if (rand == 0)
             {
-                info.ID = 13;
+                info.ID = ItemID.RowTool;
             }
             else if (rand == 1)
             {
-                info.ID = 14;
+                info.ID = ItemID.ColTool;
             }
         }
         else if (randValue <= 80)
         {
-            info.ID = 15;
+            info.ID = ItemID.BombTool;
         }
         else if (randValue <= 100)
         {
-            info.ID = 16;
+            info.ID = ItemID.ColorBall;
         }
 
         return info;
@@ -412,9 +412,9 @@ public partial class LevelSystem : IGameSystem
         List<Square> tools = new List<Square>();
         for (int i = 0; i < allSquares.Count; i++)
         {
-            if (!allSquares[i].IsHaveItem(3)
-                && allSquares[i].IsHaveItem(2)
-                && allSquares[i].ItemsDic[2].ItemData.Type == 3)
+            if (!allSquares[i].IsHaveItem((int)LayerCategory.Top)
+                && allSquares[i].IsHaveItem((int)LayerCategory.Middle)
+                && allSquares[i].ItemsDic[(int)LayerCategory.Middle].ItemData.Type == (int)ItemCategory.Tool)
             {
                 tools.Add(allSquares[i]);
             }
@@ -445,9 +445,9 @@ public partial class LevelSystem : IGameSystem
 
         for (int i = 0; i < allSquares.Count; i++)
         {
-            if (!allSquares[i].IsHaveItem(3)
-                && allSquares[i].IsHaveItem(2)
-                && allSquares[i].ItemsDic[2].ItemData.Type == 1)
+            if (!allSquares[i].IsHaveItem((int)LayerCategory.Top)
+                && allSquares[i].IsHaveItem((int)LayerCategory.Middle)
+                && allSquares[i].ItemsDic[(int)LayerCategory.Middle].ItemData.Type == (int)ItemCategory.Piece)
             {
                 pieces.Add(allSquares[i]);
             }
@@ -873,9 +873,9 @@ public partial class LevelSystem : IGameSystem
             for (int j = m_MGame.DM.curLevelData.row - 1; j >= 0; j--)
             {
                 Square square = GetSquare(j, i);
-                if (square != null && square.IsHaveItem(2) && square.ItemsDic[2].ItemData.canFall)
+                if (square != null && square.IsHaveItem((int)LayerCategory.Middle) && square.ItemsDic[(int)LayerCategory.Middle].ItemData.canFall)
                 {
-                    square.ItemsDic[2].ClimbAroundPath();
+                    square.ItemsDic[(int)LayerCategory.Middle].ClimbAroundPath();
                 }
             }
         }
@@ -890,9 +890,9 @@ public partial class LevelSystem : IGameSystem
             for (int j = m_MGame.DM.curLevelData.row - 1; j >= 0; j--)
             {
                 Square square = GetSquare(j, i);
-                if (square != null && square.IsHaveItem(2) && square.ItemsDic[2].ItemData.canFall)
+                if (square != null && square.IsHaveItem((int)LayerCategory.Middle) && square.ItemsDic[(int)LayerCategory.Middle].ItemData.canFall)
                 {
-                    square.ItemsDic[2].FallAroundPath();
+                    square.ItemsDic[(int)LayerCategory.Middle].FallAroundPath();
                 }
             }
         }
@@ -919,7 +919,7 @@ public partial class LevelSystem : IGameSystem
                     for (int j = m_MGame.DM.curLevelData.row - 1; j >= 0; j--)
                     {
                         Square squareB = GetSquare(j, i);
-                        if (squareB == null || !squareB.IsHaveFallableItem() || squareB.IsHaveItem(2) && squareB.ItemsDic[2].IsBusy)
+                        if (squareB == null || !squareB.IsHaveFallableItem() || squareB.IsHaveItem((int)LayerCategory.Middle) && squareB.ItemsDic[(int)LayerCategory.Middle].IsBusy)
                         {
                             continue;
                         }
@@ -1026,7 +1026,7 @@ public partial class LevelSystem : IGameSystem
                     else
                     {
                         GenItemInfo info = new GenItemInfo();
-                        info.ID = 1;
+                        info.ID = ItemID.Piece;
                         info.Color = UnityEngine.Random.Range(0, 6);
                         info.HP = 1;
                         info.square = createrList[i];

@@ -91,7 +91,7 @@ public class MainPanelUI : PanelUI
         {
             return;
         }
-        square.RemoveItem(square.ItemsDic[2]);
+        square.RemoveItem(square.ItemsDic[(int)LayerCategory.Middle]);
         packageTool.square = square;
         m_MGame.LevelSystem.GenNewItemAtTargetSquare(packageTool, true);
         packageTool = null;

@@ -74,7 +74,7 @@ public class RandHVToolGenrator : MonoBehaviour {
 
     private void OnTailEffectFinishFly(Square square) {
         if (square == null) return;
-        square.RemoveItem(square.ItemsDic[(int)ItemViewType.ItemViewType_BlockLayer_1]);
+        square.RemoveItem(square.ItemsDic[(int)LayerCategory.Middle]);
         //生成效果
         MatchGameSubSystemMgr.Instance.EffectSystem.PlayEffect("effect_randgentool", square.transform.position, null);
         MatchGameSubSystemMgr.Instance.AudioSourceSystem.PlayAudio("ToolGenerate", 1f);
@@ -82,9 +82,8 @@ public class RandHVToolGenrator : MonoBehaviour {
         GenItemInfo info = new GenItemInfo();
         info.HP = 1;
         info.square = square;
-        // Picks one of two consecutive item IDs starting at ItemViewType_Hline, since the integer
-        // Range excludes 2.
-        info.ID = (int)ItemViewType.ItemViewType_Hline + Random.Range(0, 2);
+        // Picks the row tool or the column tool (the next ID), since the integer Range excludes 2.
+        info.ID = ItemID.RowTool + Random.Range(0, 2);
         MatchGameSubSystemMgr.Instance.LevelSystem.GenNewItemAtTargetSquare(info, true);
         GenRandToolNum++;
     }

@@ -9,15 +9,6 @@ using UnityEngine;
 public class Square : MonoBehaviour
 {
     /// <summary>
-    /// The layers by their old names: Idle the bottom, Water the middle.
-    /// </summary>
-    public enum ItemType
-    {
-        Idle = 1,
-        Water = 2,
-    }
-
-    /// <summary>
     /// The distance between the centres of two neighbouring squares.
     /// </summary>
     public const float PITCH = 0.735f;
@@ -41,9 +32,9 @@ public class Square : MonoBehaviour
     private static Dictionary<int, Item> NewItemsDic()
     {
         Dictionary<int, Item> dic = new Dictionary<int, Item>();
-        dic.Add(1, null);
-        dic.Add(2, null);
-        dic.Add(3, null);
+        dic.Add((int)LayerCategory.Bottom, null);
+        dic.Add((int)LayerCategory.Middle, null);
+        dic.Add((int)LayerCategory.Top, null);
         return dic;
     }
 
@@ -71,7 +62,7 @@ public class Square : MonoBehaviour
     /// </summary>
     public bool IsHaveFallableItem()
     {
-        return IsHaveItem(2) && ItemsDic[2].ItemData.canFall && !IsHaveItem(3);
+        return IsHaveItem((int)LayerCategory.Middle) && ItemsDic[(int)LayerCategory.Middle].ItemData.canFall && !IsHaveItem((int)LayerCategory.Top);
     }
 
     /// <summary>
@@ -79,7 +70,7 @@ public class Square : MonoBehaviour
     /// </summary>
     public bool IsHaveNotFallableItem()
     {
-        return IsHaveItem(2) && (!ItemsDic[2].ItemData.canFall || IsHaveItem(3));
+        return IsHaveItem((int)LayerCategory.Middle) && (!ItemsDic[(int)LayerCategory.Middle].ItemData.canFall || IsHaveItem((int)LayerCategory.Top));
     }
 
     /// <summary>
@@ -111,7 +102,7 @@ public class Square : MonoBehaviour
     /// </summary>
     public bool CanSelected()
     {
-        return IsCanSwitch(2) && !IsHaveItem(3);
+        return IsCanSwitch((int)LayerCategory.Middle) && !IsHaveItem((int)LayerCategory.Top);
     }
 
     public void AddItem(Item item)
@@ -139,24 +130,24 @@ public class Square : MonoBehaviour
     /// </summary>
     public void OnInternalCrash(EliminateScoreWieghtType weightType, GenItemInfo newItemGenInfo = null, ToolEliminateInfo toolEliminateInfo = null)
     {
-        if (IsHaveItem(3))
+        if (IsHaveItem((int)LayerCategory.Top))
         {
-            ItemsDic[3].OnInternalCrush(weightType, null, toolEliminateInfo);
+            ItemsDic[(int)LayerCategory.Top].OnInternalCrush(weightType, null, toolEliminateInfo);
             return;
         }
-        if (IsHaveItem(2))
+        if (IsHaveItem((int)LayerCategory.Middle))
         {
-            Item middle = ItemsDic[2];
-            if (IsHaveItem(1) && BreaksBottom(middle))
+            Item middle = ItemsDic[(int)LayerCategory.Middle];
+            if (IsHaveItem((int)LayerCategory.Bottom) && BreaksBottom(middle))
             {
-                ItemsDic[1].OnInternalCrush(weightType, null, toolEliminateInfo);
+                ItemsDic[(int)LayerCategory.Bottom].OnInternalCrush(weightType, null, toolEliminateInfo);
             }
             middle.OnInternalCrush(weightType, newItemGenInfo, toolEliminateInfo);
             return;
         }
-        if (IsHaveItem(1))
+        if (IsHaveItem((int)LayerCategory.Bottom))
         {
-            ItemsDic[1].OnInternalCrush(weightType, null, toolEliminateInfo);
+            ItemsDic[(int)LayerCategory.Bottom].OnInternalCrush(weightType, null, toolEliminateInfo);
         }
     }
 
@@ -171,11 +162,11 @@ public class Square : MonoBehaviour
     /// </summary>
     public void OnExternalCrash(EliminateScoreWieghtType weightType)
     {
-        if (!IsHaveItem(2) || IsHaveItem(3))
+        if (!IsHaveItem((int)LayerCategory.Middle) || IsHaveItem((int)LayerCategory.Top))
         {
             return;
         }
-        Item middle = ItemsDic[2];
+        Item middle = ItemsDic[(int)LayerCategory.Middle];
         if (middle.ItemData.Type != 2 || middle.IsDestroying)
         {
             return;
@@ -192,21 +183,21 @@ public class Square : MonoBehaviour
     public void PlayItemDestroyAudioAndEffect()
     {
         List<Item> hit = new List<Item>();
-        if (IsHaveItem(3))
+        if (IsHaveItem((int)LayerCategory.Top))
         {
-            hit.Add(ItemsDic[3]);
+            hit.Add(ItemsDic[(int)LayerCategory.Top]);
         }
-        else if (IsHaveItem(2))
+        else if (IsHaveItem((int)LayerCategory.Middle))
         {
-            if (IsHaveItem(1) && BreaksBottom(ItemsDic[2]))
+            if (IsHaveItem((int)LayerCategory.Bottom) && BreaksBottom(ItemsDic[(int)LayerCategory.Middle]))
             {
-                hit.Add(ItemsDic[1]);
+                hit.Add(ItemsDic[(int)LayerCategory.Bottom]);
             }
-            hit.Add(ItemsDic[2]);
+            hit.Add(ItemsDic[(int)LayerCategory.Middle]);
         }
-        else if (IsHaveItem(1))
+        else if (IsHaveItem((int)LayerCategory.Bottom))
         {
-            hit.Add(ItemsDic[1]);
+            hit.Add(ItemsDic[(int)LayerCategory.Bottom]);
         }
         for (int i = 0; i < hit.Count; i++)
         {
@@ -327,7 +318,7 @@ public class Square : MonoBehaviour
         {
             return 3 + item.ItemData.Layer;
         }
-        if (item.ID == 8 || item.ID == 20)
+        if (item.ID == ItemID.Lock || item.ID == 20)
         {
             return 8 + item.ItemData.Layer;
         }
