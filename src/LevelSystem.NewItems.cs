@@ -58,14 +58,14 @@ public partial class LevelSystem : IGameSystem {
                 // Example: if the new square has 2 matched squares to the left, 1 to the right and
                 // 2 above, the longest arm is Left, so the direction is Left.
                 Dictionary<SynthetiseDir, List<Square>> dirDic = ComputeSynDir(squareList, newItemGenSquare);
-                List<Square> synList = dirDic[SynthetiseDir.Left];
+                List<Square> longestArm = dirDic[SynthetiseDir.Left];
                 dir = SynthetiseDir.Left;
                 // The comparison is strict, so on a tie the arm already held is kept. Left is the
                 // starting value, so it wins any tie it is part of.
-                foreach (KeyValuePair<SynthetiseDir, List<Square>> item in dirDic) {
-                    if (item.Value.Count > synList.Count) {
-                        synList = item.Value;
-                        dir = item.Key;
+                foreach (KeyValuePair<SynthetiseDir, List<Square>> arm in dirDic) {
+                    if (arm.Value.Count > longestArm.Count) {
+                        longestArm = arm.Value;
+                        dir = arm.Key;
                     }
 
                 }
@@ -73,8 +73,8 @@ public partial class LevelSystem : IGameSystem {
             } else if (sameColorNeighbors.Count == 2) {
                 // Codes for the two touching neighbours: 0 up, 1 down, 2 left, 3 right. -1 means
                 // that slot was not filled.
-                int sameNum1 = -1;
-                int sameNum2 = -1;
+                int firstNeighborDir = -1;
+                int secondNeighborDir = -1;
                 Square up = GetUpNeighbor(newItemGenSquare);
                 Square down = GetDownNeighbor(newItemGenSquare);
                 Square left = GetLeftNeighbor(newItemGenSquare);
@@ -82,58 +82,58 @@ public partial class LevelSystem : IGameSystem {
                 for (int i = 0; i < sameColorNeighbors.Count; i++) {
                     if (sameColorNeighbors[i] == up) {
                         if (i == 0) {
-                            sameNum1 = 0;
+                            firstNeighborDir = (int)Direction.UP;
                         } else if (i == 1) {
-                            sameNum2 = 0;
+                            secondNeighborDir = (int)Direction.UP;
                         }
                     }
                     if (sameColorNeighbors[i] == down) {
                         if (i == 0) {
-                            sameNum1 = 1;
+                            firstNeighborDir = (int)Direction.DOWN;
                         } else if (i == 1) {
-                            sameNum2 = 1;
+                            secondNeighborDir = (int)Direction.DOWN;
                         }
                     }
                     if (sameColorNeighbors[i] == left) {
                         if (i == 0) {
-                            sameNum1 = 2;
+                            firstNeighborDir = (int)Direction.LEFT;
                         } else if (i == 1) {
-                            sameNum2 = 2;
+                            secondNeighborDir = (int)Direction.LEFT;
                         }
                     }
                     if (sameColorNeighbors[i] == right) {
                         if (i == 0) {
-                            sameNum1 = 3;
+                            firstNeighborDir = (int)Direction.RIGHT;
                         } else if (i == 1) {
-                            sameNum2 = 3;
+                            secondNeighborDir = (int)Direction.RIGHT;
                         }
                     }
                 }
                 // Only an up/down neighbour paired with a left/right neighbour gives a corner. For
                 // example, up plus left gives LeftUp. An opposite pair such as up plus down stays
                 // None.
-                if (sameNum1 == 0) {
-                    if (sameNum2 == 2) {
+                if (firstNeighborDir == (int)Direction.UP) {
+                    if (secondNeighborDir == (int)Direction.LEFT) {
                         dir = SynthetiseDir.LeftUp;
-                    } else if (sameNum2 == 3) {
+                    } else if (secondNeighborDir == (int)Direction.RIGHT) {
                         dir = SynthetiseDir.RightUp;
                     }
-                } else if (sameNum1 == 1) {
-                    if (sameNum2 == 2) {
+                } else if (firstNeighborDir == (int)Direction.DOWN) {
+                    if (secondNeighborDir == (int)Direction.LEFT) {
                         dir = SynthetiseDir.LeftBot;
-                    } else if (sameNum2 == 3) {
+                    } else if (secondNeighborDir == (int)Direction.RIGHT) {
                         dir = SynthetiseDir.RightBot;
                     }
-                } else if (sameNum1 == 2) {
-                    if (sameNum2 == 0) {
+                } else if (firstNeighborDir == (int)Direction.LEFT) {
+                    if (secondNeighborDir == (int)Direction.UP) {
                         dir = SynthetiseDir.LeftUp;
-                    } else if (sameNum2 == 1) {
+                    } else if (secondNeighborDir == (int)Direction.DOWN) {
                         dir = SynthetiseDir.LeftBot;
                     }
-                } else if (sameNum1 == 3) {
-                    if (sameNum2 == 0) {
+                } else if (firstNeighborDir == (int)Direction.RIGHT) {
+                    if (secondNeighborDir == (int)Direction.UP) {
                         dir = SynthetiseDir.RightUp;
-                    } else if (sameNum2 == 1) {
+                    } else if (secondNeighborDir == (int)Direction.DOWN) {
                         dir = SynthetiseDir.RightBot;
                     }
                 }
