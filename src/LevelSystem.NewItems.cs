@@ -316,8 +316,8 @@ public partial class LevelSystem : IGameSystem {
             return null;
 
         List<Square> effectedSqauresList = new List<Square>();
-        foreach (var item in effectedSquares) {
-            effectedSqauresList.AddRange(item);
+        foreach (var wave in effectedSquares) {
+            effectedSqauresList.AddRange(wave);
         }
         return effectedSqauresList;
     }
