@@ -21,20 +21,20 @@ public partial class LevelSystem : IGameSystem
         // Keys are copied first because the loop changes dictionary values through the indexer.
         var keyArr = new List<Target>(targetNumDic.Keys);
 
-        foreach (var item1 in keyArr)
+        foreach (var target in keyArr)
         {
             // Plain pieces count toward targets of the same colour. All other pieces count
             // toward targets with the same item ID.
             if (item.ItemData.Type == (int)ItemCategory.Piece)
             {
-                if (item1.color == item.Color)
+                if (target.color == item.Color)
                 {
                     // Counts stop at zero, so extra clears never make a target negative.
                     // CheckIsWin relies on every value reaching exactly 0.
-                    if (targetNumDic[item1] > 0)
+                    if (targetNumDic[target] > 0)
                     {
-                        targetNumDic[item1]--;
-                        NotifyGameEvent(item1,item.gameObject);
+                        targetNumDic[target]--;
+                        NotifyGameEvent(target,item.gameObject);
                     }
                 }
             }
@@ -42,14 +42,14 @@ public partial class LevelSystem : IGameSystem
             {
                 // A target with itemID 100 is counted through its bear squares instead of by the
                 // ID of the cleared piece.
-                if (item1.itemID != 100)
+                if (target.itemID != 100)
                 {
-                    if (item1.itemID == item.ID)
+                    if (target.itemID == item.ID)
                     {
-                        if (targetNumDic[item1] > 0)
+                        if (targetNumDic[target] > 0)
                         {
-                            targetNumDic[item1]--;
-                            NotifyGameEvent(item1,item.gameObject);
+                            targetNumDic[target]--;
+                            NotifyGameEvent(target,item.gameObject);
                         }
                     }
                 }
@@ -60,13 +60,13 @@ public partial class LevelSystem : IGameSystem
                     {
                         // One clear can reveal several bears. Each bear lowers the count once and
                         // sends its own event.
-                        var findedBears = GetFindedBears(item1);
+                        var findedBears = GetFindedBears(target);
                         for (int i = 0; i < findedBears.Count; i++)
                         {
-                            if (targetNumDic[item1] > 0)
+                            if (targetNumDic[target] > 0)
                             {
-                                targetNumDic[item1]--;
-                                NotifyGameEvent(item1,findedBears[i].bearObj);
+                                targetNumDic[target]--;
+                                NotifyGameEvent(target,findedBears[i].bearObj);
                             }
                         }
                     }
