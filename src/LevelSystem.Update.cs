@@ -157,11 +157,11 @@ public partial class LevelSystem : IGameSystem
     {
         // The piece is detached from its square before target counting. Its layer slot is cleared
         // so the square no longer reports this item.
-        var tempSqu = item.Square;
+        var fromSquare = item.Square;
         item.Square = null;
-        if (tempSqu != null)
+        if (fromSquare != null)
         {
-            tempSqu.ItemsDic[item.ItemData.Layer] = null;
+            fromSquare.ItemsDic[item.ItemData.Layer] = null;
         }
 
         if (needCheck)
@@ -194,7 +194,7 @@ public partial class LevelSystem : IGameSystem
         {
             // A replacement piece is spawned only when it belongs to the square this piece came
             // from. Setting Tweening first keeps the state machine waiting for it.
-            if (tempSqu == newItemGenInfo.square)
+            if (fromSquare == newItemGenInfo.square)
             {
                 GameState = GameState.Tweening;
                 GenNewItemAtTargetSquare(newItemGenInfo,true);
