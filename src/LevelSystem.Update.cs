@@ -529,11 +529,11 @@ public partial class LevelSystem : IGameSystem
         {
             // Any square with a live plain piece that is not already a butterfly target goes into
             // the fallback pool, whatever its other layers hold.
-            int curItemID = 0;
-            curItemID = squaresAll[i].GetItem(ItemID.Piece);
-            if (curItemID > 0)
+            int itemLayer = 0;
+            itemLayer = squaresAll[i].GetItem(ItemID.Piece);
+            if (itemLayer > 0)
             {
-                if (!squaresAll[i].ItemsDic[curItemID].IsDestroying && !squaresAll[i].IsButterFlyTarget)
+                if (!squaresAll[i].ItemsDic[itemLayer].IsDestroying && !squaresAll[i].IsButterFlyTarget)
                 {
                     squaresLayer4.Add(squaresAll[i]);
                 }
@@ -546,11 +546,11 @@ public partial class LevelSystem : IGameSystem
             {
                 if (m_MGame.DM.curLevelData.butterflyWeightDic.ContainsKey(1))
                 {
-                    curItemID = squaresAll[i].GetItem(m_MGame.DM.curLevelData.butterflyWeightDic[1]);
-                    if (curItemID > 0)
+                    itemLayer = squaresAll[i].GetItem(m_MGame.DM.curLevelData.butterflyWeightDic[1]);
+                    if (itemLayer > 0)
                     {
-                        if (!squaresAll[i].ItemsDic[curItemID].IsDestroying &&
-                            squaresAll[i].ItemsDic[curItemID].HP > 0 &&
+                        if (!squaresAll[i].ItemsDic[itemLayer].IsDestroying &&
+                            squaresAll[i].ItemsDic[itemLayer].HP > 0 &&
                             !squaresAll[i].IsButterFlyTarget)
                         {
                             squaresLayer1.Add(squaresAll[i]);
@@ -560,11 +560,11 @@ public partial class LevelSystem : IGameSystem
                 }
                 if (m_MGame.DM.curLevelData.butterflyWeightDic.ContainsKey(2))
                 {
-                    curItemID = squaresAll[i].GetItem(m_MGame.DM.curLevelData.butterflyWeightDic[2]);
-                    if (curItemID > 0)
+                    itemLayer = squaresAll[i].GetItem(m_MGame.DM.curLevelData.butterflyWeightDic[2]);
+                    if (itemLayer > 0)
                     {
-                        if (!squaresAll[i].ItemsDic[curItemID].IsDestroying &&
-                            squaresAll[i].ItemsDic[curItemID].HP > 0 &&
+                        if (!squaresAll[i].ItemsDic[itemLayer].IsDestroying &&
+                            squaresAll[i].ItemsDic[itemLayer].HP > 0 &&
                             !squaresAll[i].IsButterFlyTarget)
                         {
                             squaresLayer2.Add(squaresAll[i]);
@@ -574,11 +574,11 @@ public partial class LevelSystem : IGameSystem
                 }
                 if (m_MGame.DM.curLevelData.butterflyWeightDic.ContainsKey(3))
                 {
-                    curItemID = squaresAll[i].GetItem(m_MGame.DM.curLevelData.butterflyWeightDic[3]);
-                    if (curItemID > 0)
+                    itemLayer = squaresAll[i].GetItem(m_MGame.DM.curLevelData.butterflyWeightDic[3]);
+                    if (itemLayer > 0)
                     {
-                        if (!squaresAll[i].ItemsDic[curItemID].IsDestroying &&
-                            squaresAll[i].ItemsDic[curItemID].HP > 0 &&
+                        if (!squaresAll[i].ItemsDic[itemLayer].IsDestroying &&
+                            squaresAll[i].ItemsDic[itemLayer].HP > 0 &&
                             !squaresAll[i].IsButterFlyTarget)
                         {
                             squaresLayer3.Add(squaresAll[i]);
