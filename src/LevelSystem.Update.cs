@@ -722,10 +722,10 @@ public partial class LevelSystem : IGameSystem
             if (m_MGame.DM.curLevelData.targetList.Count != 0)
             {
                 var finishCount = 0;
-                var arr1 = new List<int>(targetNumDic.Values);
-                foreach (var item1 in arr1)
+                var remainNums = new List<int>(targetNumDic.Values);
+                foreach (var remainNum in remainNums)
                 {
-                    if (item1 == 0)
+                    if (remainNum == 0)
                     {
                         finishCount++;
                     }
