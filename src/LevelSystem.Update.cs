@@ -1402,11 +1402,11 @@ public partial class LevelSystem : IGameSystem
                 if (value == null)
                 {
                     var selectingSquareScreenPos= Camera.main.WorldToScreenPoint(selectingSquare.transform.position);
-                    var vec1 = new Vector2(selectingSquareScreenPos.x , selectingSquareScreenPos.y);
+                    var squarePos = new Vector2(selectingSquareScreenPos.x , selectingSquareScreenPos.y);
 
-                    var vec2 = new Vector2(Input.mousePosition.x , Input.mousePosition.y);
+                    var mousePos = new Vector2(Input.mousePosition.x , Input.mousePosition.y);
                         
-                    var dis = Vector2.Distance(vec1 , vec2);
+                    var dis = Vector2.Distance(squarePos , mousePos);
 
                     // A release within half of 147 screen pixels of the hovered square still
                     // counts as pressing toward it.
