@@ -176,62 +176,62 @@ public partial class LevelSystem : IGameSystem
     {
         List<Square> squares = new List<Square>();
 
-        Square targetSquare5 = GetSquare(targetSquare.Row - 3, targetSquare.Col);
-        if (targetSquare5 != null)
+        Square top = GetSquare(targetSquare.Row - 3, targetSquare.Col);
+        if (top != null)
         {
-            squares.Add(targetSquare5);
+            squares.Add(top);
         }
 
-        for (int col3 = targetSquare.Col - 1; col3 <= targetSquare.Col + 1; col3++)
+        for (int col = targetSquare.Col - 1; col <= targetSquare.Col + 1; col++)
         {
-            Square targetSquare3 = GetSquare(targetSquare.Row - 2, col3);
-            if (targetSquare3 != null)
+            Square square = GetSquare(targetSquare.Row - 2, col);
+            if (square != null)
             {
-                squares.Add(targetSquare3);
+                squares.Add(square);
             }
         }
 
-        for (int col1 = targetSquare.Col - 2; col1 <= targetSquare.Col + 2; col1++)
+        for (int col = targetSquare.Col - 2; col <= targetSquare.Col + 2; col++)
         {
-            Square targetSquare1 = GetSquare(targetSquare.Row - 1, col1);
-            if (targetSquare1 != null)
+            Square square = GetSquare(targetSquare.Row - 1, col);
+            if (square != null)
             {
-                squares.Add(targetSquare1);
+                squares.Add(square);
             }
         }
 
         // This middle row spans col-3 to col+3 and includes the target cell itself.
         for (int col = targetSquare.Col - 3; col <= targetSquare.Col + 3; col++)
         {
-            Square targetSquare4 = GetSquare(targetSquare.Row, col);
-            if (targetSquare4 != null)
+            Square square = GetSquare(targetSquare.Row, col);
+            if (square != null)
             {
-                squares.Add(targetSquare4);
+                squares.Add(square);
             }
         }
 
-        for (int col2 = targetSquare.Col - 2; col2 <= targetSquare.Col + 2; col2++)
+        for (int col = targetSquare.Col - 2; col <= targetSquare.Col + 2; col++)
         {
-            Square targetSquare2 = GetSquare(targetSquare.Row + 1, col2);
-            if (targetSquare2 != null)
+            Square square = GetSquare(targetSquare.Row + 1, col);
+            if (square != null)
             {
-                squares.Add(targetSquare2);
+                squares.Add(square);
             }
         }
 
-        for (int col0 = targetSquare.Col - 1; col0 <= targetSquare.Col + 1; col0++)
+        for (int col = targetSquare.Col - 1; col <= targetSquare.Col + 1; col++)
         {
-            Square targetSquare0 = GetSquare(targetSquare.Row + 2, col0);
-            if (targetSquare0 != null)
+            Square square = GetSquare(targetSquare.Row + 2, col);
+            if (square != null)
             {
-                squares.Add(targetSquare0);
+                squares.Add(square);
             }
         }
 
-        Square targetSquare6 = GetSquare(targetSquare.Row + 3, targetSquare.Col);
-        if (targetSquare6 != null)
+        Square bottom = GetSquare(targetSquare.Row + 3, targetSquare.Col);
+        if (bottom != null)
         {
-            squares.Add(targetSquare6);
+            squares.Add(bottom);
         }
 
         return squares;
