@@ -394,80 +394,80 @@ public partial class LevelSystem : IGameSystem
     private List<Square> GetSquaresForStrongBombTool(Square targetSquare)
     {
         // 获取左相邻砖块
-        Square targetSquare4 = GetLeftNeighbor(targetSquare);
+        Square left = GetLeftNeighbor(targetSquare);
         // 获取右相邻砖块
-        Square targetSquare5 = GetRightNeighbor(targetSquare);
+        Square right = GetRightNeighbor(targetSquare);
         // 获取上相邻砖块
-        Square targetSquare6 = GetUpNeighbor(targetSquare);
+        Square up = GetUpNeighbor(targetSquare);
         // 获取下相邻砖块
-        Square targetSquare7 = GetDownNeighbor(targetSquare);
+        Square down = GetDownNeighbor(targetSquare);
         // 获取左上相邻砖块
-        Square targetSquare8 = GetLeftUpNeighbor(targetSquare);
+        Square leftUp = GetLeftUpNeighbor(targetSquare);
         // 获取左下相邻砖块
-        Square targetSquare9 = GetLeftDownNeighbor(targetSquare);
+        Square leftDown = GetLeftDownNeighbor(targetSquare);
         // 获取右上相邻砖块
-        Square targetSquare10 = GetRightUpNeighbor(targetSquare);
+        Square rightUp = GetRightUpNeighbor(targetSquare);
         // 获取右下相邻砖块
-        Square targetSquare11 = GetRightDownNeighbor(targetSquare);
+        Square rightDown = GetRightDownNeighbor(targetSquare);
         // 获取上方砖块
-        Square targetSquare12 = GetSquare(targetSquare.Row - 2, targetSquare.Col);
+        Square twoUp = GetSquare(targetSquare.Row - 2, targetSquare.Col);
         // 获取下方砖块
-        Square targetSquare13 = GetSquare(targetSquare.Row + 2, targetSquare.Col);
+        Square twoDown = GetSquare(targetSquare.Row + 2, targetSquare.Col);
         // 获取左方砖块
-        Square targetSquare14 = GetSquare(targetSquare.Row, targetSquare.Col - 2);
+        Square twoLeft = GetSquare(targetSquare.Row, targetSquare.Col - 2);
         // 获取右方砖块
-        Square targetSquare15 = GetSquare(targetSquare.Row, targetSquare.Col + 2);
-        List<Square> sameColorList = new List<Square>();
-        sameColorList.Add(targetSquare);
-        if (targetSquare4 != null)
+        Square twoRight = GetSquare(targetSquare.Row, targetSquare.Col + 2);
+        List<Square> squares = new List<Square>();
+        squares.Add(targetSquare);
+        if (left != null)
         {
-            sameColorList.Add(targetSquare4);
+            squares.Add(left);
         }
-        if (targetSquare5 != null)
+        if (right != null)
         {
-            sameColorList.Add(targetSquare5);
+            squares.Add(right);
         }
-        if (targetSquare6 != null)
+        if (up != null)
         {
-            sameColorList.Add(targetSquare6);
+            squares.Add(up);
         }
-        if (targetSquare7 != null)
+        if (down != null)
         {
-            sameColorList.Add(targetSquare7);
+            squares.Add(down);
         }
-        if (targetSquare14 != null)
+        if (twoLeft != null)
         {
-            sameColorList.Add(targetSquare14);
+            squares.Add(twoLeft);
         }
-        if (targetSquare15 != null)
+        if (twoRight != null)
         {
-            sameColorList.Add(targetSquare15);
+            squares.Add(twoRight);
         }
-        if (targetSquare12 != null)
+        if (twoUp != null)
         {
-            sameColorList.Add(targetSquare12);
+            squares.Add(twoUp);
         }
-        if (targetSquare13 != null)
+        if (twoDown != null)
         {
-            sameColorList.Add(targetSquare13);
+            squares.Add(twoDown);
         }
-        if (targetSquare8 != null)
+        if (leftUp != null)
         {
-            sameColorList.Add(targetSquare8);
+            squares.Add(leftUp);
         }
-        if (targetSquare9 != null)
+        if (leftDown != null)
         {
-            sameColorList.Add(targetSquare9);
+            squares.Add(leftDown);
         }
-        if (targetSquare10 != null)
+        if (rightUp != null)
         {
-            sameColorList.Add(targetSquare10);
+            squares.Add(rightUp);
         }
-        if (targetSquare11 != null)
+        if (rightDown != null)
         {
-            sameColorList.Add(targetSquare11);
+            squares.Add(rightDown);
         }
-        return sameColorList;
+        return squares;
     }
 
     /// <summary>
