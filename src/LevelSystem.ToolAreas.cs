@@ -19,16 +19,16 @@ public partial class LevelSystem : IGameSystem
         Queue<List<Square>> squaresQueue = new Queue<List<Square>>();
 
         // These are the distances from the target to each board edge. On a 9x9 board with the
-        // target at row 2, col 4 they are up 2, down 6, left 4, right 4, so maxTemp is 6 and the
+        // target at row 2, col 4 they are up 2, down 6, left 4, right 4, so maxDistance is 6 and the
         // loop below runs waves 2 to 6.
         int up = targetSquare.Row;
         int down = m_MGame.DM.curLevelData.row - targetSquare.Row - 1;
         int left = targetSquare.Col;
         int right = m_MGame.DM.curLevelData.col - targetSquare.Col - 1;
 
-        int max1 = Mathf.Max(up, down);
-        int max2 = Mathf.Max(left, right);
-        int maxTemp = Mathf.Max(max1, max2);
+        int maxUpDown = Mathf.Max(up, down);
+        int maxLeftRight = Mathf.Max(left, right);
+        int maxDistance = Mathf.Max(maxUpDown, maxLeftRight);
 
         // The first wave is the full ring of eight cells around the target. The later waves only
         // widen the cross, so this wave is built separately.
@@ -86,7 +86,7 @@ public partial class LevelSystem : IGameSystem
 
         // Wave i takes a band three cells wide along each of the four directions at distance i:
         // the cell on the axis plus the two beside it. Each wave has at most 12 cells.
-        for (int i = 2; i <= maxTemp; i++)
+        for (int i = 2; i <= maxDistance; i++)
         {
             // A cell at distance i is only reached by wave i, so no cell appears in two waves.
             List<Square> loop = new List<Square>();
@@ -798,7 +798,7 @@ public partial class LevelSystem : IGameSystem
 
     /// <summary>
     /// Cross-shaped waves. Wave i holds the four cells exactly i steps up, down, left and right, so
-    /// each wave has at most 4 cells. maxTemp is the farthest edge distance, worked out as in the
+    /// each wave has at most 4 cells. maxDistance is the farthest edge distance, worked out as in the
     /// three-cross method, so the last wave reaches the farthest edge.
     /// </summary>
     private Queue<List<Square>> GetSquaresForHVTool2(Square targetSquare)
@@ -815,11 +815,11 @@ public partial class LevelSystem : IGameSystem
         int left = targetSquare.Col;
         int right = m_MGame.DM.curLevelData.col - targetSquare.Col - 1;
 
-        int max1 = Mathf.Max(up, down);
-        int max2 = Mathf.Max(left, right);
-        int maxTemp = Mathf.Max(max1, max2);
+        int maxUpDown = Mathf.Max(up, down);
+        int maxLeftRight = Mathf.Max(left, right);
+        int maxDistance = Mathf.Max(maxUpDown, maxLeftRight);
 
-        for (int i = 1; i <= maxTemp; i++)
+        for (int i = 1; i <= maxDistance; i++)
         {
             List<Square> loop = new List<Square>();
 
