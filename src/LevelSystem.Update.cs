@@ -539,7 +539,7 @@ public partial class LevelSystem : IGameSystem
                 }
             }
             
-            // The weight table maps priority 1 to 3 to an item layer. A square goes into the first
+            // The weight table maps priority 1 to 3 to an item ID. A square goes into the first
             // priority it qualifies for. The continue keeps it out of lower priorities, but it may
             // also be in the fallback pool.
             if (m_MGame.DM.curLevelData.butterflyWeightDic != null)
