@@ -15,10 +15,10 @@ public class LevelDataReader
 	/// </summary>
 	public void LoadLevelData(int level, ref LevelData levelData)
 	{
-		string text = level.ToString("D6");
-		text = text.Insert(3, "_");
-		string str = "level_" + text;
-		string path = "Levels/" + str;
+		string levelNumber = level.ToString("D6");
+		levelNumber = levelNumber.Insert(3, "_");
+		string fileName = "level_" + levelNumber;
+		string path = "Levels/" + fileName;
 		TextAsset textAsset = Resources.Load(path) as TextAsset;
 		// A missing asset sets the caller's reference to null. Callers must check for null before
 		// using levelData.
@@ -30,42 +30,42 @@ public class LevelDataReader
 		levelData = new LevelData();
 		// All spaces and carriage returns are removed before parsing. Every tag search below
 		// therefore assumes "\n" line breaks and values with no blanks.
-		string text2 = textAsset.text.Replace(" ", string.Empty).Replace("\r", string.Empty);
+		string levelText = textAsset.text.Replace(" ", string.Empty).Replace("\r", string.Empty);
 		string field = "[config]";
-		string text3 = this.CheckTextContentField(level, text2, field);
-		if (text3 != null)
+		string section = this.CheckTextContentField(level, levelText, field);
+		if (section != null)
 		{
-			this.DealConfigContent(level, text3, ref levelData);
+			this.DealConfigContent(level, section, ref levelData);
 		}
 		field = "[weight]";
-		text3 = this.CheckTextContentField(level, text2, field);
-		if (text3 != null)
+		section = this.CheckTextContentField(level, levelText, field);
+		if (section != null)
 		{
-			this.DealWeightContent(level, text3, ref levelData);
+			this.DealWeightContent(level, section, ref levelData);
 		}
 		field = "[radio]";
-		text3 = this.CheckTextContentField(level, text2, field);
-		if (text3 != null)
+		section = this.CheckTextContentField(level, levelText, field);
+		if (section != null)
 		{
-			this.DealProbContent(level, text3, ref levelData);
+			this.DealProbContent(level, section, ref levelData);
 		}
 		field = "[target]";
-		text3 = this.CheckTextContentField(level, text2, field);
-		if (text3 != null)
+		section = this.CheckTextContentField(level, levelText, field);
+		if (section != null)
 		{
-			this.DealTargetContent(level, text3, ref levelData);
+			this.DealTargetContent(level, section, ref levelData);
 		}
 		field = "[screen]";
-		text3 = this.CheckTextContentField(level, text2, field);
-		if (text3 != null)
+		section = this.CheckTextContentField(level, levelText, field);
+		if (section != null)
 		{
-			this.DealScreenContent(level, text3, ref levelData);
+			this.DealScreenContent(level, section, ref levelData);
 		}
 		field = "[guide]";
-		text3 = this.CheckTextContentField(level, text2, field);
-		if (text3 != null)
+		section = this.CheckTextContentField(level, levelText, field);
+		if (section != null)
 		{
-			this.DealGuideContent(level, text3, ref levelData);
+			this.DealGuideContent(level, section, ref levelData);
 		}
 		// Goals are built only after every section is parsed. The board layers from [screen] are
 		// needed to count obstacles, and [target] values are needed as fallbacks.
@@ -82,20 +82,20 @@ public class LevelDataReader
 	/// </summary>
 	private string CheckTextContentField(int level, string text, string field)
 	{
-		int num = text.IndexOf(field);
-		int num2 = text.LastIndexOf(field);
-		if (num == -1 || num2 == -1)
+		int firstIndex = text.IndexOf(field);
+		int lastIndex = text.LastIndexOf(field);
+		if (firstIndex == -1 || lastIndex == -1)
 		{
 			return null;
 		}
 		// A single occurrence makes first and last the same index, so this test fails and only a
 		// warning is logged.
-		if (num2 > field.Length + num)
+		if (lastIndex > field.Length + firstIndex)
 		{
-			string text2 = text.Substring(num + field.Length, num2 - field.Length - num);
-			if (!text2.Equals(string.Empty))
+			string value = text.Substring(firstIndex + field.Length, lastIndex - field.Length - firstIndex);
+			if (!value.Equals(string.Empty))
 			{
-				return text2;
+				return value;
 			}
 			Debug.LogWarning("等级" + level + " 关卡文本" + text + "中字段" + field + " 没有赋值");
 			return null;
