@@ -109,27 +109,27 @@ public class LevelDataReader
 
 	private void DealConfigContent(int level, string configCon, ref LevelData levelData)
 	{
-		string text = this.CheckTextContentField(level, configCon, "[row_count]");
-		if (text != null)
+		string rowCount = this.CheckTextContentField(level, configCon, "[row_count]");
+		if (rowCount != null)
 		{
 			// int.Parse throws on any non-numeric value, so one malformed field aborts loading the
 			// whole level.
-			levelData.row = int.Parse(text);
+			levelData.row = int.Parse(rowCount);
 		}
-		string text2 = this.CheckTextContentField(level, configCon, "[column_count]");
-		if (text2 != null)
+		string columnCount = this.CheckTextContentField(level, configCon, "[column_count]");
+		if (columnCount != null)
 		{
-			levelData.col = int.Parse(text2);
+			levelData.col = int.Parse(columnCount);
 		}
-		string text3 = this.CheckTextContentField(level, configCon, "[color_count]");
-		if (text3 != null)
+		string colorCount = this.CheckTextContentField(level, configCon, "[color_count]");
+		if (colorCount != null)
 		{
-			levelData.color = int.Parse(text3);
+			levelData.color = int.Parse(colorCount);
 		}
-		string text4 = this.CheckTextContentField(level, configCon, "[moves_total]");
-		if (text4 != null)
+		string movesTotal = this.CheckTextContentField(level, configCon, "[moves_total]");
+		if (movesTotal != null)
 		{
-			levelData.moves = int.Parse(text4);
+			levelData.moves = int.Parse(movesTotal);
 		}
 		else
 		{
@@ -137,66 +137,66 @@ public class LevelDataReader
 			// LevelData gives them.
 			Debug.LogError("[moves_total]字段须配置值");
 		}
-		string text5 = this.CheckTextContentField(level, configCon, "[time_total]");
-		if (text5 != null)
+		string timeTotal = this.CheckTextContentField(level, configCon, "[time_total]");
+		if (timeTotal != null)
 		{
-			levelData.timer = int.Parse(text5);
+			levelData.timer = int.Parse(timeTotal);
 		}
 		else
 		{
 			Debug.LogError("[time_total]字段须配置值");
 		}
-		string text6 = this.CheckTextContentField(level, configCon, "[hard]");
-		if (text6 != null)
+		string hard = this.CheckTextContentField(level, configCon, "[hard]");
+		if (hard != null)
 		{
-			levelData.hard = int.Parse(text6);
+			levelData.hard = int.Parse(hard);
 		}
-		string text7 = CheckTextContentField(level, configCon, "[tool_use_3]");
-		if (text7 != null)
+		string toolUse3 = CheckTextContentField(level, configCon, "[tool_use_3]");
+		if (toolUse3 != null)
 		{
-			levelData.hamerUseLimit = int.Parse(text7);
+			levelData.hamerUseLimit = int.Parse(toolUse3);
 		}
-		string text8 = CheckTextContentField(level, configCon, "[tool_use_4]");
-		if (text8 != null)
+		string toolUse4 = CheckTextContentField(level, configCon, "[tool_use_4]");
+		if (toolUse4 != null)
 		{
-			levelData.bombUseLimit = int.Parse(text8);
+			levelData.bombUseLimit = int.Parse(toolUse4);
 		}
-		string text9 = CheckTextContentField(level, configCon, "[tool_use_5]");
-		if (text9 != null)
+		string toolUse5 = CheckTextContentField(level, configCon, "[tool_use_5]");
+		if (toolUse5 != null)
 		{
-			levelData.ballUseLimit = int.Parse(text9);
+			levelData.ballUseLimit = int.Parse(toolUse5);
 		}
-		string text10 = this.CheckTextContentField(level, configCon, "[turntable_prize]");
-		if (text10 != null)
+		string turntablePrize = this.CheckTextContentField(level, configCon, "[turntable_prize]");
+		if (turntablePrize != null)
 		{
-			levelData.turntablePrizeID = int.Parse(text10);
+			levelData.turntablePrizeID = int.Parse(turntablePrize);
 		}
-		string text11 = this.CheckTextContentField(level, configCon, "[evaluate_start]");
-		if (text11 != null)
+		string evaluateStart = this.CheckTextContentField(level, configCon, "[evaluate_start]");
+		if (evaluateStart != null)
 		{
-			levelData.evaluateStart = int.Parse(text11);
+			levelData.evaluateStart = int.Parse(evaluateStart);
 		}
 	}
 
 	private void DealWeightContent(int level, string weightCon, ref LevelData levelData)
 	{
-		string text = this.CheckTextContentField(level, weightCon, "[butterfly_1]");
-		string text2 = this.CheckTextContentField(level, weightCon, "[butterfly_2]");
-		string text3 = this.CheckTextContentField(level, weightCon, "[butterfly_3]");
+		string butterfly1 = this.CheckTextContentField(level, weightCon, "[butterfly_1]");
+		string butterfly2 = this.CheckTextContentField(level, weightCon, "[butterfly_2]");
+		string butterfly3 = this.CheckTextContentField(level, weightCon, "[butterfly_3]");
 		// Only the butterfly levels present in the file get a weight. The dictionary may hold
 		// fewer than three entries.
 		levelData.butterflyWeightDic.Clear();
-		if (text != null)
+		if (butterfly1 != null)
 		{
-			levelData.butterflyWeightDic.Add(1, int.Parse(text));
+			levelData.butterflyWeightDic.Add(1, int.Parse(butterfly1));
 		}
-		if (text2 != null)
+		if (butterfly2 != null)
 		{
-			levelData.butterflyWeightDic.Add(2, int.Parse(text2));
+			levelData.butterflyWeightDic.Add(2, int.Parse(butterfly2));
 		}
-		if (text3 != null)
+		if (butterfly3 != null)
 		{
-			levelData.butterflyWeightDic.Add(3, int.Parse(text3));
+			levelData.butterflyWeightDic.Add(3, int.Parse(butterfly3));
 		}
 	}
 
@@ -207,10 +207,10 @@ public class LevelDataReader
 		// empty [radio] section gives all six colors equal weight.
 		for (int i = 0; i < 6; i++)
 		{
-			string text = this.CheckTextContentField(level, probCon, "[radio_color_" + i + "]");
-			if (text != null)
+			string colorProb = this.CheckTextContentField(level, probCon, "[radio_color_" + i + "]");
+			if (colorProb != null)
 			{
-				levelData.colorProbDic.Add(i, int.Parse(text));
+				levelData.colorProbDic.Add(i, int.Parse(colorProb));
 			}
 			else
 			{
@@ -222,143 +222,143 @@ public class LevelDataReader
 		// hold the keys the file sets. Lookups must allow for missing keys.
 		for (int j = 0; j < 6; j++)
 		{
-			string text2 = this.CheckTextContentField(level, probCon, "[radio_randomColor_" + j + "]");
-			if (text2 != null)
+			string randomColorProb = this.CheckTextContentField(level, probCon, "[radio_randomColor_" + j + "]");
+			if (randomColorProb != null)
 			{
-				levelData.randColorProbDic.Add(j, int.Parse(text2));
+				levelData.randColorProbDic.Add(j, int.Parse(randomColorProb));
 			}
 		}
 		levelData.butterflyProbDic.Clear();
 		for (int k = 0; k < 6; k++)
 		{
-			string text3 = CheckTextContentField(level, probCon, "[radio_butterfly_" + k + "]");
-			if (text3 != null)
+			string butterflyProb = CheckTextContentField(level, probCon, "[radio_butterfly_" + k + "]");
+			if (butterflyProb != null)
 			{
-				levelData.butterflyProbDic.Add(k, int.Parse(text3));
+				levelData.butterflyProbDic.Add(k, int.Parse(butterflyProb));
 			}
 		}
 		levelData.movesTimerProbDic.Clear();
 		// Timer-bomb keys run from 1 to 35 inclusive, and stone keys from 1 to 2.
 		for (int l = 1; l <= 35; l++)
 		{
-			string text4 = CheckTextContentField(level, probCon, "[radio_movesTimerBomb_" + l + "]");
-			if (text4 != null)
+			string movesTimerBombProb = CheckTextContentField(level, probCon, "[radio_movesTimerBomb_" + l + "]");
+			if (movesTimerBombProb != null)
 			{
-				levelData.movesTimerProbDic.Add(l, int.Parse(text4));
+				levelData.movesTimerProbDic.Add(l, int.Parse(movesTimerBombProb));
 			}
 		}
 		levelData.moveStoneProbDic.Clear();
 		for (int m = 1; m <= 2; m++)
 		{
-			string text5 = CheckTextContentField(level, probCon, "[radio_moveStone_" + m + "]");
-			if (text5 != null)
+			string moveStoneProb = CheckTextContentField(level, probCon, "[radio_moveStone_" + m + "]");
+			if (moveStoneProb != null)
 			{
-				levelData.moveStoneProbDic.Add(m, int.Parse(text5));
+				levelData.moveStoneProbDic.Add(m, int.Parse(moveStoneProb));
 			}
 		}
 		levelData.fruitsProbDic.Clear();
 		// Fruit keys are 18 and 19. InitLevelTargets reuses these keys directly as item IDs.
 		for (int n = 18; n <= 19; n++)
 		{
-			string text6 = CheckTextContentField(level, probCon, "[radio_fruit_" + n + "]");
-			if (text6 != null)
+			string fruitProb = CheckTextContentField(level, probCon, "[radio_fruit_" + n + "]");
+			if (fruitProb != null)
 			{
-				levelData.fruitsProbDic.Add(n, int.Parse(text6));
+				levelData.fruitsProbDic.Add(n, int.Parse(fruitProb));
 			}
 		}
-		string text7 = this.CheckTextContentField(level, probCon, "[radio_addMovesColor]");
-		if (text7 != null)
+		string addMovesProb = this.CheckTextContentField(level, probCon, "[radio_addMovesColor]");
+		if (addMovesProb != null)
 		{
-			levelData.addMovesProb = int.Parse(text7);
+			levelData.addMovesProb = int.Parse(addMovesProb);
 		}
-		string text8 = this.CheckTextContentField(level, probCon, "[radio_addTimeColor]");
-		if (text8 != null)
+		string addTimeProb = this.CheckTextContentField(level, probCon, "[radio_addTimeColor]");
+		if (addTimeProb != null)
 		{
-			levelData.addTimeProb = int.Parse(text8);
+			levelData.addTimeProb = int.Parse(addTimeProb);
 		}
-		string text9 = this.CheckTextContentField(level, probCon, "[radio_rowTool]");
-		if (text9 != null)
+		string rowToolProb = this.CheckTextContentField(level, probCon, "[radio_rowTool]");
+		if (rowToolProb != null)
 		{
-			levelData.rowToolProb = int.Parse(text9);
+			levelData.rowToolProb = int.Parse(rowToolProb);
 		}
-		string text10 = this.CheckTextContentField(level, probCon, "[radio_colTool]");
-		if (text10 != null)
+		string colToolProb = this.CheckTextContentField(level, probCon, "[radio_colTool]");
+		if (colToolProb != null)
 		{
-			levelData.colToolProb = int.Parse(text10);
+			levelData.colToolProb = int.Parse(colToolProb);
 		}
-		string text11 = this.CheckTextContentField(level, probCon, "[radio_bombTool]");
-		if (text11 != null)
+		string bombToolProb = this.CheckTextContentField(level, probCon, "[radio_bombTool]");
+		if (bombToolProb != null)
 		{
-			levelData.bombToolProb = int.Parse(text11);
+			levelData.bombToolProb = int.Parse(bombToolProb);
 		}
-		string text12 = this.CheckTextContentField(level, probCon, "[radio_ballTool]");
-		if (text12 != null)
+		string ballToolProb = this.CheckTextContentField(level, probCon, "[radio_ballTool]");
+		if (ballToolProb != null)
 		{
-			levelData.ballToolProb = int.Parse(text12);
+			levelData.ballToolProb = int.Parse(ballToolProb);
 		}
 	}
 
 	private void DealTargetContent(int level, string targetCon, ref LevelData levelData)
 	{
-		string text = this.CheckTextContentField(level, targetCon, "[target_score]");
-		if (text != null)
+		string scoreTarget = this.CheckTextContentField(level, targetCon, "[target_score]");
+		if (scoreTarget != null)
 		{
-			levelData.scoreTarget = int.Parse(text);
+			levelData.scoreTarget = int.Parse(scoreTarget);
 		}
-		string text2 = this.CheckTextContentField(level, targetCon, "[target_stone]");
-		if (text2 != null)
+		string stoneTarget = this.CheckTextContentField(level, targetCon, "[target_stone]");
+		if (stoneTarget != null)
 		{
-			levelData.stoneTarget = int.Parse(text2);
+			levelData.stoneTarget = int.Parse(stoneTarget);
 		}
-		string text3 = this.CheckTextContentField(level, targetCon, "[target_movestone]");
-		if (text3 != null)
+		string moveStoneTarget = this.CheckTextContentField(level, targetCon, "[target_movestone]");
+		if (moveStoneTarget != null)
 		{
-			levelData.moveStoneTarget = int.Parse(text3);
+			levelData.moveStoneTarget = int.Parse(moveStoneTarget);
 		}
-		string text4 = this.CheckTextContentField(level, targetCon, "[target_commonstone]");
-		if (text4 != null)
+		string commonStoneTarget = this.CheckTextContentField(level, targetCon, "[target_commonstone]");
+		if (commonStoneTarget != null)
 		{
-			levelData.commonStoneTarget = int.Parse(text4);
+			levelData.commonStoneTarget = int.Parse(commonStoneTarget);
 		}
-		string text5 = this.CheckTextContentField(level, targetCon, "[target_strongstone]");
-		if (text5 != null)
+		string strongStoneTarget = this.CheckTextContentField(level, targetCon, "[target_strongstone]");
+		if (strongStoneTarget != null)
 		{
-			levelData.strongStoneTarget = int.Parse(text5);
+			levelData.strongStoneTarget = int.Parse(strongStoneTarget);
 		}
-		string text6 = this.CheckTextContentField(level, targetCon, "[target_lock]");
-		if (text6 != null)
+		string lockTarget = this.CheckTextContentField(level, targetCon, "[target_lock]");
+		if (lockTarget != null)
 		{
-			levelData.lockTarget = int.Parse(text6);
+			levelData.lockTarget = int.Parse(lockTarget);
 		}
-		string text7 = this.CheckTextContentField(level, targetCon, "[target_oil]");
-		if (text7 != null)
+		string oilTarget = this.CheckTextContentField(level, targetCon, "[target_oil]");
+		if (oilTarget != null)
 		{
-			levelData.oilTarget = int.Parse(text7);
+			levelData.oilTarget = int.Parse(oilTarget);
 		}
-		string text8 = this.CheckTextContentField(level, targetCon, "[target_virus]");
-		if (text8 != null)
+		string virusTarget = this.CheckTextContentField(level, targetCon, "[target_virus]");
+		if (virusTarget != null)
 		{
-			levelData.virusTarget = int.Parse(text8);
+			levelData.virusTarget = int.Parse(virusTarget);
 		}
-		string text9 = this.CheckTextContentField(level, targetCon, "[target_ice]");
-		if (text9 != null)
+		string iceTarget = this.CheckTextContentField(level, targetCon, "[target_ice]");
+		if (iceTarget != null)
 		{
-			levelData.iceTarget = int.Parse(text9);
+			levelData.iceTarget = int.Parse(iceTarget);
 		}
-		string text10 = this.CheckTextContentField(level, targetCon, "[target_ice_bear]");
-		if (text10 != null)
+		string iceBearTarget = this.CheckTextContentField(level, targetCon, "[target_ice_bear]");
+		if (iceBearTarget != null)
 		{
-			levelData.iceBearTarget = int.Parse(text10);
+			levelData.iceBearTarget = int.Parse(iceBearTarget);
 		}
 		levelData.colorTargetDic.Clear();
 		// Every color, butterfly, fruit and star key gets an entry, with 0 when the file leaves it
 		// out. InitLevelTargets skips the 0 entries.
 		for (int i = 0; i < 6; i++)
 		{
-			string text11 = this.CheckTextContentField(level, targetCon, "[target_color_" + i + "]");
-			if (text11 != null)
+			string colorTarget = this.CheckTextContentField(level, targetCon, "[target_color_" + i + "]");
+			if (colorTarget != null)
 			{
-				levelData.colorTargetDic.Add(i, int.Parse(text11));
+				levelData.colorTargetDic.Add(i, int.Parse(colorTarget));
 			}
 			else
 			{
@@ -368,10 +368,10 @@ public class LevelDataReader
 		levelData.butterflyTargetDic.Clear();
 		for (int j = 0; j < 6; j++)
 		{
-			string text12 = this.CheckTextContentField(level, targetCon, "[target_butterfly_" + j + "]");
-			if (text12 != null)
+			string butterflyTarget = this.CheckTextContentField(level, targetCon, "[target_butterfly_" + j + "]");
+			if (butterflyTarget != null)
 			{
-				levelData.butterflyTargetDic.Add(j, int.Parse(text12));
+				levelData.butterflyTargetDic.Add(j, int.Parse(butterflyTarget));
 			}
 			else
 			{
@@ -381,10 +381,10 @@ public class LevelDataReader
 		levelData.fruitTargetDic.Clear();
 		for (int k = 18; k <= 19; k++)
 		{
-			string text13 = this.CheckTextContentField(level, targetCon, "[target_fruit_" + k + "]");
-			if (text13 != null)
+			string fruitTarget = this.CheckTextContentField(level, targetCon, "[target_fruit_" + k + "]");
+			if (fruitTarget != null)
 			{
-				levelData.fruitTargetDic.Add(k, int.Parse(text13));
+				levelData.fruitTargetDic.Add(k, int.Parse(fruitTarget));
 			}
 			else
 			{
@@ -394,10 +394,10 @@ public class LevelDataReader
 		levelData.starsTargetDic.Clear();
 		for (int l = 1; l <= 3; l++)
 		{
-			string text14 = this.CheckTextContentField(level, targetCon, "[target_score_star" + l + "]");
-			if (text14 != null)
+			string starTarget = this.CheckTextContentField(level, targetCon, "[target_score_star" + l + "]");
+			if (starTarget != null)
 			{
-				levelData.starsTargetDic.Add(l, int.Parse(text14));
+				levelData.starsTargetDic.Add(l, int.Parse(starTarget));
 			}
 			else
 			{
@@ -881,8 +881,8 @@ public class LevelDataReader
 	private void DealScreenContent(int level, string screenCon, ref LevelData levelData)
 	{
 		// Each board layer is a block wrapped by its tag, as in "[map]\n...\n[map]".
-		string text = CheckTextContentField(level, screenCon, "[map]");
-		if (text != null)
+		string mapText = CheckTextContentField(level, screenCon, "[map]");
+		if (mapText != null)
 		{
 			SetTwoArrayValue(screenCon, "[map]", out levelData.map);
 		}
@@ -890,43 +890,43 @@ public class LevelDataReader
 		{
 			Debug.LogError("Error:[map]数据没配置");
 		}
-		string text2 = CheckTextContentField(level, screenCon, "[new]");
-		if (text2 != null)
+		string newText = CheckTextContentField(level, screenCon, "[new]");
+		if (newText != null)
 		{
 			SetEnterOrEixtValue(screenCon, "[new]", out levelData.enterList);
 		}
-		string text3 = CheckTextContentField(level, screenCon, "[from]");
-		if (text3 != null)
+		string fromText = CheckTextContentField(level, screenCon, "[from]");
+		if (fromText != null)
 		{
 			SetFromOrBarValue(screenCon, "[from]", out levelData.gateWayList);
 		}
-		string text4 = CheckTextContentField(level, screenCon, "[exit]");
-		if (text4 != null)
+		string exitText = CheckTextContentField(level, screenCon, "[exit]");
+		if (exitText != null)
 		{
 			SetEnterOrEixtValue(screenCon, "[exit]", out levelData.exitList);
 		}
-		string text5 = CheckTextContentField(level, screenCon, "[bar]");
-		if (text5 != null)
+		string barText = CheckTextContentField(level, screenCon, "[bar]");
+		if (barText != null)
 		{
 			SetFromOrBarValue(screenCon, "[bar]", out levelData.barList);
 		}
-		string text6 = CheckTextContentField(level, screenCon, "[road]");
-		if (text6 != null)
+		string roadText = CheckTextContentField(level, screenCon, "[road]");
+		if (roadText != null)
 		{
 			SetRoadValue(screenCon, "[road]", out levelData.RoadDic);
 		}
-		string text7 = CheckTextContentField(level, screenCon, "[ice]");
-		if (text7 != null)
+		string iceText = CheckTextContentField(level, screenCon, "[ice]");
+		if (iceText != null)
 		{
 			SetTwoArrayValue(screenCon, "[ice]", out levelData.iceLayerArr);
 		}
-		string text8 = CheckTextContentField(level, screenCon, "[ice_bear]");
-		if (text8 != null)
+		string iceBearText = CheckTextContentField(level, screenCon, "[ice_bear]");
+		if (iceBearText != null)
 		{
 			SetTwoArrayValue(screenCon, "[ice_bear]", out levelData.iceBearLayerArr);
 		}
-		string text9 = CheckTextContentField(level, screenCon, "[symbol]");
-		if (text9 != null)
+		string symbolText = CheckTextContentField(level, screenCon, "[symbol]");
+		if (symbolText != null)
 		{
 			// The symbol and tool layers are comma-separated per cell. The other layers use one
 			// character per cell.
@@ -936,23 +936,23 @@ public class LevelDataReader
 		{
 			Debug.LogError("Error:[symbol]数据没配置");
 		}
-		string text10 = CheckTextContentField(level, screenCon, "[tool]");
-		if (text10 != null)
+		string toolText = CheckTextContentField(level, screenCon, "[tool]");
+		if (toolText != null)
 		{
 			SetTwoArrayValue(screenCon, "[tool]", out levelData.toolLayerArr, true);
 		}
-		string text11 = CheckTextContentField(level, screenCon, "[pie]");
-		if (text11 != null)
+		string pieText = CheckTextContentField(level, screenCon, "[pie]");
+		if (pieText != null)
 		{
 			SetTwoArrayValue(screenCon, "[pie]", out levelData.pieLayerArr);
 		}
-		string text12 = CheckTextContentField(level, screenCon, "[lock]");
-		if (text12 != null)
+		string lockText = CheckTextContentField(level, screenCon, "[lock]");
+		if (lockText != null)
 		{
 			SetTwoArrayValue(screenCon, "[lock]", out levelData.lockLayerArr);
 		}
-		string text13 = CheckTextContentField(level, screenCon, "[oil]");
-		if (text13 != null)
+		string oilText = CheckTextContentField(level, screenCon, "[oil]");
+		if (oilText != null)
 		{
 			SetTwoArrayValue(screenCon, "[oil]", out levelData.oilLayerArr);
 		}
@@ -960,33 +960,33 @@ public class LevelDataReader
 
 	private void DealGuideContent(int level, string guideCon, ref LevelData levelData)
 	{
-		string text = CheckTextContentField(level, guideCon, "[enable]");
-		if (text != null)
+		string enable = CheckTextContentField(level, guideCon, "[enable]");
+		if (enable != null)
 		{
-			levelData.guideEnable = int.Parse(text);
+			levelData.guideEnable = int.Parse(enable);
 		}
-		string text2 = CheckTextContentField(level, guideCon, "[descr_text]");
-		if (text2 != null)
+		string descrText = CheckTextContentField(level, guideCon, "[descr_text]");
+		if (descrText != null)
 		{
-			levelData.guideText = int.Parse(text2);
+			levelData.guideText = int.Parse(descrText);
 		}
-		string text3 = CheckTextContentField(level, guideCon, "[mark_tool]");
-		if (text3 != null)
+		string markTool = CheckTextContentField(level, guideCon, "[mark_tool]");
+		if (markTool != null)
 		{
-			levelData.guideSknapTool = int.Parse(text3);
+			levelData.guideSknapTool = int.Parse(markTool);
 		}
-		string text4 = CheckTextContentField(level, guideCon, "[descr_img]");
-		if (text4 != null)
+		string descrImg = CheckTextContentField(level, guideCon, "[descr_img]");
+		if (descrImg != null)
 		{
-			levelData.guideImg = text4;
+			levelData.guideImg = descrImg;
 		}
-		string text5 = CheckTextContentField(level, guideCon, "[ref_pos]");
-		if (text5 != null)
+		string refPos = CheckTextContentField(level, guideCon, "[ref_pos]");
+		if (refPos != null)
 		{
 			SetRefPosSquare(guideCon, "[ref_pos]", out levelData.guideRefPosSquare);
 		}
-		string text6 = CheckTextContentField(level, guideCon, "[mark_square]");
-		if (text6 != null)
+		string markSquare = CheckTextContentField(level, guideCon, "[mark_square]");
+		if (markSquare != null)
 		{
 			SetTwoArrayValue(guideCon, "[mark_square]", out levelData.guideSquareMap);
 		}
