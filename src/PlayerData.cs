@@ -550,12 +550,12 @@ public class PlayerData
 	/// </summary>
 	private void SetInfiniteLifeEndTimeStamp(double seconds)
 	{
-		double num = 0.0;
+		double remainTime = 0.0;
 		if (infiniteLifeTimer != null)
 		{
-			num = infiniteLifeTimer.remainTime;
+			remainTime = infiniteLifeTimer.remainTime;
 		}
-		InfiniteLifeEndTimeStamp = MatchGameSubSystemMgr.Instance.TimeSystem.GetTimeStamp(DateTime.Now) + num + seconds;
+		InfiniteLifeEndTimeStamp = MatchGameSubSystemMgr.Instance.TimeSystem.GetTimeStamp(DateTime.Now) + remainTime + seconds;
 	}
 
 	/// <summary>
@@ -758,12 +758,12 @@ public class PlayerData
 	/// </summary>
 	public void SetLevelReviveTimes(int level)
 	{
-		int num = 1;
+		int reviveTimes = 1;
 		if (PlayerPrefs.HasKey("Level" + level + "Revive"))
 		{
-			num = PlayerPrefs.GetInt("Level" + level + "Revive", 0) + 1;
+			reviveTimes = PlayerPrefs.GetInt("Level" + level + "Revive", 0) + 1;
 		}
-		PlayerPrefs.SetInt("Level" + level + "Revive", num);
+		PlayerPrefs.SetInt("Level" + level + "Revive", reviveTimes);
 	}
 
 	public int GetLevelReviveTimes(int level)
@@ -776,12 +776,12 @@ public class PlayerData
 	/// </summary>
 	public void SetLevelWinTimes(int level)
 	{
-		int num = 1;
+		int winTimes = 1;
 		if (PlayerPrefs.HasKey("Level" + level + "Win"))
 		{
-			num = PlayerPrefs.GetInt("Level" + level + "Win") + 1;
+			winTimes = PlayerPrefs.GetInt("Level" + level + "Win") + 1;
 		}
-		PlayerPrefs.SetInt("Level" + level + "Win", num);
+		PlayerPrefs.SetInt("Level" + level + "Win", winTimes);
 	}
 
 	public int GetLevelWinTimes(int level)
@@ -836,8 +836,8 @@ public class PlayerData
 		{
 			return 0;
 		}
-		int num = PlayerPrefs.GetInt("MTool" + toolID);
-		if (num < 0)
+		int count = PlayerPrefs.GetInt("MTool" + toolID);
+		if (count < 0)
 		{
 			PlayerPrefs.SetInt("MTool" + toolID, 0);
 		}
@@ -938,8 +938,8 @@ public class PlayerData
 		{
 			return;
 		}
-		string[] array = PlayerPrefs.GetString("MTask" + taskID).Split('_');
-		string value = (!isFirstArg) ? (array[0] + "_" + arg) : (arg + "_" + array[1]);
+		string[] args = PlayerPrefs.GetString("MTask" + taskID).Split('_');
+		string value = (!isFirstArg) ? (args[0] + "_" + arg) : (arg + "_" + args[1]);
 		PlayerPrefs.SetString("MTask" + taskID, value);
 	}
 
@@ -1029,13 +1029,13 @@ public class PlayerData
 			return;
 		}
 		// Worked example, taking LifeAddTime as 1800 purely for illustration. If now is 4000 s
-		// past NextLifeAddingTimeStamp, then num2 = 2 and num3 = 400. With life 1, Life++ gives 2,
+		// past NextLifeAddingTimeStamp, then extraLives = 2 and leftoverSeconds = 400. With life 1, Life++ gives 2,
 		// then Life += 2 gives 4, and the next life is due in 1400 s.
-		double num = timeStamp - NextLifeAddingTimeStamp;
+		double seconds = timeStamp - NextLifeAddingTimeStamp;
 		// The casts truncate the elapsed double to whole seconds before the integer division and
 		// remainder.
-		int num2 = (int)num / MatchGameSubSystemMgr.Instance.TimeSystem.LifeAddTime;
-		int num3 = (int)num % MatchGameSubSystemMgr.Instance.TimeSystem.LifeAddTime;
+		int extraLives = (int)seconds / MatchGameSubSystemMgr.Instance.TimeSystem.LifeAddTime;
+		int leftoverSeconds = (int)seconds % MatchGameSubSystemMgr.Instance.TimeSystem.LifeAddTime;
 		// Reaching 5 ends refilling. The setter's CheckLife(5) removes the timer.
 		if (life + 1 >= 5)
 		{
@@ -1043,13 +1043,13 @@ public class PlayerData
 			return;
 		}
 		Life++;
-		num = MatchGameSubSystemMgr.Instance.TimeSystem.LifeAddTime - num3;
-		NextLifeAddingTimeStamp = timeStamp + num;
-		if (num2 <= 0)
+		seconds = MatchGameSubSystemMgr.Instance.TimeSystem.LifeAddTime - leftoverSeconds;
+		NextLifeAddingTimeStamp = timeStamp + seconds;
+		if (extraLives <= 0)
 		{
 			if (IsInfiniteLifeState())
 			{
-				lifeTimer = MatchGameSubSystemMgr.Instance.TimeSystem.CreateTimer(num, AddLife, true, null, (GameEvent)null);
+				lifeTimer = MatchGameSubSystemMgr.Instance.TimeSystem.CreateTimer(seconds, AddLife, true, null, (GameEvent)null);
 				return;
 			}
 			GameEvent gameEvent3 = new GameEvent();
@@ -1057,14 +1057,14 @@ public class PlayerData
 			IntEventData intEventData3 = new IntEventData();
 			intEventData3.numVal = 0;
 			gameEvent3.eventData = intEventData3;
-			lifeTimer = MatchGameSubSystemMgr.Instance.TimeSystem.CreateTimer(num, AddLife, true, MatchGameSubSystemMgr.Instance.NotifyGameEvent, gameEvent3);
+			lifeTimer = MatchGameSubSystemMgr.Instance.TimeSystem.CreateTimer(seconds, AddLife, true, MatchGameSubSystemMgr.Instance.NotifyGameEvent, gameEvent3);
 		}
-		else if (life + num2 < 5)
+		else if (life + extraLives < 5)
 		{
-			Life += num2;
+			Life += extraLives;
 			if (IsInfiniteLifeState())
 			{
-				lifeTimer = MatchGameSubSystemMgr.Instance.TimeSystem.CreateTimer(num, AddLife, true, null, (GameEvent)null);
+				lifeTimer = MatchGameSubSystemMgr.Instance.TimeSystem.CreateTimer(seconds, AddLife, true, null, (GameEvent)null);
 				return;
 			}
 			GameEvent gameEvent4 = new GameEvent();
@@ -1072,7 +1072,7 @@ public class PlayerData
 			IntEventData intEventData4 = new IntEventData();
 			intEventData4.numVal = 0;
 			gameEvent4.eventData = intEventData4;
-			lifeTimer = MatchGameSubSystemMgr.Instance.TimeSystem.CreateTimer(num, AddLife, true, MatchGameSubSystemMgr.Instance.NotifyGameEvent, gameEvent4);
+			lifeTimer = MatchGameSubSystemMgr.Instance.TimeSystem.CreateTimer(seconds, AddLife, true, MatchGameSubSystemMgr.Instance.NotifyGameEvent, gameEvent4);
 		}
 		else
 		{
