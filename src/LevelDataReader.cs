@@ -999,13 +999,13 @@ public class LevelDataReader
 	private void SetRefPosSquare<T>(string content, string atr, out T variable) where T : BaseData2, new()
 	{
 		variable = null;
-		int num = 0;
-		int num2 = 0;
-		num = content.IndexOf(atr + "\n");
-		num2 = content.LastIndexOf("\n" + atr);
+		int openIndex = 0;
+		int closeIndex = 0;
+		openIndex = content.IndexOf(atr + "\n");
+		closeIndex = content.LastIndexOf("\n" + atr);
 		// The tag must be followed and preceded by "\n". Without that, the indexes are -1 and
 		// Substring throws.
-		string text = content.Substring(num + atr.Length + 1, num2 - atr.Length - 1 - num);
+		string text = content.Substring(openIndex + atr.Length + 1, closeIndex - atr.Length - 1 - openIndex);
 		string[] array = text.Split(new char[]
 		{
 			'\n'
@@ -1025,15 +1025,15 @@ public class LevelDataReader
 	private void SetRoadValue(string content, string atr, out Dictionary<int, Road> variable)
 	{
 		variable = null;
-		int num = 0;
-		int num2 = 0;
-		num = content.IndexOf(atr + "\n");
-		num2 = content.LastIndexOf("\n" + atr);
-		if (num2 - atr.Length - 1 - num < 0)
+		int openIndex = 0;
+		int closeIndex = 0;
+		openIndex = content.IndexOf(atr + "\n");
+		closeIndex = content.LastIndexOf("\n" + atr);
+		if (closeIndex - atr.Length - 1 - openIndex < 0)
 		{
 			return;
 		}
-		string text = content.Substring(num + atr.Length + 1, num2 - atr.Length - 1 - num);
+		string text = content.Substring(openIndex + atr.Length + 1, closeIndex - atr.Length - 1 - openIndex);
 		string[] array = text.Split(new char[]
 		{
 			'\n'
@@ -1048,27 +1048,27 @@ public class LevelDataReader
 		}
 		// A blank line starts a new track. Tracks are keyed 1, 2, 3 in file order. A blank line
 		// before the first point, or a double blank line, creates an empty track.
-		int num3 = 0;
+		int roadKey = 0;
 		for (int i = 0; i < array.Length; i++)
 		{
 			if (array[i].Equals(string.Empty))
 			{
-				num3++;
+				roadKey++;
 				Road value = new Road();
-				variable.Add(num3, value);
+				variable.Add(roadKey, value);
 			}
 			else if (array[i].Length == 3)
 			{
 				RoadPoint roadPoint = new RoadPoint();
 				roadPoint.row = int.Parse(array[i][0].ToString());
 				roadPoint.col = int.Parse(array[i][2].ToString());
-				if (!variable.ContainsKey(num3))
+				if (!variable.ContainsKey(roadKey))
 				{
-					num3++;
+					roadKey++;
 					Road value2 = new Road();
-					variable.Add(num3, value2);
+					variable.Add(roadKey, value2);
 				}
-				variable[num3].roadPointList.Add(roadPoint);
+				variable[roadKey].roadPointList.Add(roadPoint);
 			}
 		}
 	}
@@ -1076,15 +1076,15 @@ public class LevelDataReader
 	private void SetEnterOrEixtValue<T>(string content, string atr, out List<T> variable) where T : BaseData2, new()
 	{
 		variable = null;
-		int num = 0;
-		int num2 = 0;
-		num = content.IndexOf(atr + "\n");
-		num2 = content.LastIndexOf("\n" + atr);
-		if (num2 - atr.Length - 1 - num < 0)
+		int openIndex = 0;
+		int closeIndex = 0;
+		openIndex = content.IndexOf(atr + "\n");
+		closeIndex = content.LastIndexOf("\n" + atr);
+		if (closeIndex - atr.Length - 1 - openIndex < 0)
 		{
 			return;
 		}
-		string text = content.Substring(num + atr.Length + 1, num2 - atr.Length - 1 - num);
+		string text = content.Substring(openIndex + atr.Length + 1, closeIndex - atr.Length - 1 - openIndex);
 		string[] array = text.Split(new char[]
 		{
 			'\n'
@@ -1113,15 +1113,15 @@ public class LevelDataReader
 	private void SetFromOrBarValue<T>(string content, string atr, out List<T> variable) where T : BaseData, new()
 	{
 		variable = null;
-		int num = 0;
-		int num2 = 0;
-		num = content.IndexOf(atr + "\n");
-		num2 = content.LastIndexOf("\n" + atr);
-		if (num2 - atr.Length - 1 - num <= 0)
+		int openIndex = 0;
+		int closeIndex = 0;
+		openIndex = content.IndexOf(atr + "\n");
+		closeIndex = content.LastIndexOf("\n" + atr);
+		if (closeIndex - atr.Length - 1 - openIndex <= 0)
 		{
 			return;
 		}
-		string text = content.Substring(num + atr.Length + 1, num2 - atr.Length - 1 - num);
+		string text = content.Substring(openIndex + atr.Length + 1, closeIndex - atr.Length - 1 - openIndex);
 		if (text.Equals(string.Empty))
 		{
 			return;
@@ -1166,12 +1166,12 @@ public class LevelDataReader
 	private void SetTwoArrayValue(string content, string atr, out string[,] variable, bool isCommaed = false)
 	{
 		variable = null;
-		int num = 0;
-		int num2 = 0;
-		num = content.IndexOf(atr + "\n");
-		num2 = content.LastIndexOf("\n" + atr);
-		int startIndex = num + atr.Length + 1;
-		int length = num2 - atr.Length - 1 - num;
+		int openIndex = 0;
+		int closeIndex = 0;
+		openIndex = content.IndexOf(atr + "\n");
+		closeIndex = content.LastIndexOf("\n" + atr);
+		int startIndex = openIndex + atr.Length + 1;
+		int length = closeIndex - atr.Length - 1 - openIndex;
 		if (length < 0 || startIndex < 0)
 		{
 			return;
