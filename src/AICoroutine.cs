@@ -112,8 +112,8 @@ public class AICoroutine : MonoBehaviour
                     // Keys are pattern tiers: 4 is five in a line, 3 is an L or T of five, 2 is
                     // four in a line, 1 is three. Each tier keeps one randomly chosen variant, so
                     // Add never sees a duplicate key.
-                    Dictionary<int, List<Square>> qbzhDic = new Dictionary<int, List<Square>>();
-                    List<List<Square>> mjPossibleSquares = new List<List<Square>>();
+                    Dictionary<int, List<Square>> choicesByTier = new Dictionary<int, List<Square>>();
+                    List<List<Square>> lineFivePossibleSquares = new List<List<Square>>();
                     // Five in a row: both horizontal pairs already match, and the piece comes in
                     // from above or below. Example: a row X X _ X X with an X directly above the
                     // gap.
@@ -123,25 +123,25 @@ public class AICoroutine : MonoBehaviour
                         // those two squares. The same pair of checks guards every pattern below.
                         if (moveThis3Item != null && MatchGameSubSystemMgr.Instance.LevelSystem.CanSwitchBetweenNeighbors(moveHere, moveThis3))
                         {
-                            List<Square> qbzhSquares_1 = new List<Square>();
-                            qbzhSquares_1.Add(moveHere);
-                            qbzhSquares_1.Add(moveThis3);
-                            qbzhSquares_1.Add(Match12);
-                            qbzhSquares_1.Add(moveThis1);
-                            qbzhSquares_1.Add(moveThis2);
-                            qbzhSquares_1.Add(Match2);
-                            mjPossibleSquares.Add(qbzhSquares_1);
+                            List<Square> lineFiveSquares_1 = new List<Square>();
+                            lineFiveSquares_1.Add(moveHere);
+                            lineFiveSquares_1.Add(moveThis3);
+                            lineFiveSquares_1.Add(Match12);
+                            lineFiveSquares_1.Add(moveThis1);
+                            lineFiveSquares_1.Add(moveThis2);
+                            lineFiveSquares_1.Add(Match2);
+                            lineFivePossibleSquares.Add(lineFiveSquares_1);
                         }
                         if (moveThis4Item != null && MatchGameSubSystemMgr.Instance.LevelSystem.CanSwitchBetweenNeighbors(moveHere, moveThis4))
                         {
-                            List<Square> qbzhSquares_2 = new List<Square>();
-                            qbzhSquares_2.Add(moveHere);
-                            qbzhSquares_2.Add(moveThis4);
-                            qbzhSquares_2.Add(Match12);
-                            qbzhSquares_2.Add(moveThis1);
-                            qbzhSquares_2.Add(moveThis2);
-                            qbzhSquares_2.Add(Match2);
-                            mjPossibleSquares.Add(qbzhSquares_2);
+                            List<Square> lineFiveSquares_2 = new List<Square>();
+                            lineFiveSquares_2.Add(moveHere);
+                            lineFiveSquares_2.Add(moveThis4);
+                            lineFiveSquares_2.Add(Match12);
+                            lineFiveSquares_2.Add(moveThis1);
+                            lineFiveSquares_2.Add(moveThis2);
+                            lineFiveSquares_2.Add(Match2);
+                            lineFivePossibleSquares.Add(lineFiveSquares_2);
                         }
                     }
 
@@ -151,34 +151,34 @@ public class AICoroutine : MonoBehaviour
                     {
                         if (moveThis1Item != null && MatchGameSubSystemMgr.Instance.LevelSystem.CanSwitchBetweenNeighbors(moveHere, moveThis1))
                         {
-                            List<Square> qbzhSquares_3 = new List<Square>();
-                            qbzhSquares_3.Add(moveHere);
-                            qbzhSquares_3.Add(moveThis1);
-                            qbzhSquares_3.Add(Match13);
-                            qbzhSquares_3.Add(moveThis3);
-                            qbzhSquares_3.Add(moveThis4);
-                            qbzhSquares_3.Add(Match22);
-                            mjPossibleSquares.Add(qbzhSquares_3);
+                            List<Square> lineFiveSquares_3 = new List<Square>();
+                            lineFiveSquares_3.Add(moveHere);
+                            lineFiveSquares_3.Add(moveThis1);
+                            lineFiveSquares_3.Add(Match13);
+                            lineFiveSquares_3.Add(moveThis3);
+                            lineFiveSquares_3.Add(moveThis4);
+                            lineFiveSquares_3.Add(Match22);
+                            lineFivePossibleSquares.Add(lineFiveSquares_3);
                         }
                         if (moveThis2Item != null && MatchGameSubSystemMgr.Instance.LevelSystem.CanSwitchBetweenNeighbors(moveHere, moveThis2))
                         {
-                            List<Square> qbzhSquares_4 = new List<Square>();
-                            qbzhSquares_4.Add(moveHere);
-                            qbzhSquares_4.Add(moveThis2);
-                            qbzhSquares_4.Add(Match13);
-                            qbzhSquares_4.Add(moveThis3);
-                            qbzhSquares_4.Add(moveThis4);
-                            qbzhSquares_4.Add(Match22);
-                            mjPossibleSquares.Add(qbzhSquares_4);
+                            List<Square> lineFiveSquares_4 = new List<Square>();
+                            lineFiveSquares_4.Add(moveHere);
+                            lineFiveSquares_4.Add(moveThis2);
+                            lineFiveSquares_4.Add(Match13);
+                            lineFiveSquares_4.Add(moveThis3);
+                            lineFiveSquares_4.Add(moveThis4);
+                            lineFiveSquares_4.Add(Match22);
+                            lineFivePossibleSquares.Add(lineFiveSquares_4);
                         }
                     }
                     
-                    if (mjPossibleSquares.Count != 0)
+                    if (lineFivePossibleSquares.Count != 0)
                     {
                         // The upper bound of the int overload of Random.Range is exclusive, so
                         // index always falls inside the list.
-                        int index = Random.Range(0, mjPossibleSquares.Count);
-                        qbzhDic.Add(4, mjPossibleSquares[index]);
+                        int index = Random.Range(0, lineFivePossibleSquares.Count);
+                        choicesByTier.Add(4, lineFivePossibleSquares[index]);
                     }
 
                     // L and T shapes (tier 3). Each one pairs one horizontal arm with one vertical
@@ -343,7 +343,7 @@ public class AICoroutine : MonoBehaviour
                     if (sPossibleSquares1.Count != 0)
                     {
                         int index = Random.Range(0, sPossibleSquares1.Count);
-                        qbzhDic.Add(3, sPossibleSquares1[index]);
+                        choicesByTier.Add(3, sPossibleSquares1[index]);
                     }
 
                     // Four in a line (tier 2): one two-long arm plus the single neighbour on the
@@ -448,7 +448,7 @@ public class AICoroutine : MonoBehaviour
                     if (fPossibleSquares.Count != 0)
                     {
                         int index = Random.Range(0, fPossibleSquares.Count);
-                        qbzhDic.Add(2, fPossibleSquares[index]);
+                        choicesByTier.Add(2, fPossibleSquares[index]);
                     }
 
                     // Three in a line (tier 1). This covers a two-long arm with the mover from any
@@ -630,13 +630,13 @@ public class AICoroutine : MonoBehaviour
                     if (dPossibleSquares.Count != 0)
                     {
                         int index = Random.Range(0, dPossibleSquares.Count);
-                        qbzhDic.Add(1, dPossibleSquares[index]);
+                        choicesByTier.Add(1, dPossibleSquares[index]);
                     }
 
                     // The highest tier present wins. Variants inside a tier were already chosen at
                     // random.
-                    List<Square> qbzhbestChoice = GetBestChoice(qbzhDic);
-                    if (qbzhbestChoice != null) choices.Add(i, qbzhbestChoice);
+                    List<Square> colorBestChoice = GetBestChoice(choicesByTier);
+                    if (colorBestChoice != null) choices.Add(i, colorBestChoice);
                 }
 
                 // The longest list over all colours is kept, and on equal length the lower colour
