@@ -1091,16 +1091,16 @@ public class AICoroutine : MonoBehaviour
     bool HandleRandomSwitch(Square moveHere, Square moveThis, Square Match1, Square Match2)
     {
         //所有颜色的还没有匹配的方块
-        List<Square> normalSpecialSquares = new List<Square>();
-        // Despite the name, this collects every plain piece of every colour. Whatever is not
+        List<Square> nonPlainSquares = new List<Square>();
+        // This collects every plain piece of every colour. Whatever is not
         // pinned into the forced match gets shuffled.
-        List<Square> EmptySquares = new List<Square>();
+        List<Square> plainSquares = new List<Square>();
         List<List<Square>> colorsSquares = new List<List<Square>>();
         // For each colour, pieces are dropped if they carry a top item or a middle item that is
         // not a plain piece, so only plain pieces are moved.
         for (int i = 0; i < 6; i++)
         {
-            normalSpecialSquares.Clear();
+            nonPlainSquares.Clear();
             List<Square> squares = MatchGameSubSystemMgr.Instance.LevelSystem.GetSquaresByColor(i);
 
             for (int j = 0; j < squares.Count; j++)
@@ -1108,21 +1108,21 @@ public class AICoroutine : MonoBehaviour
                 //移除有特效的方块
                 if (squares[j].IsHaveItem((int)LayerCategory.Top) || (squares[j].IsHaveItem((int)LayerCategory.Middle) && squares[j].ItemsDic[(int)LayerCategory.Middle].ID != ItemID.Piece))
                 {
-                    normalSpecialSquares.Add(squares[j]);
+                    nonPlainSquares.Add(squares[j]);
                 }
             }
             // Removal happens in a second pass because removing from squares while indexing
             // through it would skip elements.
-            for (int k = 0; k < normalSpecialSquares.Count; k++)
+            for (int k = 0; k < nonPlainSquares.Count; k++)
             {
-                if (squares.Contains(normalSpecialSquares[k])) squares.Remove(normalSpecialSquares[k]);
+                if (squares.Contains(nonPlainSquares[k])) squares.Remove(nonPlainSquares[k]);
             }
             colorsSquares.Add(squares);
-            EmptySquares.AddRange(squares);
+            plainSquares.AddRange(squares);
         }
 
-        bool hasMoreThanOne = false;
-        Square m = null, n = null, match1 = null, match2 = null;
+        bool foundLineColor = false;
+        Square moveHereSource = null, moveThisSource = null, match1Source = null, match2Source = null;
         // The first colour with at least three plain pieces supplies the two line pieces and the
         // piece to be swapped in.
         for (int i = 0; i < colorsSquares.Count; i++)
@@ -1130,70 +1130,70 @@ public class AICoroutine : MonoBehaviour
             List<Square> curMatchSquares = colorsSquares[i];
             if (curMatchSquares.Count >= 3)
             {
-                hasMoreThanOne = true;
-                match1 = curMatchSquares[0];
-                match2 = curMatchSquares[1];
-                n = curMatchSquares[2];
-                EmptySquares.Remove(match1);
-                EmptySquares.Remove(match2);
-                EmptySquares.Remove(n);
+                foundLineColor = true;
+                match1Source = curMatchSquares[0];
+                match2Source = curMatchSquares[1];
+                moveThisSource = curMatchSquares[2];
+                plainSquares.Remove(match1Source);
+                plainSquares.Remove(match2Source);
+                plainSquares.Remove(moveThisSource);
                 break;
             }
         }
         // With no colour holding three plain pieces, a match cannot be built, and the caller sets
         // GameState.Over.
-        if (hasMoreThanOne)
+        if (foundLineColor)
         {
-            bool hasMatchOne = false;
+            bool foundOtherColor = false;
             for (int i = 0; i < colorsSquares.Count; i++)
             {
                 List<Square> curMatchSquares = colorsSquares[i];
-                // m must differ in colour from n. If m matched n, moveHere would already complete
-                // the line and the board would start with a match.
-                if (curMatchSquares.Count > 0 && curMatchSquares[0].ItemsDic[(int)LayerCategory.Middle].Color != n.ItemsDic[(int)LayerCategory.Middle].Color)
+                // moveHereSource must differ in colour from moveThisSource. If they matched, moveHere
+                // would already complete the line and the board would start with a match.
+                if (curMatchSquares.Count > 0 && curMatchSquares[0].ItemsDic[(int)LayerCategory.Middle].Color != moveThisSource.ItemsDic[(int)LayerCategory.Middle].Color)
                 {
-                    m = curMatchSquares[0];
-                    EmptySquares.Remove(m);
-                    hasMatchOne = true;
+                    moveHereSource = curMatchSquares[0];
+                    plainSquares.Remove(moveHereSource);
+                    foundOtherColor = true;
                     break;
                 }
             }
-            if (hasMatchOne)
+            if (foundOtherColor)
             {
                 // These four swaps set up the board: a different colour at moveHere, colour c at
                 // moveThis, Match1 and Match2. Swapping moveHere with moveThis then lines up three
                 // of colour c.
-                MatchGameSubSystemMgr.Instance.LevelSystem.SwitchWithSquare(m, moveHere);
-                MatchGameSubSystemMgr.Instance.LevelSystem.SwitchWithSquare(match1, Match1);
-                MatchGameSubSystemMgr.Instance.LevelSystem.SwitchWithSquare(match2, Match2);
-                MatchGameSubSystemMgr.Instance.LevelSystem.SwitchWithSquare(n, moveThis);
-                EmptySquares.RemoveAll(s => s == moveHere || s == Match1 || s == Match2 || s == moveThis);
+                MatchGameSubSystemMgr.Instance.LevelSystem.SwitchWithSquare(moveHereSource, moveHere);
+                MatchGameSubSystemMgr.Instance.LevelSystem.SwitchWithSquare(match1Source, Match1);
+                MatchGameSubSystemMgr.Instance.LevelSystem.SwitchWithSquare(match2Source, Match2);
+                MatchGameSubSystemMgr.Instance.LevelSystem.SwitchWithSquare(moveThisSource, moveThis);
+                plainSquares.RemoveAll(s => s == moveHere || s == Match1 || s == Match2 || s == moveThis);
 
                 // Only the remaining plain pieces are shuffled, so the four pinned squares keep
                 // the guaranteed move.
-                RandomSwitch(EmptySquares);
+                RandomSwitch(plainSquares);
                 // The shuffle repeats until no ready-made line of three exists in any direction,
                 // so the new layout does not clear itself before the player acts. Pieces that are
                 // not shuffled may hold a line whatever the shuffle does, so the tries are bounded.
                 for (int tries = 0; tries < 100 && MatchGameSubSystemMgr.Instance.LevelSystem.GetAllMatch(FindDir.All, 3).Count > 0; tries++)
                 {
-                    RandomSwitch(EmptySquares);
+                    RandomSwitch(plainSquares);
                 }
 
                 //结束处理防止玩家滑动
-                float rndTime = 0.5f;
+                float moveTime = 0.5f;
                 Sequence curDOTSequence = DOTween.Sequence();
-                curDOTSequence.Join(m.ItemsDic[(int)LayerCategory.Middle].transform.DOMove(m.transform.position, rndTime));
-                curDOTSequence.Join(match1.ItemsDic[(int)LayerCategory.Middle].transform.DOMove(match1.transform.position, rndTime));
-                curDOTSequence.Join(match2.ItemsDic[(int)LayerCategory.Middle].transform.DOMove(match2.transform.position, rndTime));
-                curDOTSequence.Join(n.ItemsDic[(int)LayerCategory.Middle].transform.DOMove(n.transform.position, rndTime));
-                curDOTSequence.Join(moveHere.ItemsDic[(int)LayerCategory.Middle].transform.DOMove(moveHere.transform.position, rndTime));
-                curDOTSequence.Join(Match1.ItemsDic[(int)LayerCategory.Middle].transform.DOMove(Match1.transform.position, rndTime));
-                curDOTSequence.Join(Match2.ItemsDic[(int)LayerCategory.Middle].transform.DOMove(Match2.transform.position, rndTime));
-                curDOTSequence.Join(moveThis.ItemsDic[(int)LayerCategory.Middle].transform.DOMove(moveThis.transform.position, rndTime));
-                foreach (Square square in EmptySquares)
+                curDOTSequence.Join(moveHereSource.ItemsDic[(int)LayerCategory.Middle].transform.DOMove(moveHereSource.transform.position, moveTime));
+                curDOTSequence.Join(match1Source.ItemsDic[(int)LayerCategory.Middle].transform.DOMove(match1Source.transform.position, moveTime));
+                curDOTSequence.Join(match2Source.ItemsDic[(int)LayerCategory.Middle].transform.DOMove(match2Source.transform.position, moveTime));
+                curDOTSequence.Join(moveThisSource.ItemsDic[(int)LayerCategory.Middle].transform.DOMove(moveThisSource.transform.position, moveTime));
+                curDOTSequence.Join(moveHere.ItemsDic[(int)LayerCategory.Middle].transform.DOMove(moveHere.transform.position, moveTime));
+                curDOTSequence.Join(Match1.ItemsDic[(int)LayerCategory.Middle].transform.DOMove(Match1.transform.position, moveTime));
+                curDOTSequence.Join(Match2.ItemsDic[(int)LayerCategory.Middle].transform.DOMove(Match2.transform.position, moveTime));
+                curDOTSequence.Join(moveThis.ItemsDic[(int)LayerCategory.Middle].transform.DOMove(moveThis.transform.position, moveTime));
+                foreach (Square square in plainSquares)
                 {
-                    curDOTSequence.Join(square.ItemsDic[(int)LayerCategory.Middle].transform.DOMove(square.transform.position, rndTime));
+                    curDOTSequence.Join(square.ItemsDic[(int)LayerCategory.Middle].transform.DOMove(square.transform.position, moveTime));
                 }
                 curDOTSequence.AppendCallback(() =>
                 {
