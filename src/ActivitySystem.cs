@@ -145,16 +145,16 @@ public class ActivitySystem : IGameSystem
     /// <returns></returns>
     public bool CheckNeedShowEveryLoginAct()
     {
-        bool flag = false;
+        bool isFirstLoginToday = false;
         var time = DateTime.Now;
         // The stored timestamp is only updated when the day changes, so this returns true once per
         // local day.
         if (!m_MGame.TimeSystem.IsTheSameDay(time.ToLocalTime(),m_MGame.TimeSystem.GetDateTime(m_MGame.DM.playerData.LoginTimeStamp)))
         {
-            flag = true;
+            isFirstLoginToday = true;
             m_MGame.DM.playerData.LoginTimeStamp = m_MGame.TimeSystem.GetTimeStamp(time);
         }
-        return flag;
+        return isFirstLoginToday;
     }
 
 
@@ -171,10 +171,10 @@ public class ActivitySystem : IGameSystem
         if (m_MGame.DM.curLevelData.turntablePrizeID == 0)
         {
             // The upper bound is exclusive for ints, so the roll lands within 1..rangeValue.
-            var rangeValue = UnityEngine.Random.Range(1, activityDic[actType].rangeValue + 1);
+            var roll = UnityEngine.Random.Range(1, activityDic[actType].rangeValue + 1);
             for (int i = 0; i < prizeList.Count; i++)
             {
-                if (prizeList[i].CheckIsTarget(rangeValue))
+                if (prizeList[i].CheckIsTarget(roll))
                 {
                     return prizeList[i];
                 }
