@@ -77,18 +77,18 @@ public class AudioSourceSystem : IGameSystem
         // key repeats, the first line wins. A path that fails to load still stores a null clip
         // under its key.
         TextAsset ta = Resources.Load("AudioClips/AudioFile") as TextAsset;
-        string[] arry = ta.text.Split('\n');
-        for (int i = 0; i < arry.Length; i++)
+        string[] lines = ta.text.Split('\n');
+        for (int i = 0; i < lines.Length; i++)
         {
             // A trailing '\n' leaves an empty last entry, which is skipped here, as is a line of
             // only whitespace or '\r'.
-            if (string.IsNullOrEmpty(arry[i].Trim()))
+            if (string.IsNullOrEmpty(lines[i].Trim()))
             {
                 continue;
             }
-            string[] singleArry = arry[i].Trim().Split('|');
-            string key = singleArry[0];
-            AudioClip clip = Resources.Load<AudioClip>(singleArry[1]);
+            string[] keyAndPath = lines[i].Trim().Split('|');
+            string key = keyAndPath[0];
+            AudioClip clip = Resources.Load<AudioClip>(keyAndPath[1]);
 
             if (!NameClipDict.ContainsKey(key))
             {
