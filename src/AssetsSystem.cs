@@ -43,8 +43,7 @@ public class AssetsSystem : IGameSystem
     public Font LoadFont(string fontName)
     {
         string fontPath = "Font/";
-        Font f = Resources.Load<Font>(fontPath + fontName);
-        return f;
+        return Resources.Load<Font>(fontPath + fontName);
     }
 
     /// <summary>
