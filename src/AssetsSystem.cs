@@ -72,7 +72,6 @@ public class AssetsSystem : IGameSystem
     /// </summary>
     public Sprite LoadTargetIcon(Target target)
     {
-        Sprite sprite = null;
         string icon = string.Empty;
         switch (target.itemID)
         {
@@ -163,8 +162,7 @@ public class AssetsSystem : IGameSystem
                 icon = "target_bear";
                 break;
         }
-        sprite = LoadSprite(icon);
-        return sprite;
+        return LoadSprite(icon);
     }
 
     /// <summary>
@@ -174,7 +172,6 @@ public class AssetsSystem : IGameSystem
     /// <param name="num"> 奖励数量</param>
     public Sprite LoadPackageIcon( int id,int num = 0)
     {
-        Sprite sprite = null;
         string icon = string.Empty;
         switch (id)
         {
@@ -209,8 +206,7 @@ public class AssetsSystem : IGameSystem
                 icon = "samex10";
                 break;
         }
-        sprite = LoadSprite(icon);
-        return sprite;
+        return LoadSprite(icon);
     }
 
     /// <summary>
@@ -220,7 +216,6 @@ public class AssetsSystem : IGameSystem
     /// <param name="num">奖励数量</param>
     public Sprite LoadShopGoodIcon(int id,int num = 0)
     {
-        Sprite sprite = null;
         string icon = string.Empty;
         switch (id)
         {
@@ -266,8 +261,7 @@ public class AssetsSystem : IGameSystem
                 icon = "c_04";
                 break;
         }
-        sprite = LoadSprite(icon);
-        return sprite;
+        return LoadSprite(icon);
     }
 
 
@@ -277,7 +271,6 @@ public class AssetsSystem : IGameSystem
     /// </summary>
     public Sprite LoadDailyPrizeIcon(int id, int num)
     {
-        Sprite sprite = null;
         string icon = string.Empty;
         switch (id)
         {
@@ -301,8 +294,7 @@ public class AssetsSystem : IGameSystem
                 icon = "Daily_Package";
                 break;
         }
-        sprite = LoadSprite(icon);
-        return sprite;
+        return LoadSprite(icon);
     }
 
     /// <summary>
@@ -311,7 +303,6 @@ public class AssetsSystem : IGameSystem
     /// <param name="id">1金币  2生命  3锤子  4炸弹  5换色  6去广告 </param>
     public Sprite LoadPrizeIcon(int id, int num = 0)
     {
-        Sprite sprite = null;
         string icon = string.Empty;
         switch (id)
         {
@@ -346,8 +337,7 @@ public class AssetsSystem : IGameSystem
                 icon = "allTool";
                 break;
         }
-        sprite = LoadSprite(icon);
-        return sprite;
+        return LoadSprite(icon);
     }
 
     public override void Release()
