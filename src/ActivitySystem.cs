@@ -87,7 +87,6 @@ public class ActivitySystem : IGameSystem
     /// <returns></returns>
     public ActPrize GetDailyTargetActPrize()
     {
-        ActPrize actPrize = null;
         // DailyState cycles through 0-6 and wraps to 0 after 6, so activity type 1 needs at least
         // seven prizes in table order.
         if (m_MGame.DM.playerData.DailyState >= 7)
@@ -95,8 +94,7 @@ public class ActivitySystem : IGameSystem
             m_MGame.DM.playerData.DailyState = 0;
         }
         var goodList = GetActPrizeList(1);
-        actPrize = goodList[m_MGame.DM.playerData.DailyState];
-        return actPrize;
+        return goodList[m_MGame.DM.playerData.DailyState];
     }
 
 
