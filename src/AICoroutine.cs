@@ -27,7 +27,7 @@ public class AICoroutine : MonoBehaviour
     /// one and two right, moveThis3/Match13 one and two rows up (row - 1, row - 2), and
     /// moveThis4/Match22 one and two rows down.
     /// </summary>
-    IEnumerator CheckPossibleCombines2()
+    IEnumerator CheckPossibleCombines()
     {
         // The scan starts one frame after the coroutine is started rather than at the call itself.
         yield return null;
@@ -1403,7 +1403,7 @@ public class AICoroutine : MonoBehaviour
 
     public void ProcessCheckPossibleCombines()
     {
-        checkCoroutine = StartCoroutine(CheckPossibleCombines2());
+        checkCoroutine = StartCoroutine(CheckPossibleCombines());
     }
 
     public void StopCheckPossibleCombinesCoroutine()
