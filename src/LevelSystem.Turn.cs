@@ -294,53 +294,53 @@ public partial class LevelSystem : IGameSystem
         // The board is read once into per-kind lists before any rule runs, so changes made by one
         // rule this turn cannot feed another rule in the same turn.
         List<Square> allSquares = GetAllSquares();
-        List<Item> AntItems = new List<Item>();
-        List<Item> jueBaoItemList = new List<Item>();
-        List<Item> lockItemList = new List<Item>();
-        List<Item> UFOItemList = new List<Item>();
+        List<Item> timeBombItems = new List<Item>();
+        List<Item> colorChangerItems = new List<Item>();
+        List<Item> virusItems = new List<Item>();
+        List<Item> hardShellItems = new List<Item>();
         for (int i = 0; i < allSquares.Count; i++) //for every cuurent square inside all squares
         {
             if (allSquares[i].IsHaveItem((int)LayerCategory.Middle))
             {
-                if (allSquares[i].ItemsDic[(int)LayerCategory.Middle].ID == 2)//the juebao ant goes
+                if (allSquares[i].ItemsDic[(int)LayerCategory.Middle].ID == 2)//the colour changer
                 { //如果核心层方块为决堡
-                    jueBaoItemList.Add(allSquares[i].ItemsDic[(int)LayerCategory.Middle]);//存储该决堡蚂蚁
+                    colorChangerItems.Add(allSquares[i].ItemsDic[(int)LayerCategory.Middle]);//存储该决堡蚂蚁
                 }
                 else if (allSquares[i].ItemsDic[(int)LayerCategory.Middle].ID == 3)
                 { //UFO蚁 加入UFO蚁 计数集合
-                    AntItems.Add(allSquares[i].ItemsDic[(int)LayerCategory.Middle]);
+                    timeBombItems.Add(allSquares[i].ItemsDic[(int)LayerCategory.Middle]);
                 }
                 else if (allSquares[i].ItemsDic[(int)LayerCategory.Middle].ID == 12)//加入爬行集合
                 {
-                    UFOItemList.Add(allSquares[i].ItemsDic[(int)LayerCategory.Middle]);
+                    hardShellItems.Add(allSquares[i].ItemsDic[(int)LayerCategory.Middle]);
                 }
                 else if (allSquares[i].ItemsDic[(int)LayerCategory.Middle].ID == ItemID.Virus)//the virus
                 {
                     //添加病毒到集合
-                    lockItemList.Add(allSquares[i].ItemsDic[(int)LayerCategory.Middle]);
+                    virusItems.Add(allSquares[i].ItemsDic[(int)LayerCategory.Middle]);
                 }
             }
         }//层层遍历
     
         // OtherValue drops by one on each run between turns for every item with ID 3.
-        for (int i = 0; i < AntItems.Count; i++) 
+        for (int i = 0; i < timeBombItems.Count; i++) 
         {
             //ufo蜱技能执行
-            AntItems[i].OtherValue--;//其他数值--
+            timeBombItems[i].OtherValue--;//其他数值--
         }
         // Items with ID 2 change to a colour that makes no match where they stand, so the recolour
         // never starts a match by itself.
-        for (int i = 0; i < jueBaoItemList.Count; i++)
+        for (int i = 0; i < colorChangerItems.Count; i++)
         {
             //决堡蚂蚁技能
-            jueBaoItemList[i].Color = GetTargetColor(jueBaoItemList[i]);//决堡蚂蚁技能
-            jueBaoItemList[i].SetRender(jueBaoItemList[i].Color);
+            colorChangerItems[i].Color = GetTargetColor(colorChangerItems[i]);//决堡蚂蚁技能
+            colorChangerItems[i].SetRender(colorChangerItems[i].Color);
         }
         // A new virus spreads only on turns when none was destroyed, and it replaces a
         // neighbouring candy.
         if (DestroyedVirusCount <= 0)    //如果消灭病毒总数 为0
         {
-            Square square = GetTargetVirusGenSquare(lockItemList);
+            Square square = GetTargetVirusGenSquare(virusItems);
             if (square != null)
             {
                 square.RemoveItem(square.ItemsDic[(int)LayerCategory.Middle]);
@@ -354,10 +354,10 @@ public partial class LevelSystem : IGameSystem
         }
         // With no climbing items the turn ends here; otherwise the climb step decides the next
         // state.
-        if (UFOItemList.Count == 0)
+        if (hardShellItems.Count == 0)
             GameState = GameState.Playing;
         else
-            ComputeAllAniItemClimbPath(UFOItemList);
+            ComputeAllAniItemClimbPath(hardShellItems);
 
     }
     //get the target virusGenSquare
