@@ -367,21 +367,21 @@ public partial class LevelSystem : IGameSystem
         if (virusItemList.Count == 0)
             return null;
         Square virusGenSquare = null;
-        Dictionary<Square, List<Square>> dic = new Dictionary<Square, List<Square>>();
-        List<Square> lockSquareList = new List<Square>();
+        Dictionary<Square, List<Square>> targetsByVirus = new Dictionary<Square, List<Square>>();
+        List<Square> virusSquares = new List<Square>();
         for (int i = 0; i < virusItemList.Count; i++)
         {
-            lockSquareList.Add(virusItemList[i].Square);
+            virusSquares.Add(virusItemList[i].Square);
         }
-        for (int i = 0; i < lockSquareList.Count; i++)
+        for (int i = 0; i < virusSquares.Count; i++)
         {
-            List<Square> NeighborSquares = GetNeighbors(lockSquareList[i]);
+            List<Square> NeighborSquares = GetNeighbors(virusSquares[i]);
             List<Square> crushSquares = new List<Square>();
             for (int j = 0; j < NeighborSquares.Count; j++)
             {
                 // A target must be a neighbour that is not itself a virus, has nothing on top and
                 // holds a plain candy.
-                if (!lockSquareList.Contains(NeighborSquares[j]) && !NeighborSquares[j].IsHaveItem((int)LayerCategory.Top)
+                if (!virusSquares.Contains(NeighborSquares[j]) && !NeighborSquares[j].IsHaveItem((int)LayerCategory.Top)
                         && NeighborSquares[j].IsHaveItem((int)LayerCategory.Middle)
                         && NeighborSquares[j].ItemsDic[(int)LayerCategory.Middle].ID == ItemID.Piece)
                 {
@@ -389,24 +389,24 @@ public partial class LevelSystem : IGameSystem
                 }
             }
             if (crushSquares.Count != 0)
-                dic.Add(lockSquareList[i], crushSquares);
+                targetsByVirus.Add(virusSquares[i], crushSquares);
         }
         // Viruses with no valid neighbour are dropped, so null here means no virus can spread this
         // turn.
-        if (dic.Count == 0)
+        if (targetsByVirus.Count == 0)
             return null;
         List<Square> keyList = new List<Square>();
-        foreach (Square square in dic.Keys)
+        foreach (Square square in targetsByVirus.Keys)
         {
             keyList.Add(square);
         }
         // A virus is chosen first and then one of its neighbours, so each able virus is equally
         // likely whatever its number of neighbours.
         int randomValue = UnityEngine.Random.Range(0, keyList.Count);
-        Square standSquare = keyList[randomValue];
-        List<Square> vaColorSquares = dic[standSquare];
-        int randomValue2 = UnityEngine.Random.Range(0, vaColorSquares.Count);
-        virusGenSquare = vaColorSquares[randomValue2];
+        Square virusSquare = keyList[randomValue];
+        List<Square> targets = targetsByVirus[virusSquare];
+        int randomValue2 = UnityEngine.Random.Range(0, targets.Count);
+        virusGenSquare = targets[randomValue2];
         return virusGenSquare;
     }
     /// <summary>
