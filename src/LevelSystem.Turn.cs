@@ -185,7 +185,7 @@ public partial class LevelSystem : IGameSystem
     private bool IsGuideOperableSquare(Square square)
     {
         // Only entries whose mark is 2 count as operable; other marks are ignored.
-        var guideSquares = false;
+        var isOperable = false;
         //遍历导航的square, if the square is in the suggesting process.
         for (int i = 0; i < guideSquareList.Count; i++)
         {
@@ -193,11 +193,11 @@ public partial class LevelSystem : IGameSystem
             if (guideSquareList[i].square == square &&
                 guideSquareList[i].mark == 2)
             {
-                guideSquares = true;
+                isOperable = true;
                 break;
             }
         }
-        return guideSquares;
+        return isOperable;
     }
     //the match square in the block, which is the item block 
     public Square GetReferenceSquare()
@@ -560,26 +560,26 @@ public partial class LevelSystem : IGameSystem
     {
         var curColor = curItem.Color;
         //未渲染的颜色集合
-        var noRenderSquares = new List<int>();
+        var otherColors = new List<int>();
         //将包含不同颜色的方块加入到未渲染方块队列.i from 0 to the largest color count
         for (int i = 0; i < 6; i++)
         {
             //if the color is not the curColor
             if (i != curColor)
             {
-                //set the square to the noRenderSquares
-                noRenderSquares.Add(i);
+                //add the colour to otherColors
+                otherColors.Add(i);
             }
         }
         //possible color list/ to be render list
         List<int> possibleColors = new List<int>();
                                                                        
-        for (int i = 0; i < noRenderSquares.Count; i++)//遍历各颜色
+        for (int i = 0; i < otherColors.Count; i++)//遍历各颜色
         {
-            if (CheckColorVariable(noRenderSquares[i], curItem))
+            if (CheckColorVariable(otherColors[i], curItem))
             {
 
-                possibleColors.Add(noRenderSquares[i]);//输出可渲染队列
+                possibleColors.Add(otherColors[i]);//输出可渲染队列
             }
         }
         int renderSquareColor = -1;
