@@ -546,11 +546,11 @@ public partial class LevelSystem : IGameSystem
     private bool CheckAllowAnimalMoveUp(Square upSquare)
     {
         // A climber cannot move into a square with a fixed top or middle item, an empty square, or
-        // one with barrier 1.
+        // one with a DOWN barrier.
         if ((upSquare.IsHaveItem((int)LayerCategory.Top) && !upSquare.ItemsDic[(int)LayerCategory.Top].ItemData.canFall)
             || (upSquare.IsHaveItem((int)LayerCategory.Middle) && !upSquare.ItemsDic[(int)LayerCategory.Middle].ItemData.canFall)
             || (!upSquare.IsHaveItem((int)LayerCategory.Top) && !upSquare.IsHaveItem((int)LayerCategory.Middle))
-            || upSquare.GetBarrier(1) != null)
+            || upSquare.GetBarrier((int)Direction.DOWN) != null)
             return false;
         return true;
     }
