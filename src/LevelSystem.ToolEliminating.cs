@@ -150,12 +150,12 @@ public partial class LevelSystem : IGameSystem
 
                     Explode2(toolEliminateInfo.ReferenceSquare, 3 , 10f);
 
-                    Item i = targerSquare.ItemsDic[(int)LayerCategory.Middle];
+                    Item ballItem = targerSquare.ItemsDic[(int)LayerCategory.Middle];
 
                     // The item is hidden and flagged as tweening until the effect callback clears
                     // the flag.
-                    i.ResetRenderAlpha(0f);
-                    i.IsTweening = true;
+                    ballItem.ResetRenderAlpha(0f);
+                    ballItem.IsTweening = true;
 
                     CreateIsUpdateValueClock(0.05f);
 
@@ -167,9 +167,9 @@ public partial class LevelSystem : IGameSystem
                        {
                            m_MGame.AudioSourceSystem.PlayAudio("Ball_Trigger_End", 0.8f);
 
-                           if (i != null)
+                           if (ballItem != null)
                            {
-                               i.IsTweening = false;
+                               ballItem.IsTweening = false;
                            }
 
                            targerSquare.SetSquareHighLight();
@@ -179,14 +179,14 @@ public partial class LevelSystem : IGameSystem
 
                            // Each listed square is crashed and then neighbour-checked against the
                            // same list.
-                           foreach (Square var in squareList)
+                           foreach (Square square in squareList)
                            {
-                               var.PlayItemDestroyAudioAndEffect();
+                               square.PlayItemDestroyAudioAndEffect();
 
-                               var.SetSquareHighLight();
-                               var.OnInternalCrash(EliminateScoreWieghtType.Ball, null, toolEliminateInfo);
+                               square.SetSquareHighLight();
+                               square.OnInternalCrash(EliminateScoreWieghtType.Ball, null, toolEliminateInfo);
 
-                               CheckNeighbors(var , squareList);
+                               CheckNeighbors(square , squareList);
                            }
                        });
                 }
@@ -639,9 +639,9 @@ public partial class LevelSystem : IGameSystem
 
             // After the combo's own area is cleared, every square from GetSquaresForBallPlus is
             // crashed with the combo's weight. A square may therefore be crashed twice.
-            foreach(Square var in squareList)
+            foreach(Square square in squareList)
             {
-                var.OnInternalCrash(scoreWieght, null, toolEliminateInfo);
+                square.OnInternalCrash(scoreWieght, null, toolEliminateInfo);
             }
         });
 
