@@ -300,34 +300,34 @@ public partial class LevelSystem : IGameSystem
                     // Extra beams are placed on the neighbouring columns and rows, using their
                     // first square for the offset coordinate. An empty list, for example beyond
                     // the board edge, skips that beam.
-                    List<Square> temp1 = GetColSquares(toolEliminateInfo.ReferenceSquare.Col - 1);
-                    if(temp1.Count != 0)
+                    List<Square> leftColSquares = GetColSquares(toolEliminateInfo.ReferenceSquare.Col - 1);
+                    if(leftColSquares.Count != 0)
                     {
-                        Vector3 position = new Vector3(temp1[0].transform.position.x , toolEliminateInfo.ReferenceSquare.transform.position.y , toolEliminateInfo.ReferenceSquare.transform.position.z);
+                        Vector3 position = new Vector3(leftColSquares[0].transform.position.x , toolEliminateInfo.ReferenceSquare.transform.position.y , toolEliminateInfo.ReferenceSquare.transform.position.z);
 
                         m_MGame.EffectSystem.PlayHVToolEffect(false, position, null);
                     }
 
-                    List<Square> temp2 = GetColSquares(toolEliminateInfo.ReferenceSquare.Col + 1);
-                    if(temp2.Count != 0)
+                    List<Square> rightColSquares = GetColSquares(toolEliminateInfo.ReferenceSquare.Col + 1);
+                    if(rightColSquares.Count != 0)
                     {
-                        Vector3 position = new Vector3(temp2[0].transform.position.x , toolEliminateInfo.ReferenceSquare.transform.position.y , toolEliminateInfo.ReferenceSquare.transform.position.z);
+                        Vector3 position = new Vector3(rightColSquares[0].transform.position.x , toolEliminateInfo.ReferenceSquare.transform.position.y , toolEliminateInfo.ReferenceSquare.transform.position.z);
 
                         m_MGame.EffectSystem.PlayHVToolEffect(false, position, null);
                     }
 
-                    List<Square> temp3 = GetRowSquares(toolEliminateInfo.ReferenceSquare.Row - 1);
-                    if(temp3.Count != 0)
+                    List<Square> rowAboveSquares = GetRowSquares(toolEliminateInfo.ReferenceSquare.Row - 1);
+                    if(rowAboveSquares.Count != 0)
                     {
-                        Vector3 position = new Vector3(toolEliminateInfo.ReferenceSquare.transform.position.x , temp3[0].transform.position.y , toolEliminateInfo.ReferenceSquare.transform.position.z);
+                        Vector3 position = new Vector3(toolEliminateInfo.ReferenceSquare.transform.position.x , rowAboveSquares[0].transform.position.y , toolEliminateInfo.ReferenceSquare.transform.position.z);
 
                         m_MGame.EffectSystem.PlayHVToolEffect(true, position, null);
                     }
 
-                    List<Square> temp4 = GetRowSquares(toolEliminateInfo.ReferenceSquare.Row + 1);
-                    if(temp4.Count != 0)
+                    List<Square> rowBelowSquares = GetRowSquares(toolEliminateInfo.ReferenceSquare.Row + 1);
+                    if(rowBelowSquares.Count != 0)
                     {
-                        Vector3 position = new Vector3(toolEliminateInfo.ReferenceSquare.transform.position.x , temp4[0].transform.position.y , toolEliminateInfo.ReferenceSquare.transform.position.z);
+                        Vector3 position = new Vector3(toolEliminateInfo.ReferenceSquare.transform.position.x , rowBelowSquares[0].transform.position.y , toolEliminateInfo.ReferenceSquare.transform.position.z);
 
                         m_MGame.EffectSystem.PlayHVToolEffect(true, position, null);
                     }
