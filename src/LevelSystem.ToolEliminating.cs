@@ -657,25 +657,25 @@ public partial class LevelSystem : IGameSystem
     /// </summary>
     public void GenNewToolItem(ToolEliminateType toolEliminateType , Square square)
     {
-        GenItemInfo gii = new GenItemInfo();
+        GenItemInfo genItemInfo = new GenItemInfo();
 
         switch(toolEliminateType)
         {
             case ToolEliminateType.H_Ball:
             case ToolEliminateType.V_Ball:
-                gii.ID = UnityEngine.Random.Range(13, 15);
+                genItemInfo.ID = UnityEngine.Random.Range(13, 15);
                 break;
             case ToolEliminateType.Bomb_Ball:
-                gii.ID = ItemID.BombTool;
+                genItemInfo.ID = ItemID.BombTool;
                 break;
         }
 
-        gii.square = square;
+        genItemInfo.square = square;
 
         // The existing item is removed before the new one is generated in the same square.
         square.RemoveItem(square.ItemsDic[(int)LayerCategory.Middle]);
 
-        GenNewItemAtTargetSquare(gii , true);
+        GenNewItemAtTargetSquare(genItemInfo , true);
     }
 
 
