@@ -51,33 +51,33 @@ public partial class LevelSystem : IGameSystem
         }
         else if (squareList.Count == 5)
         {
-            // Despite the names, v counts tiles sharing the first entry's row and h counts tiles
+            // sameRowCount counts tiles sharing the first entry's row and sameColCount counts tiles
             // sharing its column. The first entry is the tapped tile.
-            int h = 0;
-            int v = 0;
-            var rowMin = squareList[0].Row;
-            var colMin = squareList[0].Col;
+            int sameColCount = 0;
+            int sameRowCount = 0;
+            var firstRow = squareList[0].Row;
+            var firstCol = squareList[0].Col;
             for (int i = 0; i < squareList.Count; i++)
             {
-                if (squareList[i].Row == rowMin)
+                if (squareList[i].Row == firstRow)
                 {
-                    v += 1;
+                    sameRowCount += 1;
                 }
 
-                if (squareList[i].Col == colMin)
+                if (squareList[i].Col == firstCol)
                 {
-                    h += 1;
+                    sameColCount += 1;
                 }
             }
 
-            // A cross of two runs of 3 through the tapped tile gives v == 3 and h == 3 (3 + 3 - 1
+            // A cross of two runs of 3 through the tapped tile gives sameRowCount == 3 and sameColCount == 3 (3 + 3 - 1
             // = 5). A straight line of 5 gives 5 on one axis and 1 on the other. The 3 test must
             // stay first so that a cross is never taken for a line.
-            if (v == 3 || h == 3)
+            if (sameRowCount == 3 || sameColCount == 3)
             {
                 colorMatchEliminateType = ColorMatchEliminateType.FiveMatch_TOrL;
             }
-            else if (v >= 4 || h >= 4)
+            else if (sameRowCount >= 4 || sameColCount >= 4)
             {
                 colorMatchEliminateType = ColorMatchEliminateType.FiveMatch_HOrV;
             }
