@@ -707,7 +707,7 @@ public partial class LevelSystem : IGameSystem
     private List<Square> GetMaxMatchSquares(int type, List<Square> squareList)
     {
         List<Square> maxSquareList = null;
-        Dictionary<Square, List<Square>> sameRowDic = new Dictionary<Square, List<Square>>();
+        Dictionary<Square, List<Square>> sameLineDic = new Dictionary<Square, List<Square>>();
 
         for (int i = 0; i < squareList.Count; i++)
         {
@@ -717,15 +717,15 @@ public partial class LevelSystem : IGameSystem
                 {
                     if (squareList[j].Row == squareList[i].Row)
                     {
-                        if (sameRowDic.ContainsKey(squareList[i]))
+                        if (sameLineDic.ContainsKey(squareList[i]))
                         {
-                            sameRowDic[squareList[i]].Add(squareList[j]);
+                            sameLineDic[squareList[i]].Add(squareList[j]);
                         }
                         else
                         {
                             List<Square> squares = new List<Square>();
                             squares.Add(squareList[j]);
-                            sameRowDic.Add(squareList[i], squares);
+                            sameLineDic.Add(squareList[i], squares);
                         }
                     }
                 }
@@ -733,15 +733,15 @@ public partial class LevelSystem : IGameSystem
                 {
                     if (squareList[j].Col == squareList[i].Col)
                     {
-                        if (sameRowDic.ContainsKey(squareList[i]))
+                        if (sameLineDic.ContainsKey(squareList[i]))
                         {
-                            sameRowDic[squareList[i]].Add(squareList[j]);
+                            sameLineDic[squareList[i]].Add(squareList[j]);
                         }
                         else
                         {
                             List<Square> squares = new List<Square>();
                             squares.Add(squareList[j]);
-                            sameRowDic.Add(squareList[i], squares);
+                            sameLineDic.Add(squareList[i], squares);
                         }
                     }
                 }
@@ -749,7 +749,7 @@ public partial class LevelSystem : IGameSystem
         }
         // Groups are built once for each member, so the same line shows up several times. Stopping
         // at the first match is harmless.
-        foreach (List<Square> sqlist in sameRowDic.Values)
+        foreach (List<Square> sqlist in sameLineDic.Values)
         {
             if (sqlist.Count == 5)
             {
