@@ -270,7 +270,7 @@ public partial class LevelSystem : IGameSystem
                     {
                         colorMatchEliminateType = ColorMatchEliminateType.FiveMatch_TOrL;
                         newSquareList.Add(sq);
-                        List<Square> square1 = new List<Square>();
+                        List<Square> leftSquares = new List<Square>();
 
                         // GetSquare may return a tile outside the run, or none at all. Contains
                         // filters out both.
@@ -280,79 +280,79 @@ public partial class LevelSystem : IGameSystem
 
                         if (squareList.Contains(s11))
                         {
-                            square1.Add(s11);
+                            leftSquares.Add(s11);
                         }
                         if (squareList.Contains(s12))
                         {
-                            square1.Add(s12);
+                            leftSquares.Add(s12);
                         }
 
-                        List<Square> square2 = new List<Square>();
+                        List<Square> rightSquares = new List<Square>();
                         Square s21 = GetSquare(sq.Row, sq.Col + 1);
                         Square s22 = GetSquare(sq.Row, sq.Col + 2);
 
 
                         if (squareList.Contains(s21))
                         {
-                            square2.Add(s21);
+                            rightSquares.Add(s21);
                         }
                         if (squareList.Contains(s22))
                         {
-                            square2.Add(s22);
+                            rightSquares.Add(s22);
                         }
 
-                        List<Square> square3 = new List<Square>();
+                        List<Square> upSquares = new List<Square>();
                         Square s31 = GetSquare(sq.Row - 1, sq.Col);
                         Square s32 = GetSquare(sq.Row - 2, sq.Col);
                         if (squareList.Contains(s31))
                         {
-                            square3.Add(s31);
+                            upSquares.Add(s31);
                         }
                         if (squareList.Contains(s32))
                         {
-                            square3.Add(s32);
+                            upSquares.Add(s32);
                         }
 
-                        List<Square> square4 = new List<Square>();
+                        List<Square> downSquares = new List<Square>();
                         Square s41 = GetSquare(sq.Row + 1, sq.Col);
                         Square s42 = GetSquare(sq.Row + 2, sq.Col);
 
 
                         if (squareList.Contains(s41))
                         {
-                            square4.Add(s41);
+                            downSquares.Add(s41);
                         }
                         if (squareList.Contains(s42))
                         {
-                            square4.Add(s42);
+                            downSquares.Add(s42);
                         }
 
                         // The first arm with 2 tiles in each axis wins, giving the junction plus 2
                         // + 2 = 5 tiles. If no arm has 2, only the junction is added.
-                        if (square1.Count == 2)
+                        if (leftSquares.Count == 2)
                         {
-                            if (square3.Count == 2)
+                            if (upSquares.Count == 2)
                             {
-                                newSquareList.AddRange(square1);
-                                newSquareList.AddRange(square3);
+                                newSquareList.AddRange(leftSquares);
+                                newSquareList.AddRange(upSquares);
                             }
-                            else if (square4.Count == 2)
+                            else if (downSquares.Count == 2)
                             {
-                                newSquareList.AddRange(square1);
-                                newSquareList.AddRange(square4);
+                                newSquareList.AddRange(leftSquares);
+                                newSquareList.AddRange(downSquares);
                             }
                         }
-                        else if (square2.Count == 2)
+                        else if (rightSquares.Count == 2)
                         {
-                            if (square3.Count == 2)
+                            if (upSquares.Count == 2)
                             {
-                                newSquareList.AddRange(square2);
-                                newSquareList.AddRange(square3);
+                                newSquareList.AddRange(rightSquares);
+                                newSquareList.AddRange(upSquares);
                             }
-                            else if (square4.Count == 2)
+                            else if (downSquares.Count == 2)
                             {
-                                newSquareList.AddRange(square2);
-                                newSquareList.AddRange(square4);
+                                newSquareList.AddRange(rightSquares);
+                                newSquareList.AddRange(downSquares);
                             }
                         }
                     }
