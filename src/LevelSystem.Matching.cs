@@ -429,7 +429,7 @@ public partial class LevelSystem : IGameSystem
                     {
                         colorMatchEliminateType = ColorMatchEliminateType.FiveMatch_TOrL;
 
-                        List<Square> square1 = new List<Square>();
+                        List<Square> leftSquares = new List<Square>();
 
                         Square s11 = GetSquare(sq.Row, sq.Col - 1);
                         Square s12 = GetSquare(sq.Row, sq.Col - 2);
@@ -437,75 +437,75 @@ public partial class LevelSystem : IGameSystem
 
                         if (squareList.Contains(s11))
                         {
-                            square1.Add(s11);
+                            leftSquares.Add(s11);
                         }
                         if (squareList.Contains(s12))
                         {
-                            square1.Add(s12);
+                            leftSquares.Add(s12);
                         }
 
-                        List<Square> square2 = new List<Square>();
+                        List<Square> rightSquares = new List<Square>();
                         Square s21 = GetSquare(sq.Row, sq.Col + 1);
                         Square s22 = GetSquare(sq.Row, sq.Col + 2);
 
                         if (squareList.Contains(s21))
                         {
-                            square2.Add(s21);
+                            rightSquares.Add(s21);
                         }
                         if (squareList.Contains(s22))
                         {
-                            square2.Add(s22);
+                            rightSquares.Add(s22);
                         }
 
-                        List<Square> square3 = new List<Square>();
+                        List<Square> upSquares = new List<Square>();
                         Square s31 = GetSquare(sq.Row - 1, sq.Col);
                         Square s32 = GetSquare(sq.Row - 2, sq.Col);
                         if (squareList.Contains(s31))
                         {
-                            square3.Add(s31);
+                            upSquares.Add(s31);
                         }
                         if (squareList.Contains(s32))
                         {
-                            square3.Add(s32);
+                            upSquares.Add(s32);
                         }
 
-                        List<Square> square4 = new List<Square>();
+                        List<Square> downSquares = new List<Square>();
                         Square s41 = GetSquare(sq.Row + 1, sq.Col);
                         Square s42 = GetSquare(sq.Row + 2, sq.Col);
 
 
                         if (squareList.Contains(s41))
                         {
-                            square4.Add(s41);
+                            downSquares.Add(s41);
                         }
                         if (squareList.Contains(s42))
                         {
-                            square4.Add(s42);
+                            downSquares.Add(s42);
                         }
 
                         newSquareList.Add(sq);
 
-                        if (square3.Count == 2)
+                        if (upSquares.Count == 2)
                         {
-                            newSquareList.AddRange(square3);
+                            newSquareList.AddRange(upSquares);
                         }
-                        else if (square4.Count == 2)
+                        else if (downSquares.Count == 2)
                         {
-                            newSquareList.AddRange(square4);
+                            newSquareList.AddRange(downSquares);
                         }
 
-                        if (square1.Count == 2)
+                        if (leftSquares.Count == 2)
                         {
-                            newSquareList.AddRange(square1);
+                            newSquareList.AddRange(leftSquares);
                         }
-                        else if (square2.Count == 2)
+                        else if (rightSquares.Count == 2)
                         {
-                            newSquareList.AddRange(square2);
+                            newSquareList.AddRange(rightSquares);
                         }
-                        else if (square1.Count == 1 && square2.Count == 1)
+                        else if (leftSquares.Count == 1 && rightSquares.Count == 1)
                         {
-                            newSquareList.AddRange(square1);
-                            newSquareList.AddRange(square2);
+                            newSquareList.AddRange(leftSquares);
+                            newSquareList.AddRange(rightSquares);
                         }
                     }
 
@@ -514,57 +514,57 @@ public partial class LevelSystem : IGameSystem
                         colorMatchEliminateType = ColorMatchEliminateType.FiveMatch_HOrV;
 
                         newSquareList.Add(sq);
-                        List<Square> square1 = new List<Square>();
+                        List<Square> upSquares = new List<Square>();
                         Square s11 = GetSquare(sq.Row - 1, sq.Col);
                         Square s12 = GetSquare(sq.Row - 2, sq.Col);
                         Square s13 = GetSquare(sq.Row - 3, sq.Col);
                         Square s14 = GetSquare(sq.Row - 4, sq.Col);
                         if (squareList.Contains(s11))
                         {
-                            square1.Add(s11);
+                            upSquares.Add(s11);
                         }
                         if (squareList.Contains(s12))
                         {
-                            square1.Add(s12);
+                            upSquares.Add(s12);
                         }
                         if (squareList.Contains(s13))
                         {
-                            square1.Add(s13);
+                            upSquares.Add(s13);
                         }
                         if (squareList.Contains(s14))
                         {
-                            square1.Add(s14);
+                            upSquares.Add(s14);
                         }
 
-                        List<Square> square2 = new List<Square>();
+                        List<Square> downSquares = new List<Square>();
                         Square s21 = GetSquare(sq.Row + 1, sq.Col);
                         Square s22 = GetSquare(sq.Row + 2, sq.Col);
                         Square s23 = GetSquare(sq.Row + 3, sq.Col);
                         Square s24 = GetSquare(sq.Row + 4, sq.Col);
                         if (squareList.Contains(s21))
                         {
-                            square2.Add(s21);
+                            downSquares.Add(s21);
                         }
                         if (squareList.Contains(s22))
                         {
-                            square2.Add(s22);
+                            downSquares.Add(s22);
                         }
                         if (squareList.Contains(s23))
                         {
-                            square2.Add(s23);
+                            downSquares.Add(s23);
                         }
                         if (squareList.Contains(s24))
                         {
-                            square2.Add(s24);
+                            downSquares.Add(s24);
                         }
 
-                        if (square1.Count == 4)
+                        if (upSquares.Count == 4)
                         {
-                            newSquareList.AddRange(square1);
+                            newSquareList.AddRange(upSquares);
                         }
-                        else if (square2.Count == 4)
+                        else if (downSquares.Count == 4)
                         {
-                            newSquareList.AddRange(square2);
+                            newSquareList.AddRange(downSquares);
                         }
                     }
 
@@ -579,38 +579,38 @@ public partial class LevelSystem : IGameSystem
                         colorMatchEliminateType = ColorMatchEliminateType.FiveMatch_TOrL;
                         newSquareList.Add(sq);
 
-                        List<Square> square1 = new List<Square>();
+                        List<Square> downSquares = new List<Square>();
 
                         for (int i = 1; i <= 2; i++)
                         {
                             Square s11 = GetSquare(sq.Row + i, sq.Col);
                             if (squareList.Contains(s11))
                             {
-                                square1.Add(s11);
+                                downSquares.Add(s11);
                             }
                         }
 
-                        List<Square> square2 = new List<Square>();
+                        List<Square> upSquares = new List<Square>();
 
                         for (int i = 1; i <= 2; i++)
                         {
                             Square s21 = GetSquare(sq.Row - i, sq.Col);
                             if (squareList.Contains(s21))
                             {
-                                square2.Add(s21);
+                                upSquares.Add(s21);
                             }
                         }
-                        if (square1.Count == 2)
+                        if (downSquares.Count == 2)
                         {
-                            newSquareList.AddRange(square1);
+                            newSquareList.AddRange(downSquares);
                         }
-                        else if (square2.Count == 2)
+                        else if (upSquares.Count == 2)
                         {
-                            newSquareList.AddRange(square2);
+                            newSquareList.AddRange(upSquares);
                         }
 
 
-                        List<Square> square3 = new List<Square>();
+                        List<Square> leftSquares = new List<Square>();
 
                         Square s31 = GetSquare(sq.Row, sq.Col - 1);
                         Square s32 = GetSquare(sq.Row, sq.Col - 2);
@@ -618,32 +618,32 @@ public partial class LevelSystem : IGameSystem
 
                         if (squareList.Contains(s31))
                         {
-                            square3.Add(s31);
+                            leftSquares.Add(s31);
                         }
                         if (squareList.Contains(s32))
                         {
-                            square3.Add(s32);
+                            leftSquares.Add(s32);
                         }
 
-                        List<Square> square4 = new List<Square>();
+                        List<Square> rightSquares = new List<Square>();
                         Square s41 = GetSquare(sq.Row, sq.Col + 1);
                         Square s42 = GetSquare(sq.Row, sq.Col + 2);
 
                         if (squareList.Contains(s41))
                         {
-                            square4.Add(s41);
+                            rightSquares.Add(s41);
                         }
                         if (squareList.Contains(s42))
                         {
-                            square4.Add(s42);
+                            rightSquares.Add(s42);
                         }
-                        if (square3.Count == 2)
+                        if (leftSquares.Count == 2)
                         {
-                            newSquareList.AddRange(square3);
+                            newSquareList.AddRange(leftSquares);
                         }
-                        else if (square4.Count == 2)
+                        else if (rightSquares.Count == 2)
                         {
-                            newSquareList.AddRange(square4);
+                            newSquareList.AddRange(rightSquares);
                         }
                     }
 
@@ -660,32 +660,32 @@ public partial class LevelSystem : IGameSystem
                     {
                         colorMatchEliminateType = ColorMatchEliminateType.FiveMatch_HOrV;
                         newSquareList.Add(sq);
-                        List<Square> square1 = new List<Square>();
+                        List<Square> leftSquares = new List<Square>();
                         for (int i = 1; i <= 4; i++)
                         {
                             Square s11 = GetSquare(sq.Row, sq.Col - i);
                             if (squareList.Contains(s11))
                             {
-                                square1.Add(s11);
+                                leftSquares.Add(s11);
                             }
                         }
-                        List<Square> square2 = new List<Square>();
+                        List<Square> rightSquares = new List<Square>();
                         for (int i = 1; i <= 4; i++)
                         {
                             Square s1 = GetSquare(sq.Row, sq.Col + i);
                             if (squareList.Contains(s1))
                             {
-                                square2.Add(s1);
+                                rightSquares.Add(s1);
                             }
                         }
 
-                        if (square1.Count == 4)
+                        if (leftSquares.Count == 4)
                         {
-                            newSquareList.AddRange(square1);
+                            newSquareList.AddRange(leftSquares);
                         }
-                        else if (square2.Count == 4)
+                        else if (rightSquares.Count == 4)
                         {
-                            newSquareList.AddRange(square2);
+                            newSquareList.AddRange(rightSquares);
                         }
                     }
                 }
