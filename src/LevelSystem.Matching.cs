@@ -795,22 +795,22 @@ public partial class LevelSystem : IGameSystem
 
         //所有方向的情况都需要全部计算，以获得更多的匹配
         //维护一个全局变量GlobalMap，记录已经计算过的方格
-        foreach (var item in localMap.Values)
+        foreach (var foundSquare in localMap.Values)
         {
-            if (!GlobalMap.ContainsValue(item))
+            if (!GlobalMap.ContainsValue(foundSquare))
             {
-                GlobalMap.Add(GlobalMap.Count, item);
+                GlobalMap.Add(GlobalMap.Count, foundSquare);
             }
         }
 
         if (localMap.Count >= matchCount)
         {
-            foreach (var item in localMap.Values)
+            foreach (var foundSquare in localMap.Values)
             {
                 // The start tile is in both runs, and this check keeps it from being listed twice.
-                if (!matchList.Contains(item))
+                if (!matchList.Contains(foundSquare))
                 {
-                    matchList.Add(item);
+                    matchList.Add(foundSquare);
                 }
             }
         }
@@ -824,21 +824,21 @@ public partial class LevelSystem : IGameSystem
             FindMoreMatch(square, FindDir.Horizontal, square.ItemsDic[(int)LayerCategory.Middle].Color, localMap);
         }
 
-        foreach (var item in localMap.Values)
+        foreach (var foundSquare in localMap.Values)
         {
-            if (!GlobalMap.ContainsValue(item))
+            if (!GlobalMap.ContainsValue(foundSquare))
             {
-                GlobalMap.Add(GlobalMap.Count, item);
+                GlobalMap.Add(GlobalMap.Count, foundSquare);
             }
         }
 
         if (localMap.Count >= matchCount)
         {
-            foreach (var item in localMap.Values)
+            foreach (var foundSquare in localMap.Values)
             {
-                if (!matchList.Contains(item))
+                if (!matchList.Contains(foundSquare))
                 {
-                    matchList.Add(item);
+                    matchList.Add(foundSquare);
                 }
             }
         }
