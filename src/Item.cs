@@ -406,16 +406,16 @@ public class Item : MonoBehaviour {
 	public string GetEffectName() {
 		string name = string.Empty;
 		switch (ID) {
-		case (int)ItemCategory.Piece: //Gems-A
+		case 1: //Gems-A
 			name = "effect_xiaochu_" + Color;
 			break;
 		case 2:
 			name = "effect_xiaochu_" + Color;
 			break;
-		case (int)ItemCategory.Tool:
+		case 3:
 			name = "effect_xiaochu_" + Color;
 			break;
-		case (int)ItemCategory.Unclearable:
+		case 4:
 			name = "effect_xiaochu_" + Color;
 			break;
         case 5:
