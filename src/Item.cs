@@ -36,7 +36,7 @@ public class Item : MonoBehaviour {
 
     private bool isGlobalColorMatch;
 
-    private string name = string.Empty;
+    private string promptAniName = string.Empty;
 
     private Tool.Database.ItemData itemData;
 
@@ -964,24 +964,24 @@ public class Item : MonoBehaviour {
 
         switch (pos) {
             case 0:
-                name = "prompt";
+                promptAniName = "prompt";
                 break;
 			case 1:
-				name = "prompt_left";
+				promptAniName = "prompt_left";
 				break;
 			case 2:
-				name = "prompt_right";
+				promptAniName = "prompt_right";
 				break;
 			case 3:
-				name = "prompt_up";
+				promptAniName = "prompt_up";
 				break;
 			case 4:
-				name = "prompt_down";
+				promptAniName = "prompt_down";
 				break;
 		}
 
 		if (animator.isInitialized && animator.runtimeAnimatorController != null) {
-			animator.Play(name);
+			animator.Play(promptAniName);
 		}
 	}
 
@@ -996,34 +996,34 @@ public class Item : MonoBehaviour {
     public void ResetPromptAni() {
         // The reset is skipped until ItemData has been read at least once, because only that read
         // fills itemData.
-        if (animator == null || name.Equals(string.Empty) || itemData == null || itemData.Type != (int)ItemCategory.Piece) {
+        if (animator == null || promptAniName.Equals(string.Empty) || itemData == null || itemData.Type != (int)ItemCategory.Piece) {
             return;
         }
 
         if (animator.isInitialized && animator.runtimeAnimatorController != null) {
-			animator.SetBool(name, false);
+			animator.SetBool(promptAniName, false);
         }
     }
 
 	public void PlayItemPressedAni(int dir) {
-        string am = string.Empty;
+        string aniName = string.Empty;
 		switch (dir) {
             case 1:
-                am = "left";
+                aniName = "left";
                 break;
             case 2:
-                am = "right";
+                aniName = "right";
                 break;
             case 3:
-                am = "up";
+                aniName = "up";
                 break;
             case 4:
-                am = "down";
+                aniName = "down";
                 break;
 		}
 
 		if (animator.isInitialized && animator.runtimeAnimatorController != null) {
-			animator.Play(am);
+			animator.Play(aniName);
 		}
 
 
