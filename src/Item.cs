@@ -289,7 +289,7 @@ public class Item : MonoBehaviour {
             }
 
             if (Color >= 0 && Renderer != null) {
-                Renderer.sprite = SpriteList[(int)Color];
+                Renderer.sprite = SpriteList[Color];
             }
 		} else if (ItemData.Type == 2) {
             if (itemInfo.ID != ItemID.ColorStone){//color stone 没有颜色
@@ -542,11 +542,11 @@ public class Item : MonoBehaviour {
         if (MatchGameSubSystemMgr.Instance.LevelSystem.IsColorCollectTarget(this)) {
             // Scaling to the current scale changes nothing on screen and only acts as a timer.
             // Colour-collect targets are recycled after 0.1 s, and other items after 0.17 s.
-            Tweener t = transform.DOScale(transform.localScale, 0.1f).OnComplete(() => {
+            transform.DOScale(transform.localScale, 0.1f).OnComplete(() => {
                 MatchGameSubSystemMgr.Instance.LevelSystem.RecycleVariableItemToPool(this, newItemGenInfo, true);
             });
         } else {
-			Tweener t = transform.DOScale(transform.localScale, 170.0f / 1000.0f).OnComplete(() => {
+			transform.DOScale(transform.localScale, 170.0f / 1000.0f).OnComplete(() => {
 				MatchGameSubSystemMgr.Instance.LevelSystem.RecycleVariableItemToPool(this, newItemGenInfo, true);
 			});
 		}
