@@ -746,21 +746,21 @@ public class Item : MonoBehaviour {
                 genIfo.Color = Color;
                 genIfo.otherValue = OtherValue;
 
-                Item kt = MatchGameSubSystemMgr.Instance.LevelSystem.GenNewItemAtTargetSquare(genIfo, true);
-                kt.transform.position = transform.position;
-                kt.transform.localScale = transform.localScale;
+                Item copy = MatchGameSubSystemMgr.Instance.LevelSystem.GenNewItemAtTargetSquare(genIfo, true);
+                copy.transform.position = transform.position;
+                copy.transform.localScale = transform.localScale;
 
-                Tweener temp = kt.transform.DOMove(kt.transform.position + Vector3.down * 0.512f, infoSpeed)
+                Tweener copyTween = copy.transform.DOMove(copy.transform.position + Vector3.down * 0.512f, infoSpeed)
                     .SetEase(Ease.Linear)
                     .OnComplete(() => {
                         ResetRenderAlpha(1);
-                        MatchGameSubSystemMgr.Instance.LevelSystem.RecycleVariableItemToPool(kt, null, false);
+                        MatchGameSubSystemMgr.Instance.LevelSystem.RecycleVariableItemToPool(copy, null, false);
                     });
 
                 ResetRenderAlpha(0);
                 transform.position = info.Target.GetUpSidePos();
 
-                tweenSeq.Insert(insertTime, temp);
+                tweenSeq.Insert(insertTime, copyTween);
             }
 
             Tweener t = transform.DOMove(info.Target.transform.position, infoSpeed).OnComplete(() => {
@@ -793,21 +793,21 @@ public class Item : MonoBehaviour {
                         genIfo.Color = Color;
                         genIfo.otherValue = OtherValue;
 
-                        Item kt = MatchGameSubSystemMgr.Instance.LevelSystem.GenNewItemAtTargetSquare(genIfo, true);
-                        kt.transform.position = transform.position;
-                        kt.transform.localScale = transform.localScale;
+                        Item copy = MatchGameSubSystemMgr.Instance.LevelSystem.GenNewItemAtTargetSquare(genIfo, true);
+                        copy.transform.position = transform.position;
+                        copy.transform.localScale = transform.localScale;
 
-                        Tweener temp = kt.transform.DOMove(kt.transform.position + Vector3.down * 0.512f, lastInfoSpeed)
+                        Tweener copyTween = copy.transform.DOMove(copy.transform.position + Vector3.down * 0.512f, lastInfoSpeed)
                             .SetEase(Ease.Linear)
                             .OnComplete(() => {
                                 ResetRenderAlpha(1);
-                                MatchGameSubSystemMgr.Instance.LevelSystem.RecycleVariableItemToPool(kt, null, false);
+                                MatchGameSubSystemMgr.Instance.LevelSystem.RecycleVariableItemToPool(copy, null, false);
                             });
 
                             ResetRenderAlpha(0);
                         transform.position = last.Target.GetUpSidePos();
 
-                        tweenSeq.Insert(lastInfoDeltaTime, temp);
+                        tweenSeq.Insert(lastInfoDeltaTime, copyTween);
                     });
                 }
             }
@@ -864,21 +864,21 @@ public class Item : MonoBehaviour {
                 genIfo.Color = Color;
                 genIfo.otherValue = OtherValue;
 
-                Item kt = MatchGameSubSystemMgr.Instance.LevelSystem.GenNewItemAtTargetSquare(genIfo, true);
-                kt.transform.position = transform.position;
-                kt.transform.localScale = transform.localScale;
+                Item copy = MatchGameSubSystemMgr.Instance.LevelSystem.GenNewItemAtTargetSquare(genIfo, true);
+                copy.transform.position = transform.position;
+                copy.transform.localScale = transform.localScale;
 
-                Tweener temp = kt.transform.DOMove(kt.transform.position + Vector3.down * 0.512f, infoSpeed)
+                Tweener copyTween = copy.transform.DOMove(copy.transform.position + Vector3.down * 0.512f, infoSpeed)
                     .SetEase(Ease.Linear)
                     .OnComplete(() => {
                         ResetRenderAlpha(1);
-                        MatchGameSubSystemMgr.Instance.LevelSystem.RecycleVariableItemToPool(kt, null, false);
+                        MatchGameSubSystemMgr.Instance.LevelSystem.RecycleVariableItemToPool(copy, null, false);
                     });
 
                 ResetRenderAlpha(0);
                 transform.position = info.Target.GetUpSidePos();
 
-                tweenSeq.Insert(insertTime, temp);
+                tweenSeq.Insert(insertTime, copyTween);
             }
 
             Tweener t = transform.DOMove(info.Target.transform.position, infoSpeed).OnComplete(() => {
@@ -912,21 +912,21 @@ public class Item : MonoBehaviour {
                         genIfo.Color = Color;
                         genIfo.otherValue = OtherValue;
 
-                        Item kt = MatchGameSubSystemMgr.Instance.LevelSystem.GenNewItemAtTargetSquare(genIfo, true);
-                        kt.transform.position = transform.position;
-                        kt.transform.localScale = transform.localScale;
+                        Item copy = MatchGameSubSystemMgr.Instance.LevelSystem.GenNewItemAtTargetSquare(genIfo, true);
+                        copy.transform.position = transform.position;
+                        copy.transform.localScale = transform.localScale;
 
-                        Tweener temp = kt.transform.DOMove(kt.transform.position + Vector3.down * 0.512f, lastInfoSpeed)
+                        Tweener copyTween = copy.transform.DOMove(copy.transform.position + Vector3.down * 0.512f, lastInfoSpeed)
                             .SetEase(Ease.Linear)
                             .OnComplete(() => {
                                 ResetRenderAlpha(1);
-                                MatchGameSubSystemMgr.Instance.LevelSystem.RecycleVariableItemToPool(kt, null, false);
+                                MatchGameSubSystemMgr.Instance.LevelSystem.RecycleVariableItemToPool(copy, null, false);
                         });
 
                             ResetRenderAlpha(0);
                         transform.position = last.Target.GetUpSidePos();
 
-                        tweenSeq.Insert(lastInfoDeltaTime, temp);
+                        tweenSeq.Insert(lastInfoDeltaTime, copyTween);
                     });
                 }
             }
