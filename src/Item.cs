@@ -193,14 +193,14 @@ public class Item : MonoBehaviour {
                 //超过上限，限制在上限
                 m_Impuls = m_Impuls.normalized * 4f;
             }
-            Vector3 itemP = m_Impuls * UnityEngine.Time.deltaTime;
-            transform.position += itemP;
-            currentDeltaPos += itemP;
+            Vector3 move = m_Impuls * UnityEngine.Time.deltaTime;
+            transform.position += move;
+            currentDeltaPos += move;
             // The item is pulled back toward its square by a fraction of the accumulated offset
             // each frame, so a push drifts out and then settles back instead of staying displaced.
-            itemP = currentDeltaPos * UnityEngine.Time.deltaTime;
-            transform.position -= itemP;
-            currentDeltaPos -= itemP;
+            move = currentDeltaPos * UnityEngine.Time.deltaTime;
+            transform.position -= move;
+            currentDeltaPos -= move;
             m_Impuls -= m_Impuls * UnityEngine.Time.deltaTime; //不断减去速度成正比的负载
             m_Impuls -= currentDeltaPos * 3f; //受回力A=a*s，动画相当于弹簧在复位
             // The damping factor is clamped at zero so a long frame (deltaTime above about 0.167
