@@ -58,7 +58,7 @@ public class EffectSystem : IGameSystem
     private GameObject LevelUpEffectPrefab;
 
     //小额奖励
-    private GameObject LiHeEffectPrefab;
+    private GameObject GiftBoxEffectPrefab;
 
 
     //道具消除特效
@@ -141,8 +141,8 @@ public class EffectSystem : IGameSystem
     {
         // Every prefab is registered under its file name, which is the key used for pooling;
         // Dictionary.Add throws if Initialize runs twice on the same instance.
-        LiHeEffectPrefab = Resources.Load(path + "effect_lihe") as GameObject;
-        prefabDic.Add("effect_lihe", LiHeEffectPrefab);
+        GiftBoxEffectPrefab = Resources.Load(path + "effect_lihe") as GameObject;
+        prefabDic.Add("effect_lihe", GiftBoxEffectPrefab);
 
         BombEffectPrefab = Resources.Load(path + "effect_bomb") as GameObject;
         prefabDic.Add("effect_bomb", BombEffectPrefab);
