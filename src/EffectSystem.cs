@@ -476,9 +476,9 @@ public class EffectSystem : IGameSystem
         var spineAni = ballEffectInfo.effectObj.transform.GetChild(0).GetComponent<Spine.Unity.SkeletonAnimation>();
         spineAni.AnimationState.SetAnimation(0, "animation", true);
 
-        List<GenEffectInfo> raycastList = new List<GenEffectInfo>();
+        List<GenEffectInfo> tailList = new List<GenEffectInfo>();
 
-        List<GenEffectInfo> golList = new List<GenEffectInfo>();
+        List<GenEffectInfo> burstList = new List<GenEffectInfo>();
 
         Sequence seq = DOTween.Sequence();
 
@@ -497,8 +497,8 @@ public class EffectSystem : IGameSystem
             var tailEffectInfo = GetEffectObjFromPool("effect_same_Tail");
             tailEffectInfo.effectObj.transform.localScale = Vector3.one * 0.57421875f;
             tailEffectInfo.effectObj.transform.position = ballPos;
-            raycastList.Add(tailEffectInfo);
-            var square1 = squareList[i];
+            tailList.Add(tailEffectInfo);
+            var square = squareList[i];
             // Reads the ball item without checking it exists, so every square passed in must hold
             // a middle item.
             var squareColor = squareList[i].ItemsDic[(int)LayerCategory.Middle].Color;
@@ -514,10 +514,10 @@ public class EffectSystem : IGameSystem
                     effectInfo.effectObj.transform.GetChild(0).localScale = 2 * Vector3.one * 0.57421875f;
                     effectInfo.effectObj.transform.position = pos;
                     effectInfo.effectParitcie.Play();
-                    golList.Add(effectInfo);
+                    burstList.Add(effectInfo);
                     // Each tool item is generated as its trail lands, before the whole chain's
                     // callback.
-                    m_MGame.LevelSystem.GenNewToolItem(toolEliminateType, square1);
+                    m_MGame.LevelSystem.GenNewToolItem(toolEliminateType, square);
                 });
             seq.Append(tween);
         }
@@ -541,14 +541,14 @@ public class EffectSystem : IGameSystem
             }
 
             ballEffectInfo.DestroySelf();
-            for (int i = 0; i < raycastList.Count; i++)
+            for (int i = 0; i < tailList.Count; i++)
             {
-                raycastList[i].DestroySelf();
+                tailList[i].DestroySelf();
             }
 
-            for (int i = 0; i < golList.Count; i++)
+            for (int i = 0; i < burstList.Count; i++)
             {
-                golList[i].DestroySelf();
+                burstList[i].DestroySelf();
             }
         });
     }
@@ -581,9 +581,9 @@ public class EffectSystem : IGameSystem
         var spineAni = ballEffectInfo.effectObj.transform.GetChild(0).GetComponent<Spine.Unity.SkeletonAnimation>();
         spineAni.AnimationState.SetAnimation(0, "animation", true);
 
-        List<GenEffectInfo> raycastList = new List<GenEffectInfo>();
+        List<GenEffectInfo> tailList = new List<GenEffectInfo>();
 
-        List<GenEffectInfo> golList = new List<GenEffectInfo>();
+        List<GenEffectInfo> burstList = new List<GenEffectInfo>();
 
         Sequence seq = DOTween.Sequence();
 
@@ -600,7 +600,7 @@ public class EffectSystem : IGameSystem
             var tailEffectInfo = GetEffectObjFromPool("effect_same_Tail");
             tailEffectInfo.effectObj.transform.localScale = Vector3.one * 0.57421875f;
             tailEffectInfo.effectObj.transform.position = ballPos;
-            raycastList.Add(tailEffectInfo);
+            tailList.Add(tailEffectInfo);
             var squareColor = squareList[i].ItemsDic[(int)LayerCategory.Middle].Color;
             var pos = squareList[i].transform.position;
             var dis = Vector3.Distance(ballPos, pos);
@@ -614,7 +614,7 @@ public class EffectSystem : IGameSystem
                     effectInfo.effectObj.transform.GetChild(0).localScale = 2 * Vector3.one * 0.57421875f;
                     effectInfo.effectObj.transform.position = pos;
                     effectInfo.effectParitcie.Play();
-                    golList.Add(effectInfo);
+                    burstList.Add(effectInfo);
                 });
             seq.Append(tween);
         }
@@ -638,14 +638,14 @@ public class EffectSystem : IGameSystem
                 }
 
                 ballEffectInfo.DestroySelf();
-                for (int i = 0; i < raycastList.Count; i++)
+                for (int i = 0; i < tailList.Count; i++)
                 {
-                    raycastList[i].DestroySelf();
+                    tailList[i].DestroySelf();
                 }
 
-                for (int i = 0; i < golList.Count; i++)
+                for (int i = 0; i < burstList.Count; i++)
                 {
-                    golList[i].DestroySelf();
+                    burstList[i].DestroySelf();
                 }
 
                 // The callback runs after all temporary effects are returned, unlike the plus-tool
