@@ -309,18 +309,18 @@ public class EffectSystem : IGameSystem
             particle.GetComponent<Renderer>().enabled = true;
         });
         
-        float xOffset = 0;
-        float yOffset = 0;
-        xOffset = startPos.x;
-        DOTween.To(() => xOffset, t => xOffset = t, endPos.x, 0.75f).SetEase(Ease.InCubic)
+        float x = 0;
+        float y = 0;
+        x = startPos.x;
+        DOTween.To(() => x, t => x = t, endPos.x, 0.75f).SetEase(Ease.InCubic)
             .OnUpdate(() =>
             {
                 // y follows a parabola in x: with start (0,0), end (2,4) and x at 1, y = 4 *
                 // (1/2)^2 = 1. A start and end with the same x give no parabola: y is the end's.
-                float part = endPos.x != startPos.x ? (xOffset - startPos.x) / (endPos.x - startPos.x) : 1;
-                yOffset = (endPos.y - startPos.y) * Mathf.Pow(part, 2) +
+                float part = endPos.x != startPos.x ? (x - startPos.x) / (endPos.x - startPos.x) : 1;
+                y = (endPos.y - startPos.y) * Mathf.Pow(part, 2) +
                           startPos.y;
-                tailEffectInfo.effectObj.transform.position = new Vector3(xOffset, yOffset, 0);
+                tailEffectInfo.effectObj.transform.position = new Vector3(x, y, 0);
             }).OnComplete(() =>
             {
                 // Without a callback the trail is never returned, because this effect is excluded
