@@ -634,7 +634,7 @@ public class EffectSystem : IGameSystem
                         squareList[i].ItemsDic[(int)LayerCategory.Middle].IsTweening = false;
                     }
 
-                    var effectInfo = PlayEffect("effect_same_glow", squareList[i].transform.position, null);
+                    PlayEffect("effect_same_glow", squareList[i].transform.position, null);
                 }
 
                 ballEffectInfo.DestroySelf();
