@@ -41,7 +41,7 @@ public class ItemProbGenerator
                 for (int i = 0; i < cnt; i++)
                 {
                     GenItemInfo genItemInfo = new GenItemInfo();
-                    genItemInfo.ID = 1;
+                    genItemInfo.ID = ItemID.Piece;
                     genItemInfo.Color = pair.Key;
                     genItemInfo.HP = 1;
                     RandGenItemMap.Add(genItemInfo);
@@ -168,7 +168,7 @@ public class ItemProbGenerator
             for (int i = 0; i < cnt; i++)
             {
                 GenItemInfo genItemInfo = new GenItemInfo();
-                genItemInfo.ID = 13;
+                genItemInfo.ID = ItemID.RowTool;
                 genItemInfo.Color = -1;
                 genItemInfo.HP = 1;
                 RandGenItemMap.Add(genItemInfo);
@@ -182,7 +182,7 @@ public class ItemProbGenerator
             for (int i = 0; i < cnt; i++)
             {
                 GenItemInfo genItemInfo = new GenItemInfo();
-                genItemInfo.ID = 14;
+                genItemInfo.ID = ItemID.ColTool;
                 genItemInfo.Color = -1;
                 genItemInfo.HP = 1;
                 RandGenItemMap.Add(genItemInfo);
@@ -196,7 +196,7 @@ public class ItemProbGenerator
             for (int i = 0; i < cnt; i++)
             {
                 GenItemInfo genItemInfo = new GenItemInfo();
-                genItemInfo.ID = 15;
+                genItemInfo.ID = ItemID.BombTool;
                 genItemInfo.Color = -1;
                 genItemInfo.HP = 1;
                 RandGenItemMap.Add(genItemInfo);
@@ -210,7 +210,7 @@ public class ItemProbGenerator
             for (int i = 0; i < cnt; i++)
             {
                 GenItemInfo genItemInfo = new GenItemInfo();
-                genItemInfo.ID = 16;
+                genItemInfo.ID = ItemID.ColorBall;
                 genItemInfo.Color = -1;
                 genItemInfo.HP = 1;
                 RandGenItemMap.Add(genItemInfo);
