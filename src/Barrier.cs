@@ -14,11 +14,11 @@ public class Barrier : MonoBehaviour
         transform.position = pos;
         // Directions 0 and 1 use the second sprite, 2 and 3 the first, so SpriteList needs two
         // entries; other values keep the current sprite.
-        if (dir == 0 || dir == 1)
+        if (dir == (int)Direction.UP || dir == (int)Direction.DOWN)
         {
             renderer.sprite = SpriteList[1];
         }
-        else if (dir == 2 || dir == 3)
+        else if (dir == (int)Direction.LEFT || dir == (int)Direction.RIGHT)
         {
             renderer.sprite = SpriteList[0];
         }
