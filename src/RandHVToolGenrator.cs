@@ -63,7 +63,7 @@ public class RandHVToolGenrator : MonoBehaviour {
                 // the target, so play resumes after the last step instead.
                 Square square = levelSys.GetGenRanHVToolSquare();
                 if (square != null) {
-                    OnTailEffectFinishFly(square);
+                    GenRandToolAtSquare(square);
                 }
             }
             if (GenRandToolNum < levelSys.randGenHVCount) {
@@ -72,7 +72,7 @@ public class RandHVToolGenrator : MonoBehaviour {
         }
     }
 
-    private void OnTailEffectFinishFly(Square square) {
+    private void GenRandToolAtSquare(Square square) {
         if (square == null) return;
         square.RemoveItem(square.ItemsDic[(int)LayerCategory.Middle]);
         //生成效果
