@@ -274,13 +274,13 @@ public class EffectSystem : IGameSystem
     /// <returns></returns>
     private GameObject GetPrefab(string effectName)
     {
-        GameObject gameObject = null;
+        GameObject prefab = null;
         if (prefabDic.ContainsKey(effectName))
         {
-            gameObject = prefabDic[effectName];
+            prefab = prefabDic[effectName];
         }
 
-        return gameObject;
+        return prefab;
     }
     #endregion
 
