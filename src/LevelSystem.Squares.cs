@@ -654,17 +654,17 @@ public partial class LevelSystem : IGameSystem
     {
         List<Square> squares = new List<Square>();
         List<Square> allSquares = GetAllSquares();
-        foreach (var item in allSquares)
+        foreach (var square in allSquares)
         {
-            if(!item.IsHaveItem((int)LayerCategory.Middle))
+            if(!square.IsHaveItem((int)LayerCategory.Middle))
             {
                 continue;
             }
             // Only middle items that are plain pieces and whose Color matches are collected.
             // Squares without a middle item are skipped before the dictionary is indexed.
-            if (item.ItemsDic[(int)LayerCategory.Middle].ItemData.Type == (int)ItemCategory.Piece && item.ItemsDic[(int)LayerCategory.Middle].Color == color)
+            if (square.ItemsDic[(int)LayerCategory.Middle].ItemData.Type == (int)ItemCategory.Piece && square.ItemsDic[(int)LayerCategory.Middle].Color == color)
             {
-                squares.Add(item);
+                squares.Add(square);
             }
         }
         return squares;
@@ -856,41 +856,41 @@ public partial class LevelSystem : IGameSystem
         List<Square> squares = new List<Square>();
         // Columns col-1 to col+1 are taken whole first, then the rows row-1 to row+1 are added
         // without duplicates. Rows or columns off the board simply give empty lists.
-        List<Square> list1 = GetColSquares(targetSquare.Col);
-        List<Square> list2 = GetColSquares(targetSquare.Col - 1);
-        List<Square> list3 = GetColSquares(targetSquare.Col + 1);
-        List<Square> list4 = GetRowSquares(targetSquare.Row);
-        List<Square> list5 = GetRowSquares(targetSquare.Row - 1);
-        List<Square> list6 = GetRowSquares(targetSquare.Row + 1);
+        List<Square> colSquares = GetColSquares(targetSquare.Col);
+        List<Square> leftColSquares = GetColSquares(targetSquare.Col - 1);
+        List<Square> rightColSquares = GetColSquares(targetSquare.Col + 1);
+        List<Square> rowSquares = GetRowSquares(targetSquare.Row);
+        List<Square> upRowSquares = GetRowSquares(targetSquare.Row - 1);
+        List<Square> downRowSquares = GetRowSquares(targetSquare.Row + 1);
 
-        squares.AddRange(list1);
-        squares.AddRange(list2);
-        squares.AddRange(list3);
-        foreach (var item in list4)
+        squares.AddRange(colSquares);
+        squares.AddRange(leftColSquares);
+        squares.AddRange(rightColSquares);
+        foreach (var square in rowSquares)
         {
             // Contains is a linear scan, so this merge costs about the size of the board times the
             // number of cells added from the rows.
-            if (squares.Contains(item))
+            if (squares.Contains(square))
             {
                 continue;
             }
-            squares.Add(item);
+            squares.Add(square);
         }
-        foreach (var item in list5)
+        foreach (var square in upRowSquares)
         {
-            if (squares.Contains(item))
+            if (squares.Contains(square))
             {
                 continue;
             }
-            squares.Add(item);
+            squares.Add(square);
         }
-        foreach (var item in list6)
+        foreach (var square in downRowSquares)
         {
-            if (squares.Contains(item))
+            if (squares.Contains(square))
             {
                 continue;
             }
-            squares.Add(item);
+            squares.Add(square);
         }
         return squares;
     }
