@@ -796,18 +796,18 @@ public partial class LevelSystem : IGameSystem
         // The tween of a dummy float from -1 to 0 only acts as a delay timer, lasting delay
         // seconds.
         DOTween.To(() => delaytime, x => delaytime = x, 0f, delay).OnComplete(delegate () {
-            Vector3 c = refSquare.transform.position;
+            Vector3 center = refSquare.transform.position;
             for(int i = 0;i < squareList.Count;i++)
             {
                 Square sq = squareList[i];
-                Vector3 vi = sq.transform.position;
-                Vector3 vd = vi - c;
-                vd = vd.normalized;
+                Vector3 squarePos = sq.transform.position;
+                Vector3 punch = squarePos - center;
+                punch = punch.normalized;
                 // Strength falls with distance: power / (distance / 2). Example: power 0.25 at
                 // distance 1 gives 0.5, and at distance 2 it gives 0.25. Cells at the same place
                 // as the reference would divide by zero.
-                float powerFactor = power / Mathf.Pow(Vector3.Distance(c, vi) / 2f, 1f);
-                vd = vd * powerFactor;
+                float powerFactor = power / Mathf.Pow(Vector3.Distance(center, squarePos) / 2f, 1f);
+                punch = punch * powerFactor;
                 // Items that are falling or already tweening are left alone, so a shake never
                 // overlaps another tween. IsTweening is cleared only when the punch completes.
                 if(sq.IsHaveItem((int)LayerCategory.Bottom) && !sq.ItemsDic[(int)LayerCategory.Bottom].IsFalling && !sq.ItemsDic[(int)LayerCategory.Bottom].IsTweening)
@@ -815,7 +815,7 @@ public partial class LevelSystem : IGameSystem
                     Item item = sq.ItemsDic[(int)LayerCategory.Bottom];
                     item.IsTweening = true;
                     Vector3 originalP = item.transform.localPosition;
-                    item.transform.DOPunchPosition(vd, duration, vibrate).OnComplete(delegate ()
+                    item.transform.DOPunchPosition(punch, duration, vibrate).OnComplete(delegate ()
                     {
                         if(item != null)
                         {
@@ -831,7 +831,7 @@ public partial class LevelSystem : IGameSystem
                     Item item = sq.ItemsDic[(int)LayerCategory.Middle];
                     item.IsTweening = true;
                     Vector3 originalP = item.transform.localPosition;
-                    item.transform.DOPunchPosition(vd, duration, vibrate).OnComplete(delegate ()
+                    item.transform.DOPunchPosition(punch, duration, vibrate).OnComplete(delegate ()
                     {
                         if (item != null)
                         {
