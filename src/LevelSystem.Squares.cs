@@ -239,13 +239,13 @@ public partial class LevelSystem : IGameSystem
                         info2.BarObj = obj;
                         if (m_MGame.DM.curLevelData.barList[i].col1 > m_MGame.DM.curLevelData.barList[i].col2)
                         {
-                            info1.Direction = 2;
-                            info2.Direction = 3;
+                            info1.Direction = (int)Direction.LEFT;
+                            info2.Direction = (int)Direction.RIGHT;
                         }
                         else
                         {
-                            info1.Direction = 3;
-                            info2.Direction = 2;
+                            info1.Direction = (int)Direction.RIGHT;
+                            info2.Direction = (int)Direction.LEFT;
                         }
                         sq1.AddBarriers(info1);
                         sq2.AddBarriers(info2);
@@ -279,13 +279,13 @@ public partial class LevelSystem : IGameSystem
                         info2.BarObj = obj;
                         if (m_MGame.DM.curLevelData.barList[i].row1 > m_MGame.DM.curLevelData.barList[i].row2)
                         {
-                            info1.Direction = 0;
-                            info2.Direction = 1;
+                            info1.Direction = (int)Direction.UP;
+                            info2.Direction = (int)Direction.DOWN;
                         }
                         else
                         {
-                            info1.Direction = 1;
-                            info2.Direction = 0;
+                            info1.Direction = (int)Direction.DOWN;
+                            info2.Direction = (int)Direction.UP;
                         }
                         sq1.AddBarriers(info1);
                         sq2.AddBarriers(info2);
