@@ -15,38 +15,38 @@ public partial class LevelSystem : IGameSystem
         {
             return false;
         }
-        var sqrTempT1 = target;
+        var square = target;
         // The walk goes up the column, following a gateway back to its source square, until it
         // finds a square that can feed this one.
-        while (sqrTempT1 != null)
+        while (square != null)
         {
             // Any square that blocks movement, or holds an item that cannot fall, cuts off supply
             // from above.
-            if (sqrTempT1.IsHaveNotFallableItem() || !CanPassThrough(sqrTempT1, Direction.DOWN) || !CanPassThrough(sqrTempT1, Direction.UP))
+            if (square.IsHaveNotFallableItem() || !CanPassThrough(square, Direction.DOWN) || !CanPassThrough(square, Direction.UP))
             {
                 return false;
             }
             // A generator square or a fallable item above means something can still drop into the
             // target.
-            if (IsGenSquare(sqrTempT1) || sqrTempT1.IsHaveFallableItem())
+            if (IsGenSquare(square) || square.IsHaveFallableItem())
             {
                 return true;
             }
             // If the square holds an item that is not fallable, the checks above have already
             // returned, so this branch always runs. The walk therefore never loops on the same
             // square.
-            if (!sqrTempT1.IsHaveItem((int)LayerCategory.Middle) && !IsGenSquare(sqrTempT1))
+            if (!square.IsHaveItem((int)LayerCategory.Middle) && !IsGenSquare(square))
             {
                 // Gateway coordinates in the level data are 1-based, while squares use 0-based
                 // indices.
-                var gateWayT1 = this.GetGateWay2(sqrTempT1.Row + 1, sqrTempT1.Col + 1);
-                if (gateWayT1 != null)
+                var gateWay = this.GetGateWay2(square.Row + 1, square.Col + 1);
+                if (gateWay != null)
                 {
-                    sqrTempT1 = GetSquare(gateWayT1.row1 - 1, gateWayT1.col1 - 1);
+                    square = GetSquare(gateWay.row1 - 1, gateWay.col1 - 1);
                     continue;
                 }
 
-                sqrTempT1 = GetUpNeighbor(sqrTempT1);
+                square = GetUpNeighbor(square);
                 continue;
             }
         }
