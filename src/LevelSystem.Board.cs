@@ -97,18 +97,14 @@ public partial class LevelSystem : IGameSystem
     #region 通过起始位置获取传送带
     private GateWay GetGateWay(int beginRow, int beginCol)
     {
-        GateWay result = null;
-        result = m_MGame.DM.curLevelData.gateWayList.Find(t => t.row1 == beginRow && t.col1 == beginCol);
-        return result;
+        return m_MGame.DM.curLevelData.gateWayList.Find(t => t.row1 == beginRow && t.col1 == beginCol);
     }
     #endregion
 
     #region 通过目的位置获取传送带
     private GateWay GetGateWay2(int endRow, int endCol)
     {
-        GateWay result = null;
-        result = m_MGame.DM.curLevelData.gateWayList.Find(t => t.row2 == endRow && t.col2 == endCol);
-        return result;
+        return m_MGame.DM.curLevelData.gateWayList.Find(t => t.row2 == endRow && t.col2 == endCol);
     }
     #endregion
 
@@ -823,8 +819,7 @@ public partial class LevelSystem : IGameSystem
                     square.SetAsRoad(trainRoadNode.roadPointList[j].roadDir);
                     if (!this.RoadSquareDic.ContainsKey(trainCode))
                     {
-                        var list = new List<Square>();
-                        this.RoadSquareDic.Add(trainCode, list);
+                        this.RoadSquareDic.Add(trainCode, new List<Square>());
                     }
                     this.RoadSquareDic[trainCode].Add(square);
                 }
