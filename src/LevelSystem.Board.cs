@@ -831,7 +831,7 @@ public partial class LevelSystem : IGameSystem
     #region 检测Pie面饼
     public void CheckPie(Square square)
     {
-        Pie temp = null;
+        Pie pie = null;
         // The inner break exits only the square loop. The outer loop keeps going, and a later pie
         // cannot match, since each square is assumed to belong to one pie.
         foreach (var p in pieDic.Keys)
@@ -840,19 +840,19 @@ public partial class LevelSystem : IGameSystem
             {
                 if (pieDic[p][i] == square)
                 {
-                    temp = p;
+                    pie = p;
                     break;
                 }
-                if (temp != null)
+                if (pie != null)
                     break;
             }
         }
-        if (temp == null)
+        if (pie == null)
             return;
         int count = 0;
-        for (int j = 0; j < pieDic[temp].Count; j++)
+        for (int j = 0; j < pieDic[pie].Count; j++)
         {
-            if (pieDic[temp][j].IsHaveItem((int)LayerCategory.Middle) && pieDic[temp][j].ItemsDic[(int)LayerCategory.Middle].HP == 0)
+            if (pieDic[pie][j].IsHaveItem((int)LayerCategory.Middle) && pieDic[pie][j].ItemsDic[(int)LayerCategory.Middle].HP == 0)
             {
                 count++;
             }
@@ -861,12 +861,12 @@ public partial class LevelSystem : IGameSystem
         // hidden and the quarters removed.
         if (count == 4)
         {
-            temp.panObj.SetActive(false);
-            for (int i = 0; i < pieDic[temp].Count; i++)
+            pie.panObj.SetActive(false);
+            for (int i = 0; i < pieDic[pie].Count; i++)
             {
-                if (pieDic[temp][i].IsHaveItem((int)LayerCategory.Middle))
+                if (pieDic[pie][i].IsHaveItem((int)LayerCategory.Middle))
                 {
-                    pieDic[temp][i].ItemsDic[(int)LayerCategory.Middle].Destroy();
+                    pieDic[pie][i].ItemsDic[(int)LayerCategory.Middle].Destroy();
                 }
             }
         }
