@@ -170,15 +170,15 @@ public partial class LevelSystem : IGameSystem
         }
         else if (m_MGame.DM.curLevelData.timer > 0)
         {
-            int remainder = CurRemainTime / 5;
+            int quotient = CurRemainTime / 5;
             int residue = CurRemainTime % 5;
             if (residue == 0)
             {
-                count = remainder;
+                count = quotient;
             }
             else if (residue > 0)
             {
-                count = remainder + 1;
+                count = quotient + 1;
             }
         }
         return count;
