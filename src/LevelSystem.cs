@@ -428,9 +428,7 @@ public partial class LevelSystem : IGameSystem
             tools.Remove(square);
             if (tools.Count != 0)
             {
-                int index2 = UnityEngine.Random.Range(0, tools.Count);
-                Square square2 = tools[index2];
-                squares.Add(square2);
+                squares.Add(tools[UnityEngine.Random.Range(0, tools.Count)]);
             }
         }
 
@@ -791,9 +789,7 @@ public partial class LevelSystem : IGameSystem
             y = -(point2.x - point1.x) / (point2.y - point1.y) * (x0 - offset) + (point2.x - point1.x) / (point2.y - point1.y) * (point1.x + point2.x) / 2f + (point1.y + point2.y) / 2f;
         }
 
-        Vector3 pathPoint = new Vector3(x, y, 0);
-
-        return pathPoint;
+        return new Vector3(x, y, 0);
     }
 
     private void DealWithAfterSuccess()
