@@ -914,48 +914,48 @@ public partial class LevelSystem : IGameSystem
                 {
                     for (int j = m_MGame.DM.curLevelData.row - 1; j >= 0; j--)
                     {
-                        Square squareB = GetSquare(j, i);
-                        if (squareB == null || !squareB.IsHaveFallableItem() || squareB.IsHaveItem((int)LayerCategory.Middle) && squareB.ItemsDic[(int)LayerCategory.Middle].IsBusy)
+                        Square fromSquare = GetSquare(j, i);
+                        if (fromSquare == null || !fromSquare.IsHaveFallableItem() || fromSquare.IsHaveItem((int)LayerCategory.Middle) && fromSquare.ItemsDic[(int)LayerCategory.Middle].IsBusy)
                         {
                             continue;
                         }
 
                         bool hasGateWay = false;
-                        Square squareA = null;
+                        Square toSquare = null;
 
-                        GateWay gateWayB = GetGateWay(j + 1, i + 1);
-                        if (gateWayB != null)
+                        GateWay gateWay = GetGateWay(j + 1, i + 1);
+                        if (gateWay != null)
                         {
                             hasGateWay = true;
-                            squareA = GetSquare(gateWayB.row2 - 1, gateWayB.col2 - 1);
+                            toSquare = GetSquare(gateWay.row2 - 1, gateWay.col2 - 1);
                         }
                         else
                         {
-                            squareA = GetDownNeighbor(squareB);
+                            toSquare = GetDownNeighbor(fromSquare);
                         }
                         //正下方
-                        if (squareA != null && CanBeFalled(squareA) && CanPassThrough(squareB, Direction.DOWN))
+                        if (toSquare != null && CanBeFalled(toSquare) && CanPassThrough(fromSquare, Direction.DOWN))
                         {
-                            isFalled = ProcessOnFall(squareB, squareA, new FallInfo(step, squareA, hasGateWay));
+                            isFalled = ProcessOnFall(fromSquare, toSquare, new FallInfo(step, toSquare, hasGateWay));
                         }
                         else
                         {
                             //正下方的右方的格子
                             if (hasGateWay)
                             {
-                                if (squareA != null)
+                                if (toSquare != null)
                                 {
-                                    squareA = GetRightNeighbor(squareA);
+                                    toSquare = GetRightNeighbor(toSquare);
                                 }
                             }
                             else
                             {
-                                squareA = GetRightDownNeighbor(squareB);
+                                toSquare = GetRightDownNeighbor(fromSquare);
                             }
 
-                            if (squareA != null && CanBeFalled(squareA) && !CheckVerticalAccess(squareA) && CanPassThrough(squareA, Direction.LEFT_UP) && CanPassThrough(squareB, Direction.RIGHT_DOWN))
+                            if (toSquare != null && CanBeFalled(toSquare) && !CheckVerticalAccess(toSquare) && CanPassThrough(toSquare, Direction.LEFT_UP) && CanPassThrough(fromSquare, Direction.RIGHT_DOWN))
                             {
-                                isFalled = ProcessOnFall(squareB, squareA, new FallInfo(step, squareA, hasGateWay));
+                                isFalled = ProcessOnFall(fromSquare, toSquare, new FallInfo(step, toSquare, hasGateWay));
                                 if (isFalled)
                                 {
                                     j = m_MGame.DM.curLevelData.row - 1;
@@ -967,19 +967,19 @@ public partial class LevelSystem : IGameSystem
                                 //正下方的左方的格子
                                 if (hasGateWay)
                                 {
-                                    if (squareA != null)
+                                    if (toSquare != null)
                                     {
-                                        squareA = GetLeftNeighbor(squareA);
+                                        toSquare = GetLeftNeighbor(toSquare);
                                     }
                                 }
                                 else
                                 {
-                                    squareA = GetLeftDownNeighbor(squareB);
+                                    toSquare = GetLeftDownNeighbor(fromSquare);
                                 }
 
-                                if (squareA != null && CanBeFalled(squareA) && !CheckVerticalAccess(squareA) && CanPassThrough(squareA, Direction.RIGHT_UP) && CanPassThrough(squareB, Direction.LEFT_DOWN))
+                                if (toSquare != null && CanBeFalled(toSquare) && !CheckVerticalAccess(toSquare) && CanPassThrough(toSquare, Direction.RIGHT_UP) && CanPassThrough(fromSquare, Direction.LEFT_DOWN))
                                 {
-                                    isFalled = ProcessOnFall(squareB, squareA, new FallInfo(step, squareA, hasGateWay));
+                                    isFalled = ProcessOnFall(fromSquare, toSquare, new FallInfo(step, toSquare, hasGateWay));
                                     if (isFalled)
                                     {
                                         j = m_MGame.DM.curLevelData.row - 1;
