@@ -139,14 +139,14 @@ public partial class LevelSystem : IGameSystem
                 Square sq2 = GetSquare(m_MGame.DM.curLevelData.gateWayList[i].row2 - 1, m_MGame.DM.curLevelData.gateWayList[i].col2 - 1);
                 if(sq1 != null && sq2 != null)
                 {
-                    GameObject obj1 = GameObject.Instantiate<GameObject>(GateWayPrefab);
+                    GameObject gate1 = GameObject.Instantiate<GameObject>(GateWayPrefab);
                     // The first gate is rotated 180 degrees and moved 0.256 down from the cell's
                     // centre. Subtracting Vector3.down in the second gate moves it 0.256 up, so
                     // the two ends face opposite ways.
-                    obj1.transform.position = sq1.transform.position - Vector3.up * 0.256f;
-                    obj1.transform.localEulerAngles = new Vector3(0f, 0f, 180f);
-                    obj1.transform.SetParent(GateWaysRoot);
-                    Transform childTran1 = obj1.transform.GetChild(0);
+                    gate1.transform.position = sq1.transform.position - Vector3.up * 0.256f;
+                    gate1.transform.localEulerAngles = new Vector3(0f, 0f, 180f);
+                    gate1.transform.SetParent(GateWaysRoot);
+                    Transform childTran1 = gate1.transform.GetChild(0);
                     if (childTran1 != null)
                     {
                         // Only the first child is scaled, by SCALE_FACTOR times 2.6 on x and y,
@@ -154,11 +154,11 @@ public partial class LevelSystem : IGameSystem
                         childTran1.localScale = new Vector3(childTran1.localScale.x * SCALE_FACTOR * 2.6f, childTran1.localScale.y * SCALE_FACTOR * 2.6f, childTran1.localScale.z);
                     }
 
-                    GameObject obj2 = GameObject.Instantiate<GameObject>(GateWayPrefab);
-                    obj2.transform.position = sq2.transform.position - Vector3.down * 0.256f;
-                    obj2.transform.localEulerAngles = Vector3.zero;
-                    obj2.transform.SetParent(GateWaysRoot);
-                    Transform childTran2 = obj2.transform.GetChild(0);
+                    GameObject gate2 = GameObject.Instantiate<GameObject>(GateWayPrefab);
+                    gate2.transform.position = sq2.transform.position - Vector3.down * 0.256f;
+                    gate2.transform.localEulerAngles = Vector3.zero;
+                    gate2.transform.SetParent(GateWaysRoot);
+                    Transform childTran2 = gate2.transform.GetChild(0);
                     if (childTran2 != null)
                     {
                         childTran2.localScale = new Vector3(childTran2.localScale.x * SCALE_FACTOR * 2.6f, childTran2.localScale.y * SCALE_FACTOR * 2.6f, childTran2.localScale.z);
