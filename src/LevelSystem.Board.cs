@@ -733,18 +733,18 @@ public partial class LevelSystem : IGameSystem
         float xOffset = 0;
         switch (MakeSureNeighborDir(refSquare, neighbor))
         {
-            case 0:
+            case (int)Direction.UP:
                 // 0.735 is half the 1.47 square pitch, so the point lies on the edge shared with
                 // the neighbour.
                 zOffset = -0.735f;
                 break;
-            case 1:
+            case (int)Direction.DOWN:
                 zOffset = 0.735f;
                 break;
-            case 2:
+            case (int)Direction.LEFT:
                 xOffset = 0.735f;
                 break;
-            case 3:
+            case (int)Direction.RIGHT:
                 xOffset = -0.735f;
                 break;
         }
@@ -768,22 +768,22 @@ public partial class LevelSystem : IGameSystem
             {
                 if (refSquare.Col > neighbor.Col)
                 {
-                    resultIndex = 2;
+                    resultIndex = (int)Direction.LEFT;
                 }
                 else
                 {
-                    resultIndex = 3;
+                    resultIndex = (int)Direction.RIGHT;
                 }
             }
             else if (refSquare.Col == neighbor.Col)
             {
                 if (refSquare.Row > neighbor.Row)
                 {
-                    resultIndex = 0;
+                    resultIndex = (int)Direction.UP;
                 }
                 else
                 {
-                    resultIndex = 1;
+                    resultIndex = (int)Direction.DOWN;
                 }
             }
         }
