@@ -729,17 +729,17 @@ public partial class LevelSystem : IGameSystem
     private Vector3 GetMovingItemPos(Square refSquare, Square neighbor)
     {
         Vector3 result = Vector3.zero;
-        float zOffset = 0;
+        float yOffset = 0;
         float xOffset = 0;
         switch (MakeSureNeighborDir(refSquare, neighbor))
         {
             case (int)Direction.UP:
                 // 0.735 is half the 1.47 square pitch, so the point lies on the edge shared with
                 // the neighbour.
-                zOffset = -0.735f;
+                yOffset = -0.735f;
                 break;
             case (int)Direction.DOWN:
-                zOffset = 0.735f;
+                yOffset = 0.735f;
                 break;
             case (int)Direction.LEFT:
                 xOffset = 0.735f;
@@ -748,8 +748,8 @@ public partial class LevelSystem : IGameSystem
                 xOffset = -0.735f;
                 break;
         }
-        // The offset named zOffset is applied to y, because the board lies in the XY plane.
-        result = new Vector3(refSquare.transform.position.x + xOffset, refSquare.transform.position.y + zOffset, refSquare.transform.position.z);
+        // yOffset is applied to y, because the board lies in the XY plane.
+        result = new Vector3(refSquare.transform.position.x + xOffset, refSquare.transform.position.y + yOffset, refSquare.transform.position.z);
         return result;
     }
     #endregion
