@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using DG.Tweening;
 using UnityEngine;
 
-public delegate void OnFinishCallBack3(Square sq);
+public delegate void OnSquareFinishCallBack(Square sq);
 
 public class EffectSystem : IGameSystem
 {
@@ -293,7 +293,7 @@ public class EffectSystem : IGameSystem
     /// <param name="startPos">起始位置</param>
     /// <param name="endPos">终点位置</param>
     /// <param name="callBack">到达目标点的回调函数</param>
-    public void PlayTailEffect(string effectName, Vector3 startPos, Vector3 endPos, OnFinishCallBack3 callBack, Square square)
+    public void PlayTailEffect(string effectName, Vector3 startPos, Vector3 endPos, OnSquareFinishCallBack callBack, Square square)
     {
         var tailEffectInfo = GetEffectObjFromPool(effectName);
         tailEffectInfo.effectObj.transform.position = startPos;

@@ -70,7 +70,7 @@ public class FaceBookSDKSystem : IGameSystem
     {
         var perms = new List<string>() { "public_profile", "email", "user_friends" };
         // Without a callback nothing updates IsLogin, so callers wanting the flag set should pass
-        // HandleLoginResult or HandleLoginResult2.
+        // HandleLoginResult or HandleLoginResultThenInvite.
         FB.LogInWithReadPermissions(perms, callBack);
     }
     public void HandleLoginResult(IResult result)
@@ -81,7 +81,7 @@ public class FaceBookSDKSystem : IGameSystem
             IsLogin = true;
         }
     }
-    public void HandleLoginResult2(IResult result)
+    public void HandleLoginResultThenInvite(IResult result)
     {
         if (result != null && string.IsNullOrEmpty(result.Error) && !result.Cancelled && !string.IsNullOrEmpty(result.RawResult))
         {
@@ -122,7 +122,7 @@ public class FaceBookSDKSystem : IGameSystem
         IsLogin = false;
     }
     /// <summary>
-    /// Logs in first when needed; the invite is then sent from HandleLoginResult2.
+    /// Logs in first when needed; the invite is then sent from HandleLoginResultThenInvite.
     /// </summary>
     public void Invite()
     {
@@ -132,7 +132,7 @@ public class FaceBookSDKSystem : IGameSystem
         }
         else
         {
-            Login(HandleLoginResult2);
+            Login(HandleLoginResultThenInvite);
         }
     }
 

@@ -956,13 +956,13 @@ public class Item : MonoBehaviour {
     /// Plays the hint animation for a direction from 0 to 4, and only on basic (type 1) items. An
     /// unknown direction replays the last name that was stored.
     /// </summary>
-    public void PlayPromptAni(int pos) {
+    public void PlayPromptAni(int promptDir) {
         if (animator == null) return;
         if (ItemData.Type != (int)ItemCategory.Piece) {
             return;
         }
 
-        switch (pos) {
+        switch (promptDir) {
             case 0:
                 promptAniName = "prompt";
                 break;

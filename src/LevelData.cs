@@ -6,9 +6,9 @@ public class GateWay : BaseData
 { }
 public class Bar : BaseData
 { }
-public class RefPosSquare : BaseData2
+public class RefPosSquare : SquareData
 { }
-public class Exit : BaseData2
+public class Exit : SquareData
 { }
 
 public class Road
@@ -16,7 +16,7 @@ public class Road
     public List<RoadPoint> roadPointList = new List<RoadPoint>();
 }
 
-public class Enter : BaseData2
+public class Enter : SquareData
 { }
 
 

@@ -996,7 +996,7 @@ public class LevelDataReader
 	/// Reads exactly one "r,c" line. Row and column are single digits at character positions 0 and
 	/// 2.
 	/// </summary>
-	private void SetRefPosSquare<T>(string content, string atr, out T variable) where T : BaseData2, new()
+	private void SetRefPosSquare<T>(string content, string atr, out T variable) where T : SquareData, new()
 	{
 		variable = null;
 		int openIndex = 0;
@@ -1073,7 +1073,7 @@ public class LevelDataReader
 		}
 	}
 
-	private void SetEnterOrEixtValue<T>(string content, string atr, out List<T> variable) where T : BaseData2, new()
+	private void SetEnterOrEixtValue<T>(string content, string atr, out List<T> variable) where T : SquareData, new()
 	{
 		variable = null;
 		int openIndex = 0;

@@ -39,7 +39,7 @@ public partial class LevelSystem : IGameSystem
             {
                 // Gateway coordinates in the level data are 1-based, while squares use 0-based
                 // indices.
-                var gateWay = this.GetGateWay2(square.Row + 1, square.Col + 1);
+                var gateWay = this.GetGateWayTo(square.Row + 1, square.Col + 1);
                 if (gateWay != null)
                 {
                     square = GetSquare(gateWay.row1 - 1, gateWay.col1 - 1);
@@ -95,14 +95,14 @@ public partial class LevelSystem : IGameSystem
     #endregion
 
     #region 通过起始位置获取传送带
-    private GateWay GetGateWay(int beginRow, int beginCol)
+    private GateWay GetGateWayFrom(int beginRow, int beginCol)
     {
         return m_MGame.DM.curLevelData.gateWayList.Find(t => t.row1 == beginRow && t.col1 == beginCol);
     }
     #endregion
 
     #region 通过目的位置获取传送带
-    private GateWay GetGateWay2(int endRow, int endCol)
+    private GateWay GetGateWayTo(int endRow, int endCol)
     {
         return m_MGame.DM.curLevelData.gateWayList.Find(t => t.row2 == endRow && t.col2 == endCol);
     }
@@ -154,7 +154,7 @@ public partial class LevelSystem : IGameSystem
     #region PlayLevelParentTran
     public void PlayLevelParentTran()
     {
-        Vector3 newPos = this.SetMapPos();
+        Vector3 newPos = this.GetMapOffset();
         // Slides the board into place. The target prompt appears a quarter-second later, and only
         // then does falling begin.
         LevelObj.transform.DOLocalMove(newPos, 0.5f).SetEase(Ease.OutBack).OnComplete(() =>
@@ -442,7 +442,7 @@ public partial class LevelSystem : IGameSystem
     #endregion
 
     #region 物品容器位置校准
-    private Vector3 SetMapPos(){
+    private Vector3 GetMapOffset(){
         Vector3 result = Vector3.zero;
         int emptyColLeft = 0;
         int emptyColRight = 0;
@@ -731,7 +731,7 @@ public partial class LevelSystem : IGameSystem
         Vector3 result = Vector3.zero;
         float yOffset = 0;
         float xOffset = 0;
-        switch (MakeSureNeighborDir(refSquare, neighbor))
+        switch (GetNeighborDir(refSquare, neighbor))
         {
             case (int)Direction.UP:
                 // 0.735 is half the 1.47 square pitch, so the point lies on the edge shared with
@@ -759,7 +759,7 @@ public partial class LevelSystem : IGameSystem
     /// The result is 0 when the neighbour is above, 1 below, 2 left and 3 right, where a lower row
     /// index is higher on screen. It is -1 for null or diagonal pairs, which gives no offset.
     /// </summary>
-    private int MakeSureNeighborDir(Square refSquare, Square neighbor)
+    private int GetNeighborDir(Square refSquare, Square neighbor)
     {
         int resultIndex = -1;
         if (refSquare != null && neighbor != null)

@@ -6,7 +6,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 public partial class LevelSystem : IGameSystem {
-    public static bool isDealed = false;
+    public static bool isTurntableDealt = false;
     /// <summary>
     /// Converts a screen point to the Square collider under it, or null when no collider on the
     /// "Square" layer sits there.
@@ -24,5 +24,5 @@ public partial class LevelSystem : IGameSystem {
         return null;
     }
 
-    private delegate void moveUpFinishCallBack(Square upSquare);
+    private delegate void MoveUpFinishCallBack(Square upSquare);
 }

@@ -435,7 +435,7 @@ public partial class LevelSystem : IGameSystem
         bool canClimb = false;
         // Gateway and enter data use 1-based row and column, so the square's indices are raised by
         // one for the lookup and lowered by one for the result.
-        GateWay gateWay = GetGateWay2(animalItem.Square.Row + 1, animalItem.Square.Col + 1);
+        GateWay gateWay = GetGateWayTo(animalItem.Square.Row + 1, animalItem.Square.Col + 1);
         Square targetUpNeighbor = null;
         bool isCanClimbOut = false;
         if (gateWay != null)
@@ -464,7 +464,7 @@ public partial class LevelSystem : IGameSystem
         else
         {
             // A climber with nowhere to go ends the game only when it stands on an enter cell.
-            if (IsTopSquare2(animalItem.Square))
+            if (IsEnterSquare(animalItem.Square))
             {
                 GameState = GameState.Over;
             }
@@ -472,7 +472,7 @@ public partial class LevelSystem : IGameSystem
         return canClimb;
     }
     //判断方块是否处于顶层
-    private bool IsTopSquare2(Square animalSquare)
+    private bool IsEnterSquare(Square animalSquare)
     {
         bool isCanEscape = false;
         Enter enter = m_MGame.DM.curLevelData.enterList.Find((t) =>
@@ -684,7 +684,7 @@ public partial class LevelSystem : IGameSystem
         }
     }
     //真实的交换两种交换物件位置
-    private void DealWithItemSwitching(Square beSelectSquare, Square beSwitchSquare, bool NeedCallBack = true, bool NeedResetSwtich = true, moveUpFinishCallBack moveUpFinishCallBack = null, bool isManual = false)
+    private void DealWithItemSwitching(Square beSelectSquare, Square beSwitchSquare, bool NeedCallBack = true, bool NeedResetSwtich = true, MoveUpFinishCallBack moveUpFinishCallBack = null, bool isManual = false)
     {
         //当前被选择方块的核心层物件
         Item beSelectMidItem = beSelectSquare.ItemsDic[(int)LayerCategory.Middle];
@@ -748,7 +748,7 @@ public partial class LevelSystem : IGameSystem
         square2.ItemsDic[(int)LayerCategory.Middle] = tempItem;
     }
     //处理消除的逻辑
-    private void DealWithEliminatinng(Square square1, Square square2, bool NeedResetSwitch, moveUpFinishCallBack moveUpFinishCallBack, bool isManual = false)
+    private void DealWithEliminatinng(Square square1, Square square2, bool NeedResetSwitch, MoveUpFinishCallBack moveUpFinishCallBack, bool isManual = false)
     {
         Item item1 = square1.ItemsDic[(int)LayerCategory.Middle];
         Item item2 = square2.ItemsDic[(int)LayerCategory.Middle];

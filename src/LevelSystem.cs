@@ -92,7 +92,7 @@ public partial class LevelSystem : IGameSystem
 
     private GameObject packgeObj;
     private int hit;
-    public static bool isDealed2;
+    public static bool isEvaluateDealt;
 
     private Timer guideTimer;
     private List<int> remainNotRandColors;
@@ -794,8 +794,8 @@ public partial class LevelSystem : IGameSystem
 
     private void DealWithAfterSuccess()
     {
-        isDealed = false;
-        isDealed2 = false;
+        isTurntableDealt = false;
+        isEvaluateDealt = false;
 
         m_MGame.TimeSystem.CreateTimer(0.5f, delegate ()
         {
@@ -816,7 +816,7 @@ public partial class LevelSystem : IGameSystem
     private void DelayToShowTurnTablePanel()
     {
         m_MGame.TurntablePanelUI.Show();
-        isDealed = true;
+        isTurntableDealt = true;
     }
 
     //精灵死亡动画播完时的回调
@@ -840,7 +840,7 @@ public partial class LevelSystem : IGameSystem
         }
         else
         {
-            isDealed = true;
+            isTurntableDealt = true;
         }
     }
 
@@ -852,14 +852,14 @@ public partial class LevelSystem : IGameSystem
         }
         else
         {
-            isDealed2 = true;
+            isEvaluateDealt = true;
         }
     }
 
     private void DelayToShowEvaluatePanel()
     {
         m_MGame.EvaluatePanelUI.Show();
-        isDealed2 = true;
+        isEvaluateDealt = true;
     }
 
     private void ProcessAllAniItemsClimb()
@@ -923,7 +923,7 @@ public partial class LevelSystem : IGameSystem
                         bool hasGateWay = false;
                         Square toSquare = null;
 
-                        GateWay gateWay = GetGateWay(j + 1, i + 1);
+                        GateWay gateWay = GetGateWayFrom(j + 1, i + 1);
                         if (gateWay != null)
                         {
                             hasGateWay = true;

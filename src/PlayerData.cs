@@ -817,13 +817,13 @@ public class PlayerData
 		}
 	}
 
-	public void SetKnapTool(int toolID, int num)
+	public void SetKnapTool(int toolID, int count)
 	{
 		if (!PlayerPrefs.HasKey("MTool" + toolID))
 		{
 			PlayerPrefs.SetInt("MTool" + toolID, 0);
 		}
-		PlayerPrefs.SetInt("MTool" + toolID, num);
+		PlayerPrefs.SetInt("MTool" + toolID, count);
 	}
 
 	/// <summary>

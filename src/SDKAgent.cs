@@ -118,7 +118,7 @@ public class SDKAgent
         if (good == null)
             return;
 
-        Message2 msg = new Message2();
+        PurchaseMessage msg = new PurchaseMessage();
         msg.productID = SDKAgent.GetGoogleIapID(good.goodID);
         msg.payMoney = good.price;
         SDKMsgHandle.CallAndroidAPI((int)MsgId.UMOnPurchaseStartA, msg);
@@ -174,7 +174,7 @@ public class SDKAgent
             default:
                 break;
         }
-        SDKMsgHandle.CallAndroidAPI2(msgID);
+        SDKMsgHandle.CallAndroidAPI(msgID);
     }
 
     public static void StartLevel(int level)
@@ -257,7 +257,7 @@ public class SDKAgent
 
     public static void trackEvent(string eventID)
     {
-        SDKMsgHandle.CallAndroidAPI3(eventID);
+        SDKMsgHandle.CallAndroidAPI(eventID);
     }
 
     public static void trackVideoEvent()
@@ -391,7 +391,7 @@ public class SDKAgent
     #region GotoGoogleStore
     public static void GotoGoogleStore(int id)
     {
-        SDKMsgHandle.CallAndroidAPI2(id);
+        SDKMsgHandle.CallAndroidAPI(id);
     }
     #endregion
 }

@@ -276,12 +276,12 @@ public class SDKMsgHandle : MonoBehaviour {
         using AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.android.CallMethod");
         jc.CallStatic("UnityCall", id, paramJsonStr);
     }
-    public static void CallAndroidAPI2(int id)
+    public static void CallAndroidAPI(int id)
     {
         using AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.android.CallMethod");
         jc.CallStatic("UnityCall", id);
     }
-    public static void CallAndroidAPI3(string eventID)
+    public static void CallAndroidAPI(string eventID)
     {
         using AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.android.CallMethod");
         jc.CallStatic("UnityCall", eventID);

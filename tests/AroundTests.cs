@@ -251,7 +251,7 @@ public class AroundTests
         // The login dialog cancelled, or answered with an error: still logged out, no invite.
         fb.LogOut();
         fb.HandleLoginResult(new LoginAnswer { Cancelled = true, RawResult = "{\"cancelled\":true}" });
-        fb.HandleLoginResult2(new LoginAnswer { Error = "denied", RawResult = "{\"error\":\"denied\"}" });
+        fb.HandleLoginResultThenInvite(new LoginAnswer { Error = "denied", RawResult = "{\"error\":\"denied\"}" });
         Assert.False(fb.IsLogin);
         Assert.Equal(GameEventType.FBLoginOut, events.Last());
         Assert.DoesNotContain("\"request\":\"2\"", TestGame.Log.ToString());

@@ -1,7 +1,7 @@
 /// <summary>
 /// One cell of a level file (1-based).
 /// </summary>
-public class BaseData2
+public class SquareData
 {
     public int row;
     public int col;

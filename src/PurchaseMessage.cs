@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class Message2 
+public class PurchaseMessage 
 {
     public string ID = string.Empty;
     public string productID = string.Empty;
