@@ -472,65 +472,65 @@ public class LevelDataReader
 						roadPoint3 = road.roadPointList[i + 1];
 						this.SetRoad2Dir(roadPoint, roadPoint2, roadPoint3);
 					}
-					RoadPoint road2 = road.roadPointList[0];
-					RoadPoint road3 = road.roadPointList[1];
-					RoadPoint road4 = road.roadPointList[road.roadPointList.Count - 2];
-					RoadPoint road5 = road.roadPointList[road.roadPointList.Count - 1];
+					RoadPoint firstPoint = road.roadPointList[0];
+					RoadPoint secondPoint = road.roadPointList[1];
+					RoadPoint beforeLastPoint = road.roadPointList[road.roadPointList.Count - 2];
+					RoadPoint lastPoint = road.roadPointList[road.roadPointList.Count - 1];
 					// When the last point sits next to the first, the track is treated as a loop.
 					// The ends then get corner or straight directions computed with wraparound, as
 					// last→first and first→second.
-					if (this.IsNeighbor(road2, road5))
+					if (this.IsNeighbor(firstPoint, lastPoint))
 					{
-						this.SetRoad2Dir(road4, road5, road2);
-						this.SetRoad2Dir(road5, road2, road3);
+						this.SetRoad2Dir(beforeLastPoint, lastPoint, firstPoint);
+						this.SetRoad2Dir(lastPoint, firstPoint, secondPoint);
 					}
 					else
 					{
 						// On an open track, the first point faces its successor.
-						if (road2.row == road3.row)
+						if (firstPoint.row == secondPoint.row)
 						{
-							if (road2.col < road3.col)
+							if (firstPoint.col < secondPoint.col)
 							{
-								road2.roadDir = 3;
+								firstPoint.roadDir = 3;
 							}
-							else if (road2.col > road3.col)
+							else if (firstPoint.col > secondPoint.col)
 							{
-								road2.roadDir = 2;
+								firstPoint.roadDir = 2;
 							}
 						}
-						else if (road2.col == road3.col)
+						else if (firstPoint.col == secondPoint.col)
 						{
-							if (road2.row < road3.row)
+							if (firstPoint.row < secondPoint.row)
 							{
-								road2.roadDir = 1;
+								firstPoint.roadDir = 1;
 							}
-							else if (road2.row > road3.row)
+							else if (firstPoint.row > secondPoint.row)
 							{
-								road2.roadDir = 0;
+								firstPoint.roadDir = 0;
 							}
 						}
 						// The last point continues the direction it was entered from. For example,
 						// a previous point at (2,3) and a last point at (2,4) give 3.
-						if (road5.row == road4.row)
+						if (lastPoint.row == beforeLastPoint.row)
 						{
-							if (road5.col < road4.col)
+							if (lastPoint.col < beforeLastPoint.col)
 							{
-								road5.roadDir = 2;
+								lastPoint.roadDir = 2;
 							}
-							else if (road5.col > road4.col)
+							else if (lastPoint.col > beforeLastPoint.col)
 							{
-								road5.roadDir = 3;
+								lastPoint.roadDir = 3;
 							}
 						}
-						else if (road5.col == road4.col)
+						else if (lastPoint.col == beforeLastPoint.col)
 						{
-							if (road5.row < road4.row)
+							if (lastPoint.row < beforeLastPoint.row)
 							{
-								road5.roadDir = 0;
+								lastPoint.roadDir = 0;
 							}
-							else if (road5.row > road4.row)
+							else if (lastPoint.row > beforeLastPoint.row)
 							{
-								road5.roadDir = 1;
+								lastPoint.roadDir = 1;
 							}
 						}
 					}
@@ -664,69 +664,69 @@ public class LevelDataReader
 			{
 				if (butterflyTarget.Value != 0)
 				{
-					Target target2 = new Target();
-					target2.itemID = 22;
-					target2.color = butterflyTarget.Key;
-					target2.itemCount = butterflyTarget.Value;
-					curLevelData.targetList.Add(target2);
+					Target target = new Target();
+					target.itemID = 22;
+					target.color = butterflyTarget.Key;
+					target.itemCount = butterflyTarget.Value;
+					curLevelData.targetList.Add(target);
 				}
 			}
 		}
 		if (curLevelData.stoneTarget != 0)
 		{
-			Target target3 = new Target();
-			target3.itemID = 5;
-			int num = this.ComputeObstacleNumber(ref curLevelData, target3.itemID);
+			Target target = new Target();
+			target.itemID = 5;
+			int boardCount = this.ComputeObstacleNumber(ref curLevelData, target.itemID);
 			// When obstacles can be counted on the board, that count replaces the configured
 			// number. The configured value is only a fallback when the count is 0.
-			target3.itemCount = (num == 0) ? curLevelData.stoneTarget : num;
-			curLevelData.targetList.Add(target3);
+			target.itemCount = (boardCount == 0) ? curLevelData.stoneTarget : boardCount;
+			curLevelData.targetList.Add(target);
 		}
 		if (curLevelData.moveStoneTarget != 0)
 		{
-			Target target4 = new Target();
-			target4.itemID = 6;
-			target4.itemCount = curLevelData.moveStoneTarget;
-			curLevelData.targetList.Add(target4);
+			Target target = new Target();
+			target.itemID = 6;
+			target.itemCount = curLevelData.moveStoneTarget;
+			curLevelData.targetList.Add(target);
 		}
 		if (curLevelData.commonStoneTarget != 0)
 		{
-			Target target5 = new Target();
-			target5.itemID = 7;
-			int num2 = this.ComputeObstacleNumber(ref curLevelData, target5.itemID);
-			target5.itemCount = (num2 == 0) ? curLevelData.commonStoneTarget : num2;
-			curLevelData.targetList.Add(target5);
+			Target target = new Target();
+			target.itemID = 7;
+			int boardCount = this.ComputeObstacleNumber(ref curLevelData, target.itemID);
+			target.itemCount = (boardCount == 0) ? curLevelData.commonStoneTarget : boardCount;
+			curLevelData.targetList.Add(target);
 		}
 		if (curLevelData.strongStoneTarget != 0)
 		{
-			Target target6 = new Target();
-			target6.itemID = 9;
-			int num3 = this.ComputeObstacleNumber(ref curLevelData, target6.itemID);
-			target6.itemCount = (num3 == 0) ? curLevelData.strongStoneTarget : num3;
-			curLevelData.targetList.Add(target6);
+			Target target = new Target();
+			target.itemID = 9;
+			int boardCount = this.ComputeObstacleNumber(ref curLevelData, target.itemID);
+			target.itemCount = (boardCount == 0) ? curLevelData.strongStoneTarget : boardCount;
+			curLevelData.targetList.Add(target);
 		}
 		if (curLevelData.lockTarget != 0)
 		{
-			Target target7 = new Target();
-			target7.itemID = ItemID.Lock;
-			int num4 = this.ComputeSpecialItemNumber(ref curLevelData, target7.itemID);
-			target7.itemCount = (num4 == 0) ? curLevelData.lockTarget : num4;
-			curLevelData.targetList.Add(target7);
+			Target target = new Target();
+			target.itemID = ItemID.Lock;
+			int boardCount = this.ComputeSpecialItemNumber(ref curLevelData, target.itemID);
+			target.itemCount = (boardCount == 0) ? curLevelData.lockTarget : boardCount;
+			curLevelData.targetList.Add(target);
 		}
 		if (curLevelData.oilTarget != 0)
 		{
-			Target target8 = new Target();
-			target8.itemID = 20;
-			int num5 = this.ComputeSpecialItemNumber(ref curLevelData, target8.itemID);
-			target8.itemCount = (num5 == 0) ? curLevelData.oilTarget : num5;
-			curLevelData.targetList.Add(target8);
+			Target target = new Target();
+			target.itemID = 20;
+			int boardCount = this.ComputeSpecialItemNumber(ref curLevelData, target.itemID);
+			target.itemCount = (boardCount == 0) ? curLevelData.oilTarget : boardCount;
+			curLevelData.targetList.Add(target);
 		}
 		if (curLevelData.virusTarget != 0)
 		{
-			Target target9 = new Target();
-			target9.itemID = ItemID.Virus;
-			target9.itemCount = curLevelData.virusTarget;
-			curLevelData.targetList.Add(target9);
+			Target target = new Target();
+			target.itemID = ItemID.Virus;
+			target.itemCount = curLevelData.virusTarget;
+			curLevelData.targetList.Add(target);
 		}
 		if (curLevelData.fruitTargetDic != null)
 		{
@@ -734,28 +734,28 @@ public class LevelDataReader
 			{
 				if (fruitTarget.Value != 0)
 				{
-					Target target10 = new Target();
-					target10.itemID = fruitTarget.Key;
-					target10.itemCount = fruitTarget.Value;
-					curLevelData.targetList.Add(target10);
+					Target target = new Target();
+					target.itemID = fruitTarget.Key;
+					target.itemCount = fruitTarget.Value;
+					curLevelData.targetList.Add(target);
 				}
 			}
 		}
 		// Ice and ice-bear goals exclude each other. If both are set, neither goal is added.
 		if (curLevelData.iceTarget > 0 && curLevelData.iceBearTarget == 0)
 		{
-			Target target11 = new Target();
-			target11.itemID = 10;
-			int num6 = this.ComputeSpecialItemNumber(ref curLevelData, target11.itemID);
-			target11.itemCount = (num6 == 0) ? curLevelData.iceTarget : num6;
-			curLevelData.targetList.Add(target11);
+			Target target = new Target();
+			target.itemID = 10;
+			int boardCount = this.ComputeSpecialItemNumber(ref curLevelData, target.itemID);
+			target.itemCount = (boardCount == 0) ? curLevelData.iceTarget : boardCount;
+			curLevelData.targetList.Add(target);
 		}
 		else if (curLevelData.iceTarget == 0 && curLevelData.iceBearTarget > 0)
 		{
-			Target target12 = new Target();
-			target12.itemID = 100;
-			target12.itemCount = curLevelData.GetIceBearTargetCount();
-			curLevelData.targetList.Add(target12);
+			Target target = new Target();
+			target.itemID = 100;
+			target.itemCount = curLevelData.GetIceBearTargetCount();
+			curLevelData.targetList.Add(target);
 		}
 		// A level with any collection goal drops its score goal. The score target survives only on
 		// score-only levels.
